@@ -1,0 +1,31 @@
+using Newtonsoft.Json;
+using TorvaRa;
+using UnityEngine;
+
+/// <summary>
+/// Pays out a PlayerReward; the base step deducts the amount from the trigger object that offered
+/// it.
+/// </summary>
+public abstract class BaseReward {
+    protected PlayerReward reward;
+
+    public BaseReward(PlayerReward reward) {
+        this.reward = reward;
+    }
+
+    public virtual void ApplyReward() {
+        if(AffectsTriggerObject)
+        { 
+            // Runs before a subclass grants anything, so the source's remaining amount drops by
+            // reward.amount.
+            reward.triggerObject.RewardAmount -= reward.amount;
+        }
+    }
+
+    public virtual void ApplyWithParticles(Vector3 originScreenPos) { }
+
+    public virtual bool AffectsTriggerObject
+    {
+        get { return true; }
+    }
+}

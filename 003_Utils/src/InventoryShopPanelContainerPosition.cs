@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InventoryShopPanelContainerPosition : MonoBehaviour
+{
+    [SerializeField] private RectTransform container;
+    private RectTransform rectTransform;
+
+    private float heightOffset;
+
+    #region Monobehaviour Methods
+
+    void Awake()
+    {
+        rectTransform = GetComponent<RectTransform>();
+        // Measured once in Awake, so later size changes to the container are not reflected.
+        heightOffset = container.rect.height - rectTransform.rect.height;
+    }
+
+    #endregion
+    #region Public Methods
+
+    public void AnchorToCenter() {
+        // Unlike the configurator, this uses the full offset rather than half of it.
+        rectTransform.offsetMin = new Vector2(rectTransform.offsetMin.x, heightOffset);
+        rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x, heightOffset);
+    }
+
+    public void AnchorToBottom() {
+        rectTransform.offsetMin = new Vector2(rectTransform.offsetMin.x, 0);
+        rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x, 0);
+    }
+
+    #endregion
+}

@@ -1,0 +1,47 @@
+using TorvaRa;
+using System;
+public class ObservablePrefFloat : ObservablePref<float>
+{
+    public ObservablePrefFloat() { }
+
+    public ObservablePrefFloat(string key, float defaultValue = 0.0f) : base(key, defaultValue) { }
+
+    protected override void LoadPref()
+    {
+        // The current value is the fallback when the key is missing.
+        Value = MKPlayerPrefs.GetFloat(key, value);
+    }
+
+    protected override void SavePref()
+    {
+        MKPlayerPrefs.SetFloat(key, value);
+        MKPlayerPrefs.Save(true);
+    }
+}
+public class ObservablePrefEnum<T> : ObservablePref<T> where T : struct, IConvertible
+{
+
+    public ObservablePrefEnum() { }
+
+    public ObservablePrefEnum(string key, T defaultValue = default(T)) : base(key, defaultValue) { }
+
+    protected override void LoadPref()
+    {
+        try
+        {
+            // Stored as the enum name; a renamed or removed member makes Parse throw, which keeps
+            // the current value.
+            Value = (T)Enum.Parse(typeof(T), MKPlayerPrefs.GetString(key, value.ToString()));
+        }
+        catch
+        {
+            Value = value;
+        }
+    }
+
+    protected override void SavePref()
+    {
+        MKPlayerPrefs.SetString(key, value.ToString());
+        MKPlayerPrefs.Save(true);
+    }
+}
