@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using static PrefabPool;
 
 //=========================================================================
 // 
@@ -108,7 +107,7 @@ public class AcquireFurnitureQuestFactory : KittyQuestFactory
 			if (questClass == QuestClasses.Character)
 			{
 				// randomize quest giver
-				if (QuestGiver.type == CharacterType.None)
+				if (QuestGiver.type == KittyQuest.QuestGiverItem.QuestGiverType.None)
 				{
 					QuestGiver = GetRandomQuestGiver (false, true);
 				}

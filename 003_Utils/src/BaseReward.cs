@@ -6,14 +6,8 @@ using UnityEngine;
 /// Pays out a PlayerReward; the base step deducts the amount from the trigger object that offered
 /// it.
 /// </summary>
-public abstract class BaseReward {
-    protected PlayerReward reward;
-
-    public BaseReward(PlayerReward reward) {
-        this.reward = reward;
-    }
-
-    public virtual void ApplyReward() {
+public abstract partial class BaseReward {
+    protected void ApplyToTriggerObject() {
         if(AffectsTriggerObject)
         { 
             // Runs before a subclass grants anything, so the source's remaining amount drops by
@@ -22,10 +16,8 @@ public abstract class BaseReward {
         }
     }
 
-    public virtual void ApplyWithParticles(Vector3 originScreenPos) { }
-
     public virtual bool AffectsTriggerObject
     {
-        get { return true; }
+        get { return reward.triggerObject != null; }
     }
 }

@@ -6,7 +6,9 @@ public class CameraNode : MonoBehaviour {
 		Pan,
 		Room,
 		Placement,
-		Kitty
+		Kitty,
+		Exploration,
+		Tutorial
 	}
 	public CameraNodeTypes cameraType;
 	public Transform cameraPosition;

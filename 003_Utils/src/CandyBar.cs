@@ -87,7 +87,7 @@ public class CandyBar : MonoBehaviour
     {
         // Does nothing while furniture placement is in any edit mode, so the shop cannot open over
         // editing.
-        if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.NONE) return;
+        if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None) return;
         Singleton<PanelManager>.Instance.ShowPanel(typeof(CandyStorePanel), false);
         StoryMomentManager.Instance.TriggerMomentOnAnytimeGroup(StoryMomentManager.AnytimeMomentTriggers.Candy);
     }

@@ -40,13 +40,13 @@ public class CandyConversion : MonoBehaviour
             switch (specialEvent.EventCategory)
             {
                 case SpecialEventManager.EventCategory.Christmas:
-                    Singleton<ParticleStorms>.Instance.SpawnChristmasCandyStorm(CandyBarScreenSpace, transform);
+                    Singleton<ParticleStorms>.Instance.SpawnChristmasCandyStorm(CandyBarScreenSpace, transform, 32);
                     break;
                 case SpecialEventManager.EventCategory.Easter:
-                    Singleton<ParticleStorms>.Instance.SpawnEasterEggStorm(CandyBarScreenSpace, transform);
+                    Singleton<ParticleStorms>.Instance.SpawnEasterEggStorm(CandyBarScreenSpace, transform, 32);
                     break;
                 default:
-                    Singleton<ParticleStorms>.Instance.SpawnCandyStorm(CandyBarScreenSpace, transform);
+                    Singleton<ParticleStorms>.Instance.SpawnCandyStorm(CandyBarScreenSpace, transform, 32);
                     break;
             }
         }
@@ -58,7 +58,7 @@ public class CandyConversion : MonoBehaviour
         // returns are shown, burst from screen centre and credited as soft currency.
         int coins = Singleton<CandyManager>.Instance.ConvertCandyToCoins((int)Singleton<CandyManager>.Instance.CandyAmount);
         coinValue.text = coins.ToString("n0");
-        Singleton<ParticleStorms>.Instance.SpawnCoinStorm(CentreScreenSpace);
+        Singleton<ParticleStorms>.Instance.SpawnCoinStorm(CentreScreenSpace, 32);
         PlayerCurrency.Instance.AddCoins(coins, PlayerCurrency.CurrencyTypes.Soft, "CandyConversion");
     }
 }

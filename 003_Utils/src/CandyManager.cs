@@ -6,7 +6,7 @@ public class CandyManager : Singleton<CandyManager>
 {
     [SerializeField]
     [Header("Candy lures")]
-    private List<CandyLure> candyLures;
+    private List<LuresManager.Lure> candyLures;
 
     [SerializeField]
     [Header("Candy amount")]
@@ -49,7 +49,7 @@ public class CandyManager : Singleton<CandyManager>
     /// lureCount is used directly as a list index, so it must be from 0 to one less than the number
     /// of candy lures.
     /// </summary>
-    public CandyLure GetChancesForCandyLure(int lureCount)
+    public LuresManager.Lure GetChancesForCandyLure(int lureCount)
     {
         return candyLures[lureCount];
     }

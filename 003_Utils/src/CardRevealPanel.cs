@@ -151,7 +151,7 @@ public class CardRevealPanel : Panel
         // Check if all chests found - go to CardsInventory if all have been collected
         foreach (KittyChestsManager.KittyChestItem chest in KittyChestsManager.Instance.FoundChests)
         {
-            if (chest.foundState == KittyChestsManager.KittyChestState.Lock)
+            if (chest.foundState == KittyChestsManager.ChestFoundStates.Locked)
             {
                 return;
             }

@@ -60,7 +60,7 @@ public class CatLevelUpCell : MonoBehaviour
             var inventoryPanel = Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>();
             if (inventoryPanel != null)
             {
-                inventoryPanel.ShowWithCategory(InventoryPanel.InventoryCategory.Location);
+                inventoryPanel.ShowWithCategory(4);
             }
         }
 

@@ -126,13 +126,13 @@ public class CatLevelUpPanel : Panel
         Sprite rewardSprite = ManagedSprite.GetSafeFallback();
 
         if (unlockTier.unlockItem is ShopFurnitureItem)
-            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as ShopFurnitureItem, loadOnly: true, rewardSprite);
+            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as ShopFurnitureItem, true, rewardSprite);
 
         if (unlockTier.unlockItem is LocationItem)
-            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as LocationItem, loadOnly: false, rewardSprite);
+            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as LocationItem, false, rewardSprite);
 
         if (unlockTier.unlockItem is KeepsakeItem)
-            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as KeepsakeItem, loadOnly: true, rewardSprite);
+            return ManagedSprite.GetParameterWrapper(unlockTier.unlockItem as KeepsakeItem, true, rewardSprite);
 
         return new ManagedSprite.ParameterWrapper(rewardSprite, ManagedSprite.LoadOrigins.Preloaded, SpriteManager.TransparentSprite);
     }

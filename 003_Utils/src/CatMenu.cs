@@ -160,9 +160,9 @@ public class CatMenu : MonoBehaviour
         var panel = PanelManager.Instance.GetPanel<ProfilePanel>();
         if (panel != null)
         {
-            // Hero cats, and cats whose rarity is not EMMA, use the controller's own attributes;
+            // Hero cats, and cats whose rarity is not Common, use the controller's own attributes;
             // otherwise the profile shows the collection entry.
-            if (catController.IsHeroCat || catController.Attributes.rarity != CatRarityEnum.EMMA)
+            if (catController.IsHeroCat || catController.Attributes.rarity != KittyController.Rarity.Common)
             {
                 panel.ConfigureKitty(catController.Attributes, false);
             }
@@ -204,8 +204,8 @@ public class CatMenu : MonoBehaviour
         }
         // Only the flag is stored here; after the null check above, kitty is never null at this
         // point.
-        spriteLoadedFromResources = kitty != null && kitty.rarity != CatRarityEnum.EMMA && !KittyManager.Instance.IsAdventuresKitty(kitty.catId);
-        var panel = CharacterMessagePanel.ShowMoveMessage(kitty.GetParameterWrapper(), string.Format(Translation.Get("Panels/CatMenu/MovePrompt"), kitty.Name));
+        spriteLoadedFromResources = kitty != null && kitty.rarity != KittyController.Rarity.Common && !KittyManager.Instance.IsAdventuresKitty(kitty.catId);
+        var panel = CharacterMessagePanel.ShowMoveMessage(ManagedSprite.GetParameterWrapper(kitty), string.Format(Translation.Get("Panels/CatMenu/MovePrompt"), kitty.Name));
         panel.ShowButtonIcons(true);
         // The room selection runs only when the message panel triggers this callback, not when the
         // prompt is shown.

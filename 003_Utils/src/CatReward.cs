@@ -103,7 +103,7 @@ public class CatReward : BaseReward
         else
         {
             // A regular-rarity kitty item on this path shows no panel.
-            if (kittyItem.Attributes.rarity != CustomKittyAttributes.Rarity.Regular)
+            if (kittyItem.Attributes.rarity != KittyController.Rarity.Common)
             {
                 // A non-regular cat already in the collection is not awarded again.
                 if (PlayerKitties.Instance.CatCollection.FirstOrDefault(x => x.catId == kittyItem.Attributes.catId) != null) //Reward not applied if already in collection

@@ -86,7 +86,7 @@ public class ChestHud : MonoBehaviour
                 var lightRayPositionIndex = 0;
                 foreach (var chestItem in kittyChestsManager.FoundChests)
                 {
-                    if (chestItem.foundState == KittyChestsManager.KittyChestItem.FoundState.Unlocked)
+                    if (chestItem.foundState == KittyChestsManager.ChestFoundStates.Locate)
                         break;
                     lightRayPositionIndex++;
                 }

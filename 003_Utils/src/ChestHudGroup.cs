@@ -38,7 +38,7 @@ public class ChestHudGroup : MonoBehaviour
         var count = 0;
         foreach(var item in Singleton<KittyChestsManager>.Instance.FoundChests)
         {
-            if(item.foundState == KittyChestsManager.KittyChestItem.FoundState.Unlocked)
+            if(item.foundState == KittyChestsManager.ChestFoundStates.Locate)
             {
                 count++;
             }

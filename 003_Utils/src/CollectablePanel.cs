@@ -124,7 +124,7 @@ public class CollectablePanel : Panel
         // shown.
         if (pulseItemFour && cells != null && cells.Count >= 4)
         {
-            cells[3].PulseButton();
+            cells[3].PulseButton(true);
 
             // Do Animations
             tutorialHand = PawManager.Instance.PlayTapHandOnUI((RectTransform)cells[3].transform);

@@ -96,7 +96,7 @@ public class CollectionCell : MonoBehaviour
 
         // Basic cats never show a multiplier, and other cats show it only when this exact
         // attributes object is in the player's collection.
-        if (attributes.rarity != KittyItem.CatRarity.Basic)
+        if (attributes.rarity != KittyController.Rarity.Common)
         {
             KittyItem item = KittyManager.Instance.GetKittyItem(attributes.catId);
             if (item != null && PlayerKitties.Instance.CatCollection.Contains(attributes))

@@ -129,10 +129,10 @@ public class DailyRewardsCell : MonoBehaviour
                 }
 
             case PlayerReward.Reward.Coins:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Coin_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Coin_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.Gems:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Gem_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Gem_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
         }
 
         // Unhandled reward types and missing identifiers land here.

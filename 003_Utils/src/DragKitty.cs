@@ -1,5 +1,4 @@
 using System.Collections;
-using Kitty.Util.Mode7;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;

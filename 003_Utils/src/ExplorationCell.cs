@@ -76,7 +76,7 @@ public class ExplorationCell : MonoBehaviour
         if (quest is AcquireFurnitureQuestFactory.AcquireFurnitureQuest acfq)
         {
             //check that the acfq conditions have a furnitureItem that is this reward
-            List<string> acqConditions = acfq.GetConditionalStrings();
+            string[] acqConditions = acfq.GetConditionalStrings();
             foreach(string cond in acqConditions)
             {
                 if(cond == reward.ShopItem.ItemId)
@@ -126,13 +126,13 @@ public class ExplorationCell : MonoBehaviour
         switch (type)
         {
             case PlayerReward.Reward.Coins:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainCoin"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainCoin"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.Gems:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainGem"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainGem"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.Cat:
-                return PlayerKitties.GetUnknownSilhouetteSpriteParameterWrapper(fallback: safeFallback);
+                return PlayerKitties.GetUnknownSilhouetteSpriteParameterWrapper(fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.Furniture:
                 {
@@ -152,7 +152,7 @@ public class ExplorationCell : MonoBehaviour
                     {
                         if (hardwareReward.Hardware != null)
                         {
-                            return ManagedSprite.GetParameterWrapper(hardwareReward.Hardware, fallback: safeFallback);
+                            return ManagedSprite.GetParameterWrapper(hardwareReward.Hardware, fallbackSprite: safeFallback);
                         }
                     }
                     break;
@@ -160,7 +160,7 @@ public class ExplorationCell : MonoBehaviour
 
             case PlayerReward.Reward.XP:
                 {
-                    return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Star"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                    return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Star"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
                 }
 
             case PlayerReward.Reward.Hat:
@@ -169,7 +169,7 @@ public class ExplorationCell : MonoBehaviour
                     {
                         if (hatReward.HatItem != null)
                         {
-                            return ManagedSprite.GetParameterWrapper(hatReward.HatItem, isLocked: false, fallback: safeFallback);
+                            return ManagedSprite.GetParameterWrapper(hatReward.HatItem, false, fallbackSprite: safeFallback);
                         }
                     }
                     break;
@@ -179,7 +179,7 @@ public class ExplorationCell : MonoBehaviour
                 {
                     if (playerReward is ChestReward chestReward)
                     {
-                        return ManagedSprite.GetParameterWrapper(chestReward.ChestType, isLocked: false, fallback: safeFallback);
+                        return ManagedSprite.GetParameterWrapper(chestReward.ChestType, false, fallbackSprite: safeFallback);
                     }
                     break;
                 }
@@ -197,7 +197,7 @@ public class ExplorationCell : MonoBehaviour
                 }
 
             case PlayerReward.Reward.Ribbon:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Ribbon"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Ribbon"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.ChallengeItem:
                 {
@@ -221,13 +221,13 @@ public class ExplorationCell : MonoBehaviour
         switch (eventCategory)
         {
             case SpecialEventManager.EventCategory.Christmas:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("CandyCane_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallback: spriteFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("CandyCane_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: spriteFallback);
 
             case SpecialEventManager.EventCategory.Easter:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Egg_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallback: spriteFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Egg_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: spriteFallback);
 
             case SpecialEventManager.EventCategory.Halloween:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Candy_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallback: spriteFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Candy_Shadow"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: spriteFallback);
         }
 
         return new ManagedSprite.ParameterWrapper(spriteFallback, ManagedSprite.LoadOrigins.Preloaded, SpriteManager.TransparentSprite);

@@ -21,7 +21,7 @@ public class ExplorationFurniturePanel : Panel
         Show();
         onComplete = onCompleteCallback;
         item = furnitureItem;
-        if(MasterCamera.Instance.CurrentCamType == MasterCamera.CamType.ExplorationCam)
+        if(MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             var roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
             if(roomSelectorPanel != null)

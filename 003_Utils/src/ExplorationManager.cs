@@ -770,7 +770,7 @@ public class ExplorationManager : MonoBehaviour
 
 		if (canFindCat && commonCatsFound < PlayerDataManager.Instance.Exploration.CommonCatFindTotal)
 		{
-			CatReward catReward = new CatReward(new PlayerReward(PlayerReward.Reward.Cat, 1, rewardsOriginFlavour: "Exploration"), CreateCommonCat(), Singleton<PanelManager>.Instance.ScalarParent);
+			CatReward catReward = new CatReward(new PlayerReward(PlayerReward.Reward.Cat, 1, source: "Exploration"), CreateCommonCat(), Singleton<PanelManager>.Instance.ScalarParent);
 			catReward.IsCommon = true;
 			catReward.SetPendingRewardInfo(catReward.Kitty.catId, 1);
 			commonCatsFound.Value += 1;
@@ -821,7 +821,7 @@ public class ExplorationManager : MonoBehaviour
 			int amount = hardwareRewardData.Value;
 
 			HardwareReward hardwareReward = 
-				new HardwareReward(new PlayerReward(PlayerReward.Reward.Hardware, amount, rewardsOriginFlavour: "Exploration"), hardwareItem,
+				new HardwareReward(new PlayerReward(PlayerReward.Reward.Hardware, amount, source: "Exploration"), hardwareItem,
 									location);
 			hardwareReward.SetPendingRewardInfo(hardwareItem.MaterialKey, amount);
 			return hardwareReward;
@@ -860,7 +860,7 @@ public class ExplorationManager : MonoBehaviour
 
 			float totalCoin = coin + coinMultiplierAddition + luresMultiplierAddition + treatsMultiplierAddition;
 			TorvaRa.MKLog.Log("Total Coin Reward: " + Mathf.FloorToInt(totalCoin), "yellow");
-			CoinReward coinReward = new CoinReward(new PlayerReward(PlayerReward.Reward.Coins, Mathf.FloorToInt(totalCoin), rewardsOriginFlavour: "Exploration"));
+			CoinReward coinReward = new CoinReward(new PlayerReward(PlayerReward.Reward.Coins, Mathf.FloorToInt(totalCoin), source: "Exploration"));
 			coinReward.SetPendingRewardInfo("Coins", Mathf.FloorToInt(totalCoin));
 			return coinReward;
 		}
@@ -912,7 +912,7 @@ public class ExplorationManager : MonoBehaviour
 		if (UnityEngine.Random.Range(0, 100) <= gemRewardData.Percentage)
 		{
 			int amount = gemRewardData.Value;
-			GemReward gemReward = new GemReward(new PlayerReward(PlayerReward.Reward.Gems, amount, rewardsOriginFlavour: "Exploration"));
+			GemReward gemReward = new GemReward(new PlayerReward(PlayerReward.Reward.Gems, amount, source: "Exploration"));
 
 			gemReward.SetPendingRewardInfo("Gems", Mathf.FloorToInt(amount));
 			return gemReward;
@@ -1012,7 +1012,7 @@ public class ExplorationManager : MonoBehaviour
 		float randomChance = Random.Range(0f, 1f);
 		// The lure modifier is turned into an integer level: ((modifier - 1) * 100) / 8. Example:
 		// a modifier of 1.24 gives 24 / 8 = level 3.
-		CandyLure candyLure = Singleton<CandyManager>.Instance.GetChancesForCandyLure((int)((kitty.LuresChanceModifier - 1f) * 100) / 8);
+		LuresManager.Lure candyLure = Singleton<CandyManager>.Instance.GetChancesForCandyLure((int)((kitty.LuresChanceModifier - 1f) * 100) / 8);
 
 		if (randomChance < candyLure.smallLureChance)
 		{
@@ -1048,7 +1048,7 @@ public class ExplorationManager : MonoBehaviour
 		// The upper bound gets + 1 so that the max drop rate is included.
 		int amount = Random.Range(dropRates.min, dropRates.max + 1);
 
-		CandyReward candyReward = new CandyReward(new PlayerReward(PlayerReward.Reward.Candy, amount, rewardsOriginFlavour: "Exploration"), amount);
+		CandyReward candyReward = new CandyReward(new PlayerReward(PlayerReward.Reward.Candy, amount, source: "Exploration"), amount);
 		foundCandy.Add(candyReward);
 
 		return foundCandy;
@@ -1094,7 +1094,7 @@ public class ExplorationManager : MonoBehaviour
 			return foundRibbons;
 		}
 
-		RibbonReward ribbon = new RibbonReward(new PlayerReward(PlayerReward.Reward.Ribbon, amount, rewardsOriginFlavour: "Exploration"), amount);
+		RibbonReward ribbon = new RibbonReward(new PlayerReward(PlayerReward.Reward.Ribbon, amount, source: "Exploration"), amount);
 		foundRibbons.Add(ribbon);
 
 		return foundRibbons;
@@ -1112,7 +1112,7 @@ public class ExplorationManager : MonoBehaviour
 		int amount = Random.Range(dropRates.min, dropRates.max + 1);
 
 		ChallengeItemReward challengeItemReward = 
-			new ChallengeItemReward(new PlayerReward(PlayerReward.Reward.ChallengeItem, amount, rewardsOriginFlavour: "Exploration"), amount);
+			new ChallengeItemReward(new PlayerReward(PlayerReward.Reward.ChallengeItem, amount, source: "Exploration"), amount);
 
 		rewards.Add(challengeItemReward);
 
@@ -1153,7 +1153,7 @@ public class ExplorationManager : MonoBehaviour
 			KittyChestsManager.KittyChestType chestType = GetChestTypeFromIslandLure(location, true);
 
 			// Amount 0 is passed because the chest type carries the reward.
-			ChestReward chestReward = new ChestReward(new PlayerReward(PlayerReward.Reward.Chest, 0, rewardsOriginFlavour: "Exploration"), chestType, hasEntryCounter: true);
+			ChestReward chestReward = new ChestReward(new PlayerReward(PlayerReward.Reward.Chest, 0, source: "Exploration"), chestType, foundExploring: true);
 
 			foundChests.Add(chestReward);
 
@@ -1232,7 +1232,7 @@ public class ExplorationManager : MonoBehaviour
 		TorvaRa.MKLog.Log("kitty.xpMultiplier: " + kitty.xpMultiplier, "yellow");
 		TorvaRa.MKLog.Log("Total XP Reward: " + Mathf.FloorToInt(totalXP), "yellow");
 
-		XPReward xpReward = new XPReward(new PlayerReward(PlayerReward.Reward.XP, totalXP, rewardsOriginFlavour: "Exploration"));
+		XPReward xpReward = new XPReward(new PlayerReward(PlayerReward.Reward.XP, totalXP, source: "Exploration"));
 		xpReward.SetPendingRewardInfo("XP", totalXP);
 		return xpReward;
     }

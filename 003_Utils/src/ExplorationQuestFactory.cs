@@ -61,7 +61,7 @@ public class ExplorationQuestFactory : KittyQuestFactory
     /// counted.
     /// </summary>
     [Serializable]
-    public class ExplorationQuest : KittyQuest, IPersonalityConditioned, ICatInterestConditioned
+    public class ExplorationQuest : KittyQuest, KittyQuest.IPersonalityConditioned, KittyQuest.ICatInterestConditioned
     {
         [JsonProperty]
         [SerializeField]

@@ -32,6 +32,32 @@ public static class Extensions
         return list[UnityEngine.Random.Range(0, list.Count)];
     }
 
+    public static T RandomItem<T>(this IList<T> list)
+    {
+        return list.SelectRandom();
+    }
+
+    public static void SetLayer(this GameObject gameObject, int layer, bool includeChildren)
+    {
+        gameObject.layer = layer;
+        if (includeChildren)
+        {
+            foreach (Transform child in gameObject.transform)
+            {
+                child.gameObject.SetLayer(layer, true);
+            }
+        }
+    }
+
+    public static void SortChildrenAlphabetically(this Transform transform)
+    {
+        var children = transform.Cast<Transform>().OrderBy(child => child.name, StringComparer.Ordinal).ToList();
+        for (int i = 0; i < children.Count; i++)
+        {
+            children[i].SetSiblingIndex(i);
+        }
+    }
+
     public static T RemoveRandom<T>(this IList<T> list)
     {
         if (list.Count == 0)

@@ -29,7 +29,7 @@ public class FTUMysteryIslandState : State
             IsStoryMomentAvailable && // story panel is triggered in a non disruptive way
             PlayerLevel.Instance.Level.Value >= PlayerDataManager.Instance.FTU.LevelToShowMysteryIslandStoryMoment && // compare the level to show mystery island
             !StoryMomentManager.Instance.ContinueCurrentGroup(true) && // Well we are free to do it!
-            MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.House)
+            MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             HouseController.Instance.StartCoroutine(TriggerMysteryIslandGroup(0.50f));
         }

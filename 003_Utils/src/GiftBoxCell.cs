@@ -50,17 +50,17 @@ public class GiftBoxCell : MonoBehaviour
         switch (type)
         {
             case PlayerReward.Reward.Ribbon:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Ribbon"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("Ribbon"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
             case PlayerReward.Reward.Coins:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainCoin"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainCoin"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
             case PlayerReward.Reward.Gems:
-                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainGem"), ManagedSprite.LoadOrigins.Preloaded, fallback: safeFallback);
+                return new ManagedSprite.ParameterWrapper(SpriteManager.GetPreloadedSprite("MainGem"), ManagedSprite.LoadOrigins.Preloaded, fallbackSprite: safeFallback);
 
             case PlayerReward.Reward.Treat:
                 {
                     if (this.playerReward is TreatReward reward)
                     {
-                        return ManagedSprite.GetParameterWrapper(TreatReward.GetTreatItem(reward), fallback: safeFallback);
+                        return ManagedSprite.GetParameterWrapper(TreatReward.GetTreatItem(reward), fallbackSprite: safeFallback);
                     }
                     break;
                 }
@@ -69,7 +69,7 @@ public class GiftBoxCell : MonoBehaviour
                 {
                     if (playerReward is ChestReward chestReward)
                     {
-                        return ManagedSprite.GetParameterWrapper(chestReward.ChestType, false, fallback: safeFallback);
+                        return ManagedSprite.GetParameterWrapper(chestReward.ChestType, false, fallbackSprite: safeFallback);
                     }
                     break;
                 }
@@ -80,7 +80,7 @@ public class GiftBoxCell : MonoBehaviour
                     {
                         if (hatReward.HatItem != null)
                         {
-                            return ManagedSprite.GetParameterWrapper(hatReward.HatItem, isLocked: false, fallback: safeFallback);
+                            return ManagedSprite.GetParameterWrapper(hatReward.HatItem, false, fallbackSprite: safeFallback);
                         }
                     }
                     break;

@@ -164,7 +164,7 @@ public class GiftBoxRevealPanel : Panel
         {
             // Shows the first owned hat as a preview; the hat actually granted on claim is random
             // and may differ.
-            rewardCell = InstantiateCell( new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), HatManager.Instance.AllOwnedHats()[0], hideInventory:true));
+            rewardCell = InstantiateCell( new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), HatManager.Instance.AllOwnedHats()[0], true));
         }
     }
 
@@ -229,7 +229,7 @@ public class GiftBoxRevealPanel : Panel
         {
             ShopHatItem hat = HatManager.Instance.GetRandomHat();
 
-            HatReward reward = new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), hat, hideInventory: true);
+            HatReward reward = new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), hat, true);
             reward.Parent = PanelManager.Instance.ScalarParent;
             reward.ApplyReward();
         }
@@ -238,7 +238,7 @@ public class GiftBoxRevealPanel : Panel
         if (chestType != null)
         {
             KittyChestsManager.KittyChestType type = chestType.Value;
-            ChestReward reward = new ChestReward(new PlayerReward(PlayerReward.Reward.Chest, 1), type, hideInventory: true);
+            ChestReward reward = new ChestReward(new PlayerReward(PlayerReward.Reward.Chest, 1), type, true);
             reward.Parent = PanelManager.Instance.ScalarParent;
             reward.ApplyReward();
         }

@@ -707,7 +707,7 @@ public class HUDPanel : Panel
 	public void ShowCandyStorePanel()
 	{
 		// The candy store will not open while furniture is in any edit mode.
-		if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.None)
+		if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
 			return;
 		
 		Singleton<PanelManager>.Instance.ShowPanel(typeof(CandyStorePanel), false);
@@ -856,7 +856,7 @@ public class HUDPanel : Panel
 		{
 			if (KittyAdventuresManager.IsKittyAdventuresDisabled) return true;
 
-			return ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.None ||
+			return ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None ||
 				RoomSelectionManager.Instance.IsSelectingRoom ||
 				ItemPlacement.Instance.LockFurnitureEditing;
 		}

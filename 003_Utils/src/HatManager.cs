@@ -680,7 +680,7 @@ public class HatManager : MonoBehaviour
 
         // Normal-rarity cats may always wear hats. Other rarities need a KittyItem, and are
         // refused when none is found.
-        if (attributes.rarity != CatRarity.Normal)
+        if (attributes.rarity != KittyController.Rarity.Common)
         { 
             KittyItem item = KittyManager.Instance.GetKittyItem(attributes.catId);
             if (item == null)

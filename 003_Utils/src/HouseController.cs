@@ -562,7 +562,7 @@ public class HouseController : MonoBehaviour
     }
 
     public void FocusOnRoom(string roomId) {
-        if (MasterCamera.Instance.CurrentCamType != CameraController.CamTypes.Pan) {
+        if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan) {
             MasterCamera.Instance.ReturnToPan();
         }
         RoomManager room = GetRoom(roomId);

@@ -65,7 +65,7 @@ public class InventoryCardCell : InventoryShopPanelCell
             {
                 OnCellSelected();
             }
-        }, locked: true);
+        }, shownInInventory: true);
     }
     #endregion
 }

@@ -166,7 +166,7 @@ public class InventoryCatCollectionBonusCell : MonoBehaviour
 
         PlayerKitties.Instance.SelectedKitty = attributes;
         panel.CanEquipHat = true;
-        panel.ShowWithCategory(InventoryCategoryButton.Type.Cats);
+        panel.ShowWithCategory(1);
     }
 
     private void OnDestroy()

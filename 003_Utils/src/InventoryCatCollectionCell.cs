@@ -96,7 +96,7 @@ public class InventoryCatCollectionCell : InventoryShopPanelCell
         lockImage.gameObject.SetActive(!PlayerKitties.Instance.ContainsKittyId(kitty.catId));
         levelImage.gameObject.SetActive(PlayerKitties.Instance.ContainsKittyId(kitty.catId));
         level.text = kitty.level.ToString();
-        multipliers.ConfigureMultipliers(kitty.luckMultiplier, kitty.coinMultiplier, kitty.xpMultiplier, false, analytics: true);
+        multipliers.ConfigureMultipliers(kitty.luckMultiplier, kitty.coinMultiplier, kitty.xpMultiplier, false);
 
 		if (PlayerKitties.Instance.KittiesOnVisitingQuests.Contains(kitty))
 		{

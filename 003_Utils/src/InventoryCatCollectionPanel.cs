@@ -502,7 +502,7 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
             kittyCardCell.Configure(kittyCard.Value, 0, true, delegate(int index, KittyCard card) {
                 kittyCardCell.UpdateCardUI(card, true);
                 Refresh();
-            }, clickable:true, selected:-1, locked:FtuMode);
+            }, true, -1, FtuMode);
         }
         else
         {
@@ -677,7 +677,7 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 
 					// Only Normal cats get a name panel and a spawned kitty. Other rarities use
 					// the item's rig, and adventure cats also pass their attributes.
-					if (kitty.rarity == KittyController.Rarity.Normal) {
+					if (kitty.rarity == KittyController.Rarity.Common) {
 						// Show name panel
 						Singleton<TorvaRa.PanelManager>.Instance.GetPanel<NamePanel>().Configure(kitty);
 						
@@ -703,8 +703,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 				}
 				else {
 
-					TorvaRa.MessagePanel messagePanel = TorvaRa.MessagePanel.ShowMessage(TorvaRa.MessagePanel.MessageType.CatLimitReached);
-					TorvaRa.MessagePanel.OnMessageDelegate messageDelegate;
+					MessagePanel messagePanel = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
+					MessagePanel.OnMessageDelegate messageDelegate;
 					
 					messageDelegate = delegate() {
 						PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost(), PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);
@@ -748,7 +748,7 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 
 					Singleton<KittyQuestManager>.Instance.TriggerFTUProgresS(FtuTriggerQuestFactory.FTUQuestTrigger.MovedCatIntoHouse);
 
-					if (kitty.rarity == KittyController.Rarity.Normal) {
+					if (kitty.rarity == KittyController.Rarity.Common) {
 						// Show name panel
 						Singleton<TorvaRa.PanelManager>.Instance.GetPanel<NamePanel>().Configure(kitty);
 						
@@ -784,8 +784,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 				}
 				else {
 
-					TorvaRa.MessagePanel messagePanel = TorvaRa.MessagePanel.ShowMessage(TorvaRa.MessagePanel.MessageType.CatLimitReached);
-					TorvaRa.MessagePanel.OnMessageDelegate messageDelegate;
+					MessagePanel messagePanel = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
+					MessagePanel.OnMessageDelegate messageDelegate;
 					
 					messageDelegate = delegate() {
 						PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);

@@ -224,7 +224,7 @@ public class InventoryPanelFurnitureContainer : InventoryShopPanelCategoryContai
 
         // In the real camera view the player first picks a room. Placement happens in the confirm
         // callback, and cancelling does nothing.
-        if (MasterCamera.Instance.CurrentCamType == MasterCamera.CameraType.Real)
+        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             RoomSelectorPanel roomSelectorPanel = PanelManager.Instance.GetPanel<RoomSelectorPanel>();
             if (roomSelectorPanel != null)

@@ -56,7 +56,7 @@ public class InventoryTreatsCell : InventoryShopPanelCell
     {
         cellSelectedDelegate = cellSelected;
 
-        SetItemImage(treat.GetParameterWrapper());
+        SetItemImage(ManagedSprite.GetParameterWrapper(treat));
         itemImage.preserveAspect = true;
 
         // Only the first tier is shown; this throws if the treat has no tiers.

@@ -1014,7 +1014,7 @@ public class ItemManager : MonoBehaviour
         if ( currentSpecialEvent != null && currentSpecialEvent.EventCategory == SpecialEventManager.EventCategory.Christmas )
         {
             var dialoguePanel = PanelManager.Instance.GetPanel<DialoguePanel>();
-            var character = DialoguePanel.DialogueCharacters.Santa;
+            var character = DialoguePanel.DialogueCharacters.SantaPaws;
             var dialogueComponent = new DialogueComponent
             {
                 expression = DialoguePanel.Expressions.Neutral,

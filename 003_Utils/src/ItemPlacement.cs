@@ -468,7 +468,7 @@ public class ItemPlacement : MonoBehaviour
             Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().ShowButtons();
             LockdownManager.Instance.LockCatVisits = lockVisitStatusBeforeEdit;
 
-            PanelManager.Instance.GetPanel<QuestPopupPanel>().SetQuestUIVisible(true);
+            PanelManager.Instance.GetPanel<QuestPopupPanel>().SetQuestUIVisible(true, true);
 
             // Edit mode is reset only on this path. When returning to inventory, the mode stays
             // set.
@@ -679,7 +679,7 @@ public class ItemPlacement : MonoBehaviour
     {
         Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().HideButtons();
         Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().ShowFurnitureButtons();
-        PanelManager.Instance.GetPanel<QuestPopupPanel>().SetQuestUIVisible(false);
+        PanelManager.Instance.GetPanel<QuestPopupPanel>().SetQuestUIVisible(false, false);
     }
 
     private void SetupButtons() {

@@ -8,6 +8,7 @@ using System;
 public struct JsonDateTime
 {
     public long value;
+    [Newtonsoft.Json.JsonIgnore] public DateTime date { get { return DateTime.FromFileTime(value); } }
 
     public static implicit operator DateTime(JsonDateTime jdt)
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TorvaRa.Quests;
-using TorvaRa.Quests.QuestSystem;
+using static TorvaRa.Quests.QuestSystem;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;

@@ -190,7 +190,7 @@ public class KittyAdventuresCell : MonoBehaviour
 
         // This flag picks both the loading path and how cleanup frees the sprite, so it must match
         // the sprite last set.
-        spriteLoadedFromResources = kitty.rarity != KittyItem.CatRarity.Basic && !KittyManager.Instance.IsAdventuresKitty(kitty.catId); 
+        spriteLoadedFromResources = kitty.rarity != KittyController.Rarity.Common && !KittyManager.Instance.IsAdventuresKitty(kitty.catId); 
         Sprite sprite;
         if (spriteLoadedFromResources)
         {

@@ -1332,7 +1332,7 @@ public class KittyController : MonoBehaviour
         {
             return;
         }
-        if (MasterCamera.Instance.CurrentCamType != MasterCamera.CamTypes.Tutorial)
+        if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Tutorial)
         {
             if (onFurnitureInteractionComplete != null)
             {

@@ -193,7 +193,7 @@ public class KittyGiveawayQuestFactory : KittyQuestFactory
 
         public bool IsCatValid(CustomKittyAttributes kitty)
         {
-            if(kitty.rarity != KittyAttributes.Rarity.Common)
+            if(kitty.rarity != KittyController.Rarity.Common)
             {
                 return false;
             }

@@ -529,7 +529,7 @@ public abstract class KittyQuest : IQuest
                 // This key is a marker: the real cat id is read from the quest blackboard.
                 if (condition.Value == BLACKBOARD_LAST_CAT_KEY)
                 {
-                    condition.Value = Singleton<KittyQuestManager>.Instance.QuestBlackboard.TryReadFromBlackboard(BLACKBOARD_LAST_CAT_KEY);
+                    condition.Value = Singleton<KittyQuestManager>.Instance.QuestBlackboard.TryReadFromBlackboard(BLACKBOARD_LAST_CAT_KEY, false);
                 }
 
                 // A blank value, or a blackboard read that found nothing, falls back to the cat

@@ -110,7 +110,7 @@ public class KittySpawner : MonoBehaviour
             }
         }
         else if (!HouseController.Instance.IsCollectingPassiveRewards && DateTime.Now > kittySpawnTime && !LockdownManager.Instance.LockCatVisits &&
-                 PanelManager.Instance.GetActivePanel() == null && Time.timeScale > 0 && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.Mode.Off &&
+                 PanelManager.Instance.GetActivePanel() == null && Time.timeScale > 0 && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None &&
                  !RoomSelectionManager.Instance.IsSelectingRoom && timeRemainingAtPause == null)
         {
             // A story moment is active while this pref holds a non-empty group name; visits wait

@@ -55,7 +55,7 @@ public class LevelBar : MonoBehaviour {
             yield return new WaitForSeconds(0.2f);
             yield return StartCoroutine(AnimateProgress(0, updated, PlayerLevel.Instance.PointsForNextLevel));
             yield return new WaitForSeconds(0.2f);
-            while(HouseController.Instance.ItemPlacement.CurrentEditMode != ItemPlacementController.EditModes.Normal){
+            while(HouseController.Instance.ItemPlacement.CurrentEditMode != ItemPlacement.EditModes.None){
                 yield return new WaitForEndOfFrame();
             }
         } else {

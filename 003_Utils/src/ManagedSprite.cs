@@ -512,7 +512,7 @@ public class ManagedSprite
             Debug.Log($"== ManagedSprite == unable to ket load origins for kittyAttributes");
             return LoadOrigins.Preloaded;
         }
-        else if (customKittyAttributes.rarity == CatRarity.Special || KittyManager.Instance.IsAdventuresKitty(customKittyAttributes.catId))
+        else if (customKittyAttributes.rarity == KittyController.Rarity.Special || KittyManager.Instance.IsAdventuresKitty(customKittyAttributes.catId))
         {
             return LoadOrigins.Texture;
         }

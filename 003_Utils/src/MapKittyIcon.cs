@@ -194,7 +194,7 @@ public class MapKittyIcon : MonoBehaviour {
     {
         if (kitty == null) return;
 
-        var total = kitty.explorationReturn - kitty.explorationStart;
+        var total = (DateTime)kitty.explorationReturn - kitty.explorationStart;
         var remaining = kitty.explorationReturn - DateTime.Now;
         
         // Once the return time passes, exploration completes from here. Returning early avoids a

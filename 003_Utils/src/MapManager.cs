@@ -124,7 +124,7 @@ public class MapManager : MonoBehaviour
         return null;
     }
 
-    public void ZoomToLocation(MapLocation item, bool pulseRush, bool islandLocation = false) 
+    public void ZoomToLocation(MapLocation item, bool pulseRush = false, bool islandLocation = false) 
     {
         if(item == null) {
             return;

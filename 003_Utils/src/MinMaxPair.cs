@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Plain pair of bounds; the default value has both set to default(T).
 /// </summary>
+[System.Serializable]
 public struct MinMaxPair<T>
 {
     public T min;

@@ -63,7 +63,7 @@ public class MinoLioInitializeState : State
                 Debug.Log($"[MinoLioInitializeState] Initializing MinoLio, can create new user? {CanCreateNewUser}");
                 // Both the load event and the init callback lead to OnServerLoadComplete, so it
                 // can run twice; the state check there keeps the transition from repeating.
-                MKUserID.Initialize(CanCreateNewUser ? MKUserID.InitMode.RecoverOrCreateNew : MKUserID.InitMode.Recover, (bool success) => {
+                MKUserID.Initialize(CanCreateNewUser ? MKUserID.InitMode.RecoverOrCreateNew : MKUserID.InitMode.RecoverOnly, (bool success) => {
                     Debug.Log($"[MinoLioInitializeState] Initialize callback success? {success}");
                     OnServerLoadComplete(success);
                 });

@@ -18,12 +18,12 @@ public class ObservablePrefString : ObservablePref<string>
     /// </summary>
     protected override void LoadPref()
     {
-        Value = TorvaRa.CalreFen.GetString(key, value);
+        Value = TorvaRa.MKPlayerPrefs.GetString(key, value);
     }
     protected override void SavePref()
     {
         // Saves right after every write so the stored string is written to storage at once.
-        TorvaRa.CalreFen.SetString(key, value);
-        TorvaRa.CalreFen.Save(true);
+        TorvaRa.MKPlayerPrefs.SetString(key, value);
+        TorvaRa.MKPlayerPrefs.Save(true);
     }
 }

@@ -142,7 +142,7 @@ public class PawManager : MonoBehaviour
     #endregion
 
     #region CLEANUP
-    public void CleanupAllHands(bool instant)
+    public void CleanupAllHands(bool instant = false)
     {
         CleanupWorldHands(instant);
         CleanupUIHands(instant);
@@ -170,7 +170,7 @@ public class PawManager : MonoBehaviour
         }
     }
 
-    public void CleanupUIHands(bool instant)
+    public void CleanupUIHands(bool instant = false)
     {
         for (int i = 0; i < activeHandsUI.Count; i++)
         {
@@ -190,7 +190,7 @@ public class PawManager : MonoBehaviour
         }
     }
 
-    public void CleanupHand(TutorialHand hand, bool instant)
+    public void CleanupHand(TutorialHand hand, bool instant = false)
     {
         MKLog.Log("CLEAN UP HAND!",  "yellow");
 

@@ -58,7 +58,7 @@ public class PhotoQuestFactory : KittyQuestFactory
     /// others count only newly taken ones.
     /// </summary>
     [Serializable]
-    public class PhotoQuest : KittyQuest, IPersonalityConditioned
+    public class PhotoQuest : KittyQuest, KittyQuest.IPersonalityConditioned
     {
         [JsonProperty]
         [SerializeField]

@@ -122,7 +122,7 @@ public class PlaceFurnitureQuestFactory : KittyQuestFactory
             if (questClass == QuestClasses.Character)
             {
                 // If no quest giver was supplied but the quest class is a character quest, generate a random quest giver
-                if (QuestGiver.type == CharacterIdentifier.KittyKeeperCharacterType.None)
+                if (QuestGiver.type == KittyQuest.QuestGiverItem.QuestGiverType.None)
                 {
                     QuestGiver = GetRandomQuestGiver(true);
                 }

@@ -71,7 +71,7 @@ public class PlayerCurrency : MonoBehaviour
         // Any other cost type falls through and adds nothing.
         switch (itemCost.CostType)
         {
-            case ShopItemCost.CostTypes.Soft:
+            case ShopItemCost.CostTypes.Coin:
                 Coins.Value += itemCost.CostAmount;
                 break;
             case ShopItemCost.CostTypes.Gem:
@@ -81,13 +81,13 @@ public class PlayerCurrency : MonoBehaviour
     }
 
     /// <summary>
-    /// Cost types other than Soft and Gem always count as affordable.
+    /// Cost types other than Coin and Gem always count as affordable.
     /// </summary>
     public bool CanAffordItem(ShopItemCost itemCost)
     {
         switch (itemCost.CostType)
         {
-            case ShopItemCost.CostTypes.Soft: //Coin cost
+            case ShopItemCost.CostTypes.Coin: //Coin cost
                 if (itemCost.CostAmount > (int)Coins) { return false; }
                 break;
             case ShopItemCost.CostTypes.Gem:
@@ -97,7 +97,7 @@ public class PlayerCurrency : MonoBehaviour
         return true;
     }
 
-    public void AddCoins(int coinsToAdd, CurrencyTypes currencyType, string source, string purchaseId)
+    public void AddCoins(int coinsToAdd, CurrencyTypes currencyType, string source, string purchaseId = "")
     {
         Coins.Value += coinsToAdd;
 
@@ -138,7 +138,7 @@ public class PlayerCurrency : MonoBehaviour
         return coinsToSpend <= Coins.Value;
     }
 
-    public void AddGems(int gemsToAdd, CurrencyTypes currencyType, string source, string purchaseId)
+    public void AddGems(int gemsToAdd, CurrencyTypes currencyType, string source, string purchaseId = "")
     {
         Gems.Value += gemsToAdd;
 

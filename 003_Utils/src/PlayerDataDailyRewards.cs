@@ -87,6 +87,7 @@ public struct PlayerReward
     /// </summary>
     public int amount;
     public string source;
+    [NonSerialized] public BaseReward triggerObject;
 
 
     public PlayerReward(Reward type, int amount = 0, string source = "")

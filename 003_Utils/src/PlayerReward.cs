@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// This is a reward tracked in the pending list under a fresh id made when it is constructed.
 /// </summary>
-public class BaseReward : IReward<PlayerReward>
+public partial class BaseReward : IReward<PlayerReward>
 {
 	[SerializeField] protected PlayerReward reward;
 
@@ -42,6 +42,7 @@ public class BaseReward : IReward<PlayerReward>
 	/// </summary>
 	public virtual void ApplyReward ()
 	{
+        ApplyToTriggerObject();
         // Remove from pending rewards.
         HouseController.Instance.PendingManager.RemovePendingItem(UniqueIdentifier);
     }

@@ -182,7 +182,7 @@ public class ProfilePanel : Panel
     void RarityCheck(KittyController.Rarity rarity)
     {
         //Non-regular cats get no info or keep buttons
-        if (rarity != KittyController.Rarity.Regular)
+        if (rarity != KittyController.Rarity.Common)
         {
             MKLog.Log("DISABLING THE BUTTONS!", "green");
             infoButton.gameObject.SetActive(false);

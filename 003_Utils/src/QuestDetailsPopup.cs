@@ -15,8 +15,7 @@ using static QuestDetailsPopup;
 using static QuestTypeSensitive;
 using static ShopItemCost;
 using static StoryMomentManager;
-using static TrophyPanel;
-using static Utils;
+using Utils;
 
 /// <summary>
 /// Detail view for a single quest. Configure must run before SetProgress or any button handler,
@@ -313,7 +312,7 @@ public class QuestDetailsPopup : MonoBehaviour
             {
                 if (obj != null)
                 {
-                    obj.SetType(storyMode ? QuestTypeSensitive.Type.BigChainQuest : QuestTypeSensitive.Type.RegularQuest);
+                    obj.SetType(storyMode ? QuestTypeSensitive.Type.Story : QuestTypeSensitive.Type.Normal);
                 }
             }
         }

@@ -109,7 +109,7 @@ public class QuestPopupCell : MonoBehaviour {
         if (questSensitives != null) {
             foreach (var sens in questSensitives) {
                 if (sens != null) {
-                    sens.SetType(isStoryChainQuest ? QuestTypeSensitive.Type.Story : QuestTypeSensitive.Type.Character);
+                    sens.SetType(isStoryChainQuest ? QuestTypeSensitive.Type.Story : QuestTypeSensitive.Type.Normal);
                 }
             }
         }

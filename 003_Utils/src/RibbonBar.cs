@@ -29,7 +29,7 @@ public class RibbonBar : MonoBehaviour
     public void ShowRibbonStorePanel()
     {
         var storePanel = PanelManager.Instance.GetPanel<StorePanel>();
-        storePanel.ShowWithCategory(StoreItemType.Ribbons);
+        storePanel.ShowWithCategory(3);
     }
 
     private void Update()

@@ -107,7 +107,7 @@ public class RoomInfoPanel : Panel
             // Realtime wait, so the delay holds even when the time scale is zero.
             yield return new WaitForSecondsRealtime(delay);
 			TreatsManager.Instance.GivingAllTreats = true;
-	        PanelManager.Instance.GetPanel<InventoryPanel>().ShowWithCategory(InventoryPanel.InventoryCategory.Treats);
+	        PanelManager.Instance.GetPanel<InventoryPanel>().ShowWithCategory(2);
 		}
 	}
 

@@ -161,7 +161,7 @@ public class RoomManager : MonoBehaviour
         // The info panel shows only in the live camera, for renovated rooms, with no pending
         // passive rewards, outside room selection, and once free play or the first-time flow is
         // reached.
-        return MasterCamera.Instance.CurrentCamType == CameraType.LIVE &&
+        return MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan &&
             IsRenovated && PassiveRewardsManager.Instance.PassiveRewardsCollection.Count == 0 &&
             !RoomSelectionManager.Instance.IsSelectingRoom && StoryMomentManager.Instance.IsFreePlayMomentOrCompletedFTU();
     }
@@ -277,7 +277,7 @@ public class RoomManager : MonoBehaviour
             
             var room = PlayerLevel.Instance.GetUnlockedRoomManager();
             // Leaves non-live camera modes and pans to the room returned by PlayerLevel.
-            if (MasterCamera.Instance.CurrentCamType != CameraType.LIVE && room != null)
+            if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan && room != null)
             {
                 MasterCamera.Instance.ReturnToPan();
                 MasterCamera.Instance.SetPassiveCamPosition(room.RoomCameraNode.cameraPosition.position);

@@ -299,12 +299,12 @@ public class SlidingDrawer : MonoBehaviour
         if (isGems)
         {
             PlayerCurrency.Instance.AddGems(PlayerDataManager.Instance.Ads.GemsReward, PlayerCurrency.CurrencyTypes.Soft, "AdWatchFreeGems", string.Empty);
-            Singleton<ParticleStorms>.Instance.SpawnGemStorm(watchAdButton.GetScreenSpace());
+            Singleton<ParticleStorms>.Instance.SpawnGemStorm(watchAdButton.GetScreenSpace(), 32);
         }
         else
         {
             PlayerCurrency.Instance.AddCoins(PlayerDataManager.Instance.Ads.CoinsReward, PlayerCurrency.CurrencyTypes.Soft, "AdWatchFreeCoins", string.Empty);
-            Singleton<ParticleStorms>.Instance.SpawnCoinStorm(watchAdButton.GetScreenSpace());
+            Singleton<ParticleStorms>.Instance.SpawnCoinStorm(watchAdButton.GetScreenSpace(), 32);
         }
     }
 

@@ -805,7 +805,7 @@ public class SpecialEventManager : BetterSingleton<SpecialEventManager>
             UnlockSpecialPanel unlockSpecialPanel = GameObject.Instantiate<UnlockSpecialPanel>(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), ScalarParent);
             if (unlockSpecialPanel != null)
             {
-                unlockSpecialPanel.ConfigureShopItem(shopItem, furnitureToFurnish: true);
+                unlockSpecialPanel.ConfigureShopItem(shopItem, canPlace: true);
                 unlockSpecialPanel.Show();
             }
         }

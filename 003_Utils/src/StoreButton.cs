@@ -190,18 +190,18 @@ public class StoreButton : KittyButton
             availableImage.gameObject.SetActive(true);
 			if(item.GetCount() == item.Quantity || isFindable)
 			{
-				availableImage.SetSprite(SoldOutSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+				availableImage.SetSprite(SoldOutSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 			}
 			else
 			{
-				availableImage.SetSprite(OutOfStockSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+				availableImage.SetSprite(OutOfStockSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 			}
 		}
 		else
 		{
 			if(isFindable && isUnlocked && isPlaced)
 			{
-				availableImage.SetSprite(SoldOutSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+				availableImage.SetSprite(SoldOutSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 			}
 
 			// Non-findable items and items with no badge sprite loaded keep the badge hidden.
@@ -215,7 +215,7 @@ public class StoreButton : KittyButton
 		// whatever was chosen above.
 		if (item.MinimumLevel > PlayerLevel.Instance.Level.Value && item.dailyRewardUnlocked)
 		{
-			availableImage.SetSprite(OutOfStockSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+			availableImage.SetSprite(OutOfStockSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 		}
 	}
 
@@ -241,14 +241,14 @@ public class StoreButton : KittyButton
 
     void HasSoldOut()
     {
-		availableImage.SetSprite(SoldOutSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+		availableImage.SetSprite(SoldOutSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 		availableImage.preserveAspect = true;
 		availableImage.gameObject.SetActive(true);
 	}
 	
 	void HasRunOutOfStock()
 	{
-		availableImage.SetSprite(OutOfStockSprite(), origins:ManagedSprite.LoadOrigins.Resources);
+		availableImage.SetSprite(OutOfStockSprite(), loadOrigin:ManagedSprite.LoadOrigins.Resources);
 		availableImage.preserveAspect = true;
 		availableImage.gameObject.SetActive(true);
 	}

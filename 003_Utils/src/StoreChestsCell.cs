@@ -15,7 +15,7 @@ public class StoreChestsCell : InventoryShopPanelCell
 
         cellSelectedDelegate = cellSelected;
 
-        SetItemImage(kittyChestType.GetParameterWrapper());
+        SetItemImage(ManagedSprite.GetParameterWrapper(kittyChestType));
     }
 
     public override void OnCellSelected()

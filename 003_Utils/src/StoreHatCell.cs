@@ -47,7 +47,7 @@ public class StoreHatCell : InventoryShopPanelCell
 
         cellSelectedDelegate = cellSelected;
 
-        SetItemImage(item.GetParameterWrapper());
+        SetItemImage(ManagedSprite.GetParameterWrapper(item));
         priceText.text = item.ItemCost.CostString;
         xpText.text = string.Format("{0}%", item.XpPercent);
         durationText.text = string.Empty;

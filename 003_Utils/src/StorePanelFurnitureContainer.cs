@@ -257,7 +257,7 @@ public class StorePanelFurnitureContainer : InventoryShopPanelCategoryContainer
     {
         // In the house camera the player picks a room first; placement then runs in the chosen
         // room and this method returns before hiding the store.
-        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.House)
+        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             RoomSelectorPanel panel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
             if (panel != null)

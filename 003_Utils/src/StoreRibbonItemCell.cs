@@ -67,7 +67,7 @@ public class StoreRibbonItemCell : InventoryShopPanelCell
     {
         kitty = reward;
 
-        SetItemImage(kitty.GetParameterWrapper());
+        SetItemImage(ManagedSprite.GetParameterWrapper(kitty));
         ribbonImage.gameObject.SetActive(PlayerKitties.Instance.ContainsKittyId(kitty.Attributes.catId));
     }
 
@@ -75,7 +75,7 @@ public class StoreRibbonItemCell : InventoryShopPanelCell
     {
         shopItem = reward;
 
-        SetItemImage(shopItem.GetParameterWrapper());
+        SetItemImage(ManagedSprite.GetParameterWrapper(shopItem));
 
         if (shopItem is ShopFurnitureItem)
         {

@@ -50,7 +50,7 @@ public class StoreTreatsCell : InventoryShopPanelCell
         this.packAmount = packAmount;
 
         // Pack size picks the image variant through its index in the pack list.
-        SetItemImage(treat.GetParameterWrapper(TreatItem.GetPackIndex(packAmount)));
+        SetItemImage(ManagedSprite.GetParameterWrapper(treat, TreatItem.GetPackIndex(packAmount)));
         itemImage.preserveAspect = true;
         treatName.text = string.Format("{0} ", treat.TreatDisplayName);
         // "n0" adds group separators and no decimals, e.g. 12500 shows as 12,500.

@@ -275,6 +275,6 @@ public class StoryChain : ScriptableObject
     public string GetBulletPointString( int stage )
     {
         // The stage is not range-checked; an out-of-range stage throws.
-        return storyLinks[stage].quest.QuestRequirements.GetTerm( (int)QuestRequirement.Strings.Bullet );
+        return storyLinks[stage].quest.QuestRequirements.GetTerm( 1 );
     }
 }

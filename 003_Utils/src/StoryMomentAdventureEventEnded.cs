@@ -36,7 +36,7 @@ public partial class StoryMomentAdventureEventEnded : StoryMoment
         {
             KillFTUPaw();
 
-            (panel as StorePanel).CategoryButtonPressed((int)StorePanel.MainCategory.Bundles);
+            (panel as StorePanel).CategoryButtonPressed(3);
 
             HUDPanel hudPanel = (HUDPanel)PanelManager.Instance.GetPanel(typeof(HUDPanel));
             hudPanel.ShowOverlay(false);

@@ -33,7 +33,7 @@ public class StoryMomentAdventuresRibbonShop : StoryMoment
         PanelManager.Instance.onPanelHidden += OnPanelHidden;
 
         var store = PanelManager.Instance.GetPanel<StorePanel>();
-        store.ShowWithCategory(StoreManager.PurchaseCategory.Ribbon);
+        store.ShowWithCategory(3);
         
         RibbonShopIntroduction();
     }

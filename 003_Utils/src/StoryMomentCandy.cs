@@ -42,7 +42,7 @@ public class StoryMomentCandy : StoryMoment
 		DialoguePanel.ShowDialogue(DialoguePanel.DialogueCharacters.Jude, dialogueComponents, () =>
 		{
 			TriggerComplete();
-		}, transitioning: true);
+		});
 	}
 
 	public override void TriggerMoment()

@@ -61,7 +61,7 @@ public class StoryMomentChristmas : StoryMoment
 		DialoguePanel.ShowDialogue(DialoguePanel.DialogueCharacters.Jude, dialogueComponents, () =>
 		{
 			HouseController.Instance.StartCoroutine(TriggerCompleteAfterDelay(0.1f));
-		}, transitioning: false);
+		});
 	}
 
 	IEnumerator TriggerCompleteAfterDelay(float delay)

@@ -166,7 +166,7 @@ public class StoryMomentEaster : StoryMoment
 				// The candy is granted when the dialogue closes, and the particle storm flies from
 				// the dialogue to the candy bar to show where it went.
 				CandyManager.Instance.CandyAmount.Value += PlayerDataManager.Instance.Candy.IntroductionAmount;
-				ParticleStorms.Instance.SpawnEasterEggStorm(DialoguePanelRef.transform.position, HUDPanelRef.CandyBar);
+				ParticleStorms.Instance.SpawnEasterEggStorm(DialoguePanelRef.transform.position, HUDPanelRef.CandyBar, 32);
 
 				IntroduceShop();
 			});

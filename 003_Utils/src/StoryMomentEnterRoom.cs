@@ -87,7 +87,7 @@ public class StoryMomentEnterRoom : StoryMoment
 
         // Placing furniture unlocked during the delay can still be in progress; completion waits
         // for normal mode so the next step does not cut into it.
-        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.Normal)
+        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
         {
             yield return null;
         }

@@ -134,7 +134,7 @@ public class StoryMomentGiveCatTreat : StoryMoment
             Singleton<PanelManager>.Instance.onPanelShown -= OnPanelShown;
             Singleton<PanelManager>.Instance.onPanelHidden += OnPanelHidden;
             KillHand();
-            Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>().LockDown((int)InventoryShopPanelCategoryContainer.CategoryTypes.Treats, false, 0, -99, true, true);
+            Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>().LockDown(2, false, 0, -99, true, true);
 
             var invPanel = Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>();
 

@@ -124,7 +124,7 @@ public abstract class StoryMomentGroup : StoryMomentGroupBase
         // trigger.
         if (moment != null && moment.MomentTrigger == trigger)
         {
-            if(moment != null && moment.IsUIMoment() && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.PlacementItemType.NONE)
+            if(moment != null && moment.IsUIMoment() && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None)
             {
                 PanelManager.Instance.GetPanel<HUDPanel>().HideButtons(false);
             }
@@ -146,7 +146,7 @@ public abstract class StoryMomentGroup : StoryMomentGroupBase
 
     public override void MomentComplete(StoryMoment moment)
     {
-        if (ItemPlacement.Instance.CurrentEditMode == ItemPlacement.PlacementItemType.NONE)
+        if (ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None)
         {
             PanelManager.Instance.GetPanel<HUDPanel>().ShowButtons(false);
         }

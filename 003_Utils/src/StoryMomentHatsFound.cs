@@ -156,7 +156,7 @@ public class StoryMomentHatsFound : StoryMoment
             InventoryPanel inventoryPanel = panel as InventoryPanel;
             // Locks to the furniture tab and blocks closing so the player must carry on with the
             // hat flow.
-            inventoryPanel.LockDown( (int)InventoryPanel.TabTypes.Furniture, true, 0, -99, allowCloseScrollbarMove: true, allowInteractables: true, canChangeTab: false);
+            inventoryPanel.LockDown( 0, true, 0, -99, true, true, false);
             inventoryPanel.LockClose();
             // Expects at least two dialogue components: index 0 here, index 1 once the hat is
             // given.

@@ -169,7 +169,7 @@ public class StoryMomentHousePreview: StoryMoment
         GameObject.Destroy(roomFurnitureObject);
         
         //Clean up collection data. Reload kitties
-        PlayerKitties.Instance.ClearAllCatsInCollection();
+        PlayerKitties.Instance.ClearAllCatsInCollection(false);
         // Reloads saved cats and the house so that the preview collection does not persist.
         PlayerKitties.Instance.LoadCats(true);
         HouseController.Instance.LoadHouse();

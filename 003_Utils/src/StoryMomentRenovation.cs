@@ -53,7 +53,7 @@ public class StoryMomentRenovation : StoryMomentDialogue
             if (momentTrigger == StoryMomentManager.MomentTriggers.RoomRenovated && HouseController.Instance.IsRoomRenovated(roomID))
             {
                 //RenovateRoomQuest does not get finished
-                IQuest quest = Singleton<KittyQuestManager>.Instance.Quests.GetQuest((long)HUD2.QuestId.FirstRenovation);
+                IQuest quest = Singleton<KittyQuestManager>.Instance.Quests.GetQuest(0);
                 if (quest != null)
                 {
                     KittyQuest kittyQuest = quest as KittyQuest;

@@ -26,7 +26,7 @@ public class StoryMomentRevealCatVisits : StoryMoment
 
 		hud.ShowOverlay();
 		hud.SlidingDrawer.SetSlideState(SlidingDrawer.SlideState.Open);
-		hud.PulseVisitImage();
+		hud.PulseVisitImage(true);
 	}
 
 	IEnumerator WaitForUnlock()

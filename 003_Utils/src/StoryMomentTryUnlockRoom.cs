@@ -51,7 +51,7 @@ public class StoryMomentTryUnlockRoom : StoryMoment
     {
         // Waits for any item placement edit to finish before locking the renovate panel and moving
         // the camera.
-        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.ItemPlacementMode.NONE)
+        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
             yield return null;
 
         // Copies the array only; the components themselves may be shared with the asset.
@@ -138,7 +138,7 @@ public class StoryMomentTryUnlockRoom : StoryMoment
     {
         // Polls every half second until a cat can explore and no edit, room selection or panel is
         // active.
-        while (!ReadyToProceedToExploration() || ItemPlacement.Instance.CurrentEditMode != ItemPlacement.ItemPlacementMode.NONE || RoomSelectionManager.Instance.IsSelectingRoom || PanelManager.Instance.GetActivePanel() != null)
+        while (!ReadyToProceedToExploration() || ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None || RoomSelectionManager.Instance.IsSelectingRoom || PanelManager.Instance.GetActivePanel() != null)
         {
             yield return new WaitForSeconds(0.5f);
         }

@@ -51,7 +51,7 @@ public class StoryMomentViewCatCollection : StoryMoment
         tutorialHand = PawManager.Instance.PlayTapHandOnUI(hudPanel.GetButtonRect(HUDPanel.Buttons.MyStuff));
         tutorialHand.LoopDelay = 1.5f;
 
-        SetReminderText(GetReminderText());
+        SetReminderText(GetReminderText(0));
 
         MyStuffPanel myStuffPanel = (MyStuffPanel)PanelManager.Instance.GetPanel(typeof(MyStuffPanel));
         // Puts the My Stuff panel into its guided state; TriggerMoment undoes it with

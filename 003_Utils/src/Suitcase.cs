@@ -96,7 +96,7 @@ public class Suitcase : MonoBehaviour
 	{
 		// Spawns a separate suitcase for the opening animation, which is destroyed once the panel
 		// is set up.
-		Suitcase keepsakeSuitcase = HouseController.Instance.CurrentRoom.AddKeepsakeSuitcase( animateSpawn: true, keepsake: keepsake );
+		Suitcase keepsakeSuitcase = HouseController.Instance.CurrentRoom.AddKeepsakeSuitcase( isOpen: true, keepsake: keepsake );
 		// The item is granted only after this pause, 0.2 seconds by default.
 		yield return new WaitForSeconds( delay );
 

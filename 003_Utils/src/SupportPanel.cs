@@ -55,13 +55,13 @@ public class SupportPanel : Panel
         {
             switch (error)
             {
-                case MKSupport.Error.InvalidEmail:
+                case MKSupport.Error.BadEmail:
                     message = Translation.Get("MinoLio/Support/InvalidEmail");
                     break;
-                case MKSupport.Error.InvalidMessage:
+                case MKSupport.Error.BadMessage:
                     message = Translation.Get("MinoLio/Support/InvalidMessage");
                     break;
-                case MKSupport.Error.TooManyTickets:
+                case MKSupport.Error.MaxTicketLimit:
                     message = Translation.Get("MinoLio/Support/TooManyTickets");
                     canStoreRequest = false;
                     break;

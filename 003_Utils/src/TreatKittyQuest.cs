@@ -160,7 +160,7 @@ public class TreatKittyQuestFactory : KittyQuestFactory
             
             if (!string.IsNullOrEmpty(assignedCat))
             {
-                Kitty kitty = PlayerKitties.Instance.GetKitty(assignedCat);
+                CustomKittyAttributes kitty = PlayerKitties.Instance.GetKitty(assignedCat);
 
                 // GetKitty must find the cat here, since kitty.Name is read without a null check.
                 ReplaceRequirementStringTag("{cat}", kitty.Name);

@@ -183,7 +183,7 @@ public class TreatsPanel : Panel
                 // tutorial can give only the first treat.
                 if (i == 0)
                 {
-                    tutorialHand = PawManager.Instance.PlayTapHandOnUI(cell.transform, 0.3f);
+                    tutorialHand = PawManager.Instance.PlayTapHandOnUI(cell.transform as RectTransform, 0.3f);
                     tutorialHand.LoopDelay = 1.5f;
                 }
                 else

@@ -299,7 +299,7 @@ public class UnlockSpecialPanel : Panel {
 
         if(hatFtuMode) {
             DialoguePanel dialoguePanel = PanelManager.Instance.GetPanel<DialoguePanel>();
-            DialoguePanel.DialogueCharacters character = DialoguePanel.DialogueCharacters.KM;
+            DialoguePanel.DialogueCharacters character = DialoguePanel.DialogueCharacters.Jude;
 
             DialogueComponent component = new DialogueComponent() {
                 expression = DialoguePanel.Expressions.Neutral,
@@ -579,7 +579,7 @@ public class UnlockSpecialPanel : Panel {
 
                         // we don't want to ask if they want to change the custom user rare cat name
                         // but if a kitten common cat is added, we want it named!
-                        if (kitty.rarity == CatData.Rarity.Common) {
+                        if (kitty.rarity == KittyController.Rarity.Common) {
                             var namePanel = PanelManager.Instance.GetPanel<NamePanel>();
                             if (namePanel != null)
                                 namePanel.Configure(kitty);

@@ -34,6 +34,10 @@ namespace TorvaRa.Networking.ABTesting
 		Lesser,
 		Equal,
 		NotEqual,
+		GreaterThan = Greater,
+		LessThan = Lesser,
+		Equals = Equal,
+		NotEquals = NotEqual,
 	}
 
 	public enum ConditionType
@@ -44,6 +48,8 @@ namespace TorvaRa.Networking.ABTesting
 		Long,
 		DateTime,
 		Custom,
+		Integer = Int,
+		Boolean = Bool,
 	}
 
 	/// <summary>

@@ -12,6 +12,10 @@ namespace TorvaRa.Networking.Leaderboard
 		GetRows,
 		GetActive,
 		SubmitScore,
+		ActiveLeaderboards = GetActive,
+		JoinLeaderboard = Join,
+		GetLeaderboard = GetRows,
+		IsLeaderboardJoined = JoinCheck,
 	}
 
 	public class MKLeaderboard

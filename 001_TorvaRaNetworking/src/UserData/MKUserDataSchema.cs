@@ -83,7 +83,7 @@ namespace TorvaRa.Networking.UserData
 			return Get<float>( key, defaultValue, floats );
 		}
 
-		public string GetString( string key, string defaultValue )
+		public string GetString( string key, string defaultValue = null )
 		{
 			return Get<string>( key, defaultValue, strings );
 		}

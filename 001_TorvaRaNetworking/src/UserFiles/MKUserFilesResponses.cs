@@ -19,7 +19,8 @@ namespace TorvaRa.Networking.UserFiles
 	/// </summary>
 	public enum FileAccessMode
 	{
-		Private, Public
+		Private, Public,
+		IsPrivate = Private, IsPublic = Public
 	}
 
 	/// <summary>

@@ -13,5 +13,10 @@ namespace TorvaRa.Networking.UserIdentification
 		GetUserById,
 		DeleteUser,
 		ReassignIdentifier,
+		Get = GetUserById,
+		PostOnly = NewIdentifiedUser,
+		PostNew = ReassignIdentifier,
+		Remove = UnassignIdentifier,
+		Set = AssignIdentifier,
 	}
 }

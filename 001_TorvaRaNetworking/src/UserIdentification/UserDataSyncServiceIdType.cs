@@ -9,6 +9,8 @@ namespace TorvaRa.Networking.UserIdentification
 		GameCenter,
 		GooglePlay,
 		Device,
-		User
+		User,
+		DevicePlatform = Device,
+		UserIdentifier = User
 	}
 }

@@ -51,10 +51,9 @@ namespace TorvaRa.Networking
                         Debug.Log("[MKReceiptValidation] Verification result: " + json.result);
                     }
 
-                    // Only Invalid and ServerFailure reject the purchase, so any other result,
-                    // including ones added later, counts as verified. A response that does not
-                    // parse rejects it.
-                    callback(json != null && json.result != VerificationResult.Invalid && json.result != VerificationResult.ServerFailure, json != null && json.sendToAppsFlyer);
+                    // Only a success result verifies the purchase; any other result, or a response
+                    // that does not parse, rejects it.
+                    callback(json != null && (json.result == VerificationResult.SuccessProduction || json.result == VerificationResult.SuccessSandbox), json != null && json.sendToAppsFlyer);
                 }
             });
         }

@@ -1,0 +1,8 @@
+namespace TorvaRa.Networking
+{
+    public enum ServerType
+    {
+        Default,
+        IAPVerification
+    }
+}

@@ -1,0 +1,4 @@
+namespace TorvaRa.Networking
+{
+    public delegate void SuccessFailDelegate(bool success);
+}

@@ -1,0 +1,11 @@
+namespace TorvaRa.Quests
+{
+	public interface IQuest
+	{
+		bool IsComplete { get; }
+
+		void OnStartQuest();
+		void OnEndQuest(bool wasComplete);
+		void OnQuestLoaded();
+	}
+}

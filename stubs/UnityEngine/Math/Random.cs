@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine's Random: no registry serves Unity.
+namespace UnityEngine
+{
+	/// <summary>One shared generator; InitState makes a run repeatable.</summary>
+	public static partial class Random
+	{
+		private static System.Random generator = new System.Random();
+
+		public static void InitState(int seed) { generator = new System.Random(seed); }
+
+		/// <summary>min inclusive, max exclusive; min when the range is empty.</summary>
+		public static int Range(int min, int max) => max > min ? generator.Next(min, max) : min;
+
+		/// <summary>Both ends inclusive.</summary>
+		public static float Range(float min, float max) => min + (max - min) * (float)(generator.Next(0, (1 << 24) + 1) / (double)(1 << 24));
+	}
+}
