@@ -141,9 +141,10 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
 
             quest.ProcessClaimMessage(delegate
             {
+                // Counted first, so the quest's completion analytics include it.
+                TotalQuestsCompleted.Value += 1;
                 KittyQuest.particleStormOrigin = screenPos;
                 Quests.CompleteQuest(questId);
-                TotalQuestsCompleted.Value += 1;
                 OnSlotEmptied(slotId);
             });
         });

@@ -52,6 +52,7 @@ public abstract class NetworkingTest
 		SetSetting("compression", MinoLioSettings.CompressionMode.CompressAll);
 		SetSetting("sendAttempts", 1);
 		SetSetting("requestTimeoutSeconds", 10);
+		MinoLioTime.SetTrustworthyWindow(86400000);
 	}
 
 	/// <summary>

@@ -59,7 +59,6 @@ public class ServicesTests : NetworkingTest
 		MKConfig.GetConfig(c => config = c);
 		Assert.True(Run(() => config != null));
 		Assert.Equal(3, config.TryGetValue("gift_limit", 0));
-		MinoLioTime.SetTrustworthyWindow(86400000);
 	}
 
 	[Fact]

@@ -52,7 +52,7 @@ namespace UnityEngine
 		internal Component AddComponent(Type type)
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				if (r.m_Type0 != null && !r.m_Type0.IsAbstract && GetComponent(r.m_Type0) == null)
+				if (typeof(Component).IsAssignableFrom(r.m_Type0) && !r.m_Type0.IsAbstract && GetComponent(r.m_Type0) == null)
 					AddComponent(r.m_Type0);
 			if (typeof(Transform).IsAssignableFrom(type))
 			{

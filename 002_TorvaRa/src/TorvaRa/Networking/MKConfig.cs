@@ -83,6 +83,7 @@ namespace TorvaRa.Networking
                 if (result.json != config.CachedVersion.ToString())
                 {
                     config.TryCacheToPrefs(result.json);
+                    RefreshConfigData();
                 }
             }
 

@@ -235,9 +235,11 @@ namespace TorvaRa.Networking
                     }
                     else
                     {
-                        // A successful reply must be wrapped in MKResponseData. An empty body
-                        // deserializes to null and is reported as a parse error, even on HTTP 200.
-                        MKResponseData responseData = JsonConvert.DeserializeObject<MKResponseData>(ExtractJsonFromResponse(webRequest) ?? string.Empty, responseJsonSettings);
+                        // A successful reply must be wrapped in MKResponseData. An empty body, or one
+                        // that is not JSON, is reported as a parse error, even on HTTP 200.
+                        MKResponseData responseData = null;
+                        try { responseData = JsonConvert.DeserializeObject<MKResponseData>(ExtractJsonFromResponse(webRequest) ?? string.Empty, responseJsonSettings); }
+                        catch (JsonException) { }
                         if (responseData != null)
                         {
                             // The clock offset is updated only when the server sent a positive

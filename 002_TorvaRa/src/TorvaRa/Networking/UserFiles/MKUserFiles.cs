@@ -25,7 +25,7 @@ namespace TorvaRa.Networking.UserFiles {
         static MKUserFiles() {
             // Anchored, so the whole name must consist of word characters and hyphens. Dots and
             // path separators are rejected, which keeps names usable as cache file names.
-            nameRegex = new Regex(@"^[\w\-\_]+$");
+            nameRegex = new Regex(@"^[\w\-_]+$");
             Cache = new MKUserFileCache();
         }
 

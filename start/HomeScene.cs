@@ -1,0 +1,43 @@
+// Scene 1, Home: the root managers of the house and what the start-up reads.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using static Start.Wiring;
+
+namespace Start
+{
+	public static class HomeScene
+	{
+		public static void Build()
+		{
+			Transform canvas = Obj<Canvas>("Canvas").transform;
+			var debugMenu = Obj<DebugMenu>("DebugMenu", canvas, false);
+			var templates = Obj("Templates", debugMenu.transform, false).transform;
+			var buttonTemplate = Obj<KittyTextButton>("DebugButton", templates);
+			var toggleTemplate = Obj<KittyToggleButton>("DebugToggle", templates);
+			debugMenu.Set("buttonTemplate", buttonTemplate.Set("buttonText", Obj<TMPro.TextMeshProUGUI>("Label", buttonTemplate.transform)))
+				.Set("toggleTemplate", toggleTemplate.Set("text", Obj<TMPro.TextMeshProUGUI>("Label", toggleTemplate.transform)))
+				.Set("buttonsScroll", Scroll("Functions", debugMenu.transform))
+				.Set("togglesScroll", Scroll("Toggles", debugMenu.transform));
+
+			var panels = Obj<TorvaRa.PanelManager>("PanelManager", canvas);
+
+			var rooms = Obj("Rooms").transform;
+			var house = Obj<HouseController>("HouseController");
+			house.Set("roomTransform", rooms);
+
+			Roots( typeof(PlayerManager), typeof(PlayerDataManager), typeof(ItemManager), typeof(HatManager),
+				typeof(HardwareManager), typeof(PlayerInventory), typeof(KittyManager), typeof(KittySpawner),
+				typeof(StoryMomentManager), typeof(PendingManager), typeof(PassiveRewardsManager), typeof(TreeRewardsManager),
+				typeof(DailyRewardsManager), typeof(CandyManager), typeof(LuckySpinManager), typeof(LockdownManager),
+				typeof(SpecialEventManager), typeof(KittyChestsManager), typeof(ExplorationManager));
+		}
+
+		private static ScrollRect Scroll(string name, Transform parent)
+		{
+			var scroll = Obj<ScrollRect>(name, parent);
+			scroll.content = (RectTransform)Obj("Content", scroll.transform).transform;
+			return scroll;
+		}
+	}
+}

@@ -1,0 +1,50 @@
+// The command that starts the game: frames in real time; each line on standard input names an object to tap.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+namespace Start
+{
+	public static class Program
+	{
+		/// <summary>Options: --auto taps Accept and Play when they show; --seconds N stops after N seconds. A line "quit" stops.</summary>
+		public static int Main(string[] args)
+		{
+			bool auto = args.Contains("--auto");
+			int at = Array.IndexOf(args, "--seconds");
+			double seconds = at >= 0 && at + 1 < args.Length ? double.Parse(args[at + 1]) : double.PositiveInfinity;
+			var lines = new ConcurrentQueue<string>();
+			new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null)
+					lines.Enqueue(line.Trim());
+			}) { IsBackground = true }.Start();
+
+			Game.Boot();
+			var clock = Stopwatch.StartNew();
+			var answered = new System.Collections.Generic.HashSet<string>();
+			while (clock.Elapsed.TotalSeconds < seconds)
+			{
+				EngineHost.Step();
+				Game.Watch();
+				while (lines.TryDequeue(out string line))
+				{
+					if (line == "quit")
+						return 0;
+					if (line.Length > 0)
+						Game.Click(line);
+				}
+				if (auto)
+					foreach (string name in new[] { "Accept", "Play" })
+						if (Game.Buttons().Contains(name) && answered.Add(name))
+							Game.Click(name);
+				Thread.Sleep(15);
+			}
+			return 0;
+		}
+	}
+}
