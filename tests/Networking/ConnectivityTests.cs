@@ -22,6 +22,9 @@ public class ConnectivityTests : NetworkingTest
 		Assert.InRange(MinoLioTime.GetServerUTCNowTimestamp() - MinoLioTime.GetLocalUTCNowTimestamp(), 3590000, 3610000);
 		Assert.True(MinoLioTime.IsServerTimeTrustworthy());
 		Assert.False(MinoLioTime.IsServerTimeTrustworthy(MinoLioTime.GetServerUTCNow().AddDays(2)));
+		Server.ClockSkewMs = 0;
+		Post("connect", new MKRequestBody());
+		Assert.InRange(MinoLioTime.GetServerUTCNowTimestamp() - MinoLioTime.GetLocalUTCNowTimestamp(), -1000, 1000);
 
 		// Nothing listening: the next poll reports the connection lost.
 		var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -88,7 +88,7 @@ public class IdentityTests : NetworkingTest
 
 		MKUserID.CurrentUser.name = "Jude";
 		MKUserID.SaveUserChanges();
-		Assert.True(Run(() => Server.State.users[me].name == "Jude"));
+		Assert.True(Run(() => Peek(s => s.users[me].name) == "Jude"));
 
 		List<MKIdentifier> linked = null;
 		MKUserID.LinkIdentifiers(new List<MKIdentifier>

@@ -88,6 +88,16 @@ public abstract class NetworkingTest
 	}
 
 	/// <summary>
+	/// Reads the server's state under its lock, for a request that may still be in flight.
+	/// </summary>
+	protected T Peek<T>(Func<ServerState, T> read)
+	{
+		T value = default;
+		Server.Edit(s => value = read(s));
+		return value;
+	}
+
+	/// <summary>
 	/// A user on the server, known to no device yet.
 	/// </summary>
 	protected string NewUser(string name = null)

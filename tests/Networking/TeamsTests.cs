@@ -43,10 +43,10 @@ public class TeamsTests : NetworkingTest
 	{
 		var (leader, member, team) = TeamOfTwo("Cat Crew");
 		MKTeams.SetTeamValue("fish", 7);
-		Assert.True(Run(() => Server.State.teams.Find(t => t.id == team.id).teamData.integers.ContainsKey(member + "_fish")));
+		Assert.True(Run(() => Peek(s => s.teams.Find(t => t.id == team.id).teamData.integers.ContainsKey(member + "_fish"))));
 		SignIn(leader);
 		MKTeams.SetTeamValue("fish", 3);
-		Assert.True(Run(() => Server.State.teams.Find(t => t.id == team.id).teamData.integers.ContainsKey(leader + "_fish")));
+		Assert.True(Run(() => Peek(s => s.teams.Find(t => t.id == team.id).teamData.integers.ContainsKey(leader + "_fish"))));
 		Await<MKTeam>(cb => MKTeams.GetMyTeam(t => cb(t)));
 		Assert.Equal(10, MKTeams.GetTeamTotalInt("fish"));
 		Assert.Equal(2, MKTeams.GetTeamContributions("fish", 0).Count);

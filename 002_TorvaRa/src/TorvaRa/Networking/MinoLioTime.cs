@@ -81,7 +81,8 @@ namespace TorvaRa.Networking
             private set 
             {
                 // PlayerPrefs is written only when the value changes. The save is left to Unity's
-                // normal flush.
+                // normal flush. A value set here is never replaced by the older cached one.
+                needsCacheLoad = false;
                 if (offsetFromServerMilliseconds != value)
                 {
                     offsetFromServerMilliseconds = value;
