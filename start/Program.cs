@@ -24,25 +24,18 @@ namespace Start
 					lines.Enqueue(line.Trim());
 			}) { IsBackground = true }.Start();
 
-			Game.Boot();
-			var clock = Stopwatch.StartNew();
-			var answered = new System.Collections.Generic.HashSet<string>();
-			while (clock.Elapsed.TotalSeconds < seconds)
+			Launcher.Boot();
+			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds; Thread.Sleep(15))
 			{
 				EngineHost.Step();
-				Game.Watch();
+				Launcher.AfterFrame(auto);
 				while (lines.TryDequeue(out string line))
 				{
 					if (line == "quit")
 						return 0;
 					if (line.Length > 0)
-						Game.Click(line);
+						Launcher.Click(line);
 				}
-				if (auto)
-					foreach (string name in new[] { "Accept", "Play" })
-						if (Game.Buttons().Contains(name) && answered.Add(name))
-							Game.Click(name);
-				Thread.Sleep(15);
 			}
 			return 0;
 		}

@@ -7,9 +7,6 @@ namespace Start
 {
 	public static class SplashScene
 	{
-		/// <summary>The progress label, which the host shows as the screen would.</summary>
-		public static TextMeshProUGUI Progress { get; private set; }
-
 		public static void Build()
 		{
 			Obj<GDPR>("GDPR");
@@ -25,7 +22,7 @@ namespace Start
 			Button("Accept", gdprPanel.transform, gdprPanel.Accept);
 			Button("Decline", gdprPanel.transform, gdprPanel.Decline);
 
-			Progress = Obj<TextMeshProUGUI>("LoadingProgress", canvas);
+			var progress = Obj<TextMeshProUGUI>("Loading", canvas);
 
 			var startPanel = Obj<Animator>("StartPanel", canvas, false);
 			var play = Button("Play", startPanel.transform, splash.PlayButtonPressed);
@@ -40,7 +37,7 @@ namespace Start
 				.Set("GDPRAnimator", gdprPanel.gameObject.AddComponent<Animator>())
 				.Set("StartPanel", startPanel.gameObject)
 				.Set("StartPanelAnimator", startPanel)
-				.Set("loadingProgress", Progress)
+				.Set("loadingProgress", progress)
 				.Set("playButton", play)
 				.Set("connectButton", connect)
 				.Set("connectReward", Obj("ConnectReward", connect.transform).transform)

@@ -61,6 +61,15 @@ namespace UnityEngine
 				return p;
 			}
 
+			/// <summary>Like the engine, builds a class that has no parameterless constructor without calling one.</summary>
+			protected override JsonObjectContract CreateObjectContract(Type t)
+			{
+				JsonObjectContract c = base.CreateObjectContract(t);
+				if (c.DefaultCreator == null && !t.IsAbstract && !t.IsInterface)
+					c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+				return c;
+			}
+
 			private static bool IsEngineObject(Type t) => t.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(t);
 
 			private static bool IsSerializable(Type t, bool allowList)

@@ -1,0 +1,82 @@
+// The engine's part for this game: the start-up hooks, the two scenes, taps by name, and the screen told as lines.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorvaRa.Networking;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+	public static class Launcher
+	{
+		/// <summary>What the screen showed since Boot, one line per change ("scene: Home", "tap Play", "house state: GameState", ...).</summary>
+		public static readonly List<string> Seen = new List<string>();
+
+		private static readonly Dictionary<TMPro.TMP_Text, string> texts = new Dictionary<TMPro.TMP_Text, string>();
+		private static readonly HashSet<string> answered = new HashSet<string>();
+		private static string scene, buttons, state;
+
+		/// <summary>Runs the start-up hooks, registers scene 0 (the splash) and scene 1 (Home), and loads scene 0.</summary>
+		public static void Boot()
+		{
+			Seen.Clear();
+			texts.Clear();
+			answered.Clear();
+			scene = buttons = state = null;
+			EngineHost.RunInitializeHooks(typeof(MinoLio).Assembly, typeof(HouseController).Assembly);
+			EngineHost.RegisterScene(0, "Splash", SplashScene.Build);
+			EngineHost.RegisterScene(1, Utils.Scenes.Home, HomeScene.Build);
+			SceneManager.LoadScene(0);
+		}
+
+		/// <summary>Taps the active object of that name as a finger would: press, release, click.</summary>
+		public static bool Click(string name)
+		{
+			GameObject target = GameObject.Find(name);
+			Say(target == null ? "nothing named '" + name + "' on screen" : "tap " + name);
+			if (target == null)
+				return false;
+			var pointer = new PointerEventData(EventSystem.current);
+			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
+			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);
+			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerClickHandler);
+			return true;
+		}
+
+		/// <summary>
+		/// Called after each frame: tells what changed on screen (the scene, the texts shown, the buttons one can tap,
+		/// the house state at the frame's end); with auto, taps Accept and Play the first time each shows.
+		/// </summary>
+		public static void AfterFrame(bool auto)
+		{
+			Show(ref scene, SceneManager.GetActiveScene().name, "scene: ");
+			foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
+				if (!string.IsNullOrEmpty(text.text) && (!texts.TryGetValue(text, out string was) || was != text.text))
+					Say(text.name + ": " + (texts[text] = text.text));
+			string[] tappable = UnityEngine.Object.FindObjectsOfType<KittyButton>().Where(b => b.Interactable).Select(b => b.name).ToArray();
+			Show(ref buttons, string.Join(", ", tappable), "buttons: ");
+			Show(ref state, HouseController.Instance != null ? HouseController.Instance.StateMachine?.GetCurrentState()?.GetType().Name : null, "house state: ");
+			if (auto)
+				foreach (string name in new[] { "Accept", "Play" })
+					if (tappable.Contains(name) && answered.Add(name))
+						Click(name);
+		}
+
+		private static void Show(ref string last, string now, string what)
+		{
+			if (now == last)
+				return;
+			last = now;
+			if (!string.IsNullOrEmpty(now))
+				Say(what + now);
+		}
+
+		private static void Say(string line)
+		{
+			Seen.Add(line);
+			Console.WriteLine("[start] " + line);
+		}
+	}
+}
