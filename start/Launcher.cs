@@ -32,17 +32,16 @@ namespace Start
 		}
 
 		/// <summary>Taps the active object of that name as a finger would: press, release, click.</summary>
-		public static bool Click(string name)
+		public static void Click(string name)
 		{
 			GameObject target = GameObject.Find(name);
 			Say(target == null ? "nothing named '" + name + "' on screen" : "tap " + name);
 			if (target == null)
-				return false;
+				return;
 			var pointer = new PointerEventData(EventSystem.current);
 			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
 			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerUpHandler);
 			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerClickHandler);
-			return true;
 		}
 
 		/// <summary>

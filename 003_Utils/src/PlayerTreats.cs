@@ -12,7 +12,7 @@ public class PlayerTreats : MonoBehaviour
     const string prefsKey = "PlayerTreats_Collection";
 
     [SerializeField]
-    List<Treat> treatsCollection;
+    private List<Treat> treatsCollection;
 
     public static PlayerTreats Instance { get; private set; }
 

@@ -1,6 +1,4 @@
-using System;
-using System.IO;
-using System.Reflection;
+using Start;
 using TorvaRa.Networking.UserData;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,12 +9,10 @@ namespace Game
 	/// Each test starts on an empty engine with a fresh data folder and prefs, and builds the scene
 	/// objects it needs the way the scene would hold them.
 	/// </summary>
-	public abstract class GameTest
+	public abstract class GameTest : Framework.FrameworkTest
 	{
 		protected GameTest()
 		{
-			EngineHost.Reset();
-			EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "torvara-tests", Path.GetRandomFileName());
 			MKUserData.DeleteAll(true);
 		}
 
@@ -29,23 +25,9 @@ namespace Game
 			go.SetActive(false);
 			T component = go.AddComponent<T>();
 			foreach (var (field, value) in fields)
-				Set(component, field, value);
+				component.Set(field, value);
 			go.SetActive(true);
 			return component;
-		}
-
-		protected static void Set(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 
 		/// <summary>
@@ -73,7 +55,7 @@ namespace Game
 			foreach (string id in treatIds)
 			{
 				var treat = ScriptableObject.CreateInstance<TreatItem>();
-				Set(treat, "treatName", id);
+				treat.Set("treatName", id);
 				treats.Add(treat);
 			}
 			return Add<TreatsManager>(("treats", treats));

@@ -1,18 +1,10 @@
 using System.Collections.Generic;
-using System.IO;
 using TorvaRa.Networking.UserData;
 using UnityEngine;
 using Xunit;
 
-public class MKUserDataTests
+public class MKUserDataTests : Game.GameTest
 {
-	public MKUserDataTests()
-	{
-		EngineHost.Reset();
-		EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "torvara-tests", Path.GetRandomFileName());
-		MKUserData.DeleteAll(true);
-	}
-
 	[Fact]
 	public void SetValuesAreTrackedQueuedAndSaved()
 	{

@@ -46,7 +46,6 @@ public abstract class NetworkingTest
 		Server = fixture.Server;
 		Server.ClockSkewMs = 0;
 		EngineHost.Reset();
-		EngineHost.FixedStep = 0;
 		EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "torvara-tests", Path.GetRandomFileName());
 		PointAt(Server.Url);
 		SetSetting("compression", MinoLioSettings.CompressionMode.CompressAll);

@@ -68,9 +68,6 @@ namespace Facebook.Unity
 
 	public static partial class FB
 	{
-		/// <summary>Answers Graph queries with raw JSON while logged in; unset, there is no Graph service and queries fail.</summary>
-		public static Func<string, string> Graph { get; set; }
-
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn
@@ -104,8 +101,7 @@ namespace Facebook.Unity
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
-			string raw = IsLoggedIn && Graph != null ? Graph(query) : null;
-			callback?.Invoke(raw == null ? NotAvailable() : new Result { RawResult = raw });
+			callback?.Invoke(NotAvailable());
 		}
 
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)

@@ -1,4 +1,4 @@
-// Stand-in for I2 Localization's LocalizationManager: a term-to-text table, empty until a caller fills it.
+// Stand-in for I2 Localization's LocalizationManager: a term-to-text table, empty: the game ships no translations here.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,19 +7,19 @@ namespace I2.Loc
 	public static partial class LocalizationManager
 	{
 		/// <summary>Translations by term ("Category/Key").</summary>
-		public static readonly Dictionary<string, string> Terms = new Dictionary<string, string>();
+		private static readonly Dictionary<string, string> terms = new Dictionary<string, string>();
 
 		public static bool TryGetTranslation(string Term, out string Translation, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
 		{
 			Translation = null;
-			return Term != null && Terms.TryGetValue(Term, out Translation);
+			return Term != null && terms.TryGetValue(Term, out Translation);
 		}
 
 		/// <summary>The terms whose category (the part before the last '/') is the given one; all terms for null or empty.</summary>
 		public static List<string> GetTermsList(string Category = null)
 		{
 			List<string> list = new List<string>();
-			foreach (string term in Terms.Keys)
+			foreach (string term in terms.Keys)
 			{
 				int slash = term.LastIndexOf('/');
 				if (string.IsNullOrEmpty(Category) || (slash >= 0 && term.Substring(0, slash) == Category))

@@ -32,12 +32,6 @@ namespace UTNotifications
 
 		private readonly Dictionary<int, (DateTime triggerDateTime, ReceivedNotification notification)> scheduled = new Dictionary<int, (DateTime, ReceivedNotification)>();
 
-		/// <summary>The scheduled notifications by id, with their trigger times.</summary>
-		public IReadOnlyDictionary<int, (DateTime triggerDateTime, ReceivedNotification notification)> Scheduled
-		{
-			get { return scheduled; }
-		}
-
 		public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
 		{
 			return true;

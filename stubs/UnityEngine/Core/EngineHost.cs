@@ -170,7 +170,7 @@ namespace UnityEngine
 					Send(c, message, args);
 		}
 
-		/// <summary>Destroys every object at once and clears scenes, queues, assets and clocks. Registered scenes stay.</summary>
+		/// <summary>Destroys every object at once and clears scenes, queues, assets, clocks and FixedStep. Registered scenes stay.</summary>
 		public static void Reset()
 		{
 			foreach (var go in objects.ToArray())
@@ -186,6 +186,7 @@ namespace UnityEngine
 			suspend = 0;
 			SceneManager.Reset();
 			Time.Reset();
+			FixedStep = 0;
 		}
 
 		private static void SendStarted(string message)

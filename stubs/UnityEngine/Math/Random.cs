@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine's Random: no registry serves Unity.
 namespace UnityEngine
 {
-	/// <summary>One shared generator; InitState makes a run repeatable.</summary>
+	/// <summary>One shared generator.</summary>
 	public static partial class Random
 	{
-		private static System.Random generator = new System.Random();
-
-		public static void InitState(int seed) { generator = new System.Random(seed); }
+		private static readonly System.Random generator = new System.Random();
 
 		/// <summary>min inclusive, max exclusive; min when the range is empty.</summary>
 		public static int Range(int min, int max) => max > min ? generator.Next(min, max) : min;

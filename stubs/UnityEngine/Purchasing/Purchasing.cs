@@ -51,7 +51,6 @@ namespace UnityEngine.Purchasing
 
 		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
-		public bool availableToPurchase => true;
 		public string receipt { get; internal set; }
 		public string transactionID { get; internal set; }
 		public bool hasReceipt => receipt != null;

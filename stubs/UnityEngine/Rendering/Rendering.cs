@@ -131,8 +131,6 @@ namespace UnityEngine
 				m_Materials[0] = value;
 			}
 		}
-
-		public Material sharedMaterial => m_Materials.Length > 0 ? m_Materials[0] : null;
 	}
 
 	public partial class SkinnedMeshRenderer : Renderer

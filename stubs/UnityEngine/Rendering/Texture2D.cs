@@ -29,8 +29,6 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-		public Color[] GetPixels() => (Color[])pixels.Clone();
-		public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
 		public void Apply() { }
 
 		/// <summary>The source holds no drawn pixels, so the area reads as blank.</summary>

@@ -10,8 +10,8 @@ namespace UnityEngine
 	/// <summary>This machine as the device; there is no graphics device.</summary>
 	public static partial class SystemInfo
 	{
-		/// <summary>A hash of the machine's id (/etc/machine-id, else its name), so it stays the same across runs; tests may set it.</summary>
-		public static string deviceUniqueIdentifier { get; set; } = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(
+		/// <summary>A hash of the machine's id (/etc/machine-id, else its name), so it stays the same across runs.</summary>
+		public static string deviceUniqueIdentifier { get; } = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(
 			File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName))).ToLowerInvariant();
 
 		public static string deviceModel => RuntimeInformation.OSDescription;

@@ -238,8 +238,13 @@ namespace TorvaRa.Networking
                         // A successful reply must be wrapped in MKResponseData. An empty body, or one
                         // that is not JSON, is reported as a parse error, even on HTTP 200.
                         MKResponseData responseData = null;
-                        try { responseData = JsonConvert.DeserializeObject<MKResponseData>(ExtractJsonFromResponse(webRequest) ?? string.Empty, responseJsonSettings); }
-                        catch (JsonException) { }
+                        try
+                        {
+                            responseData = JsonConvert.DeserializeObject<MKResponseData>(ExtractJsonFromResponse(webRequest) ?? string.Empty, responseJsonSettings);
+                        }
+                        catch (JsonException)
+                        {
+                        }
                         if (responseData != null)
                         {
                             // The clock offset is updated only when the server sent a positive
