@@ -33,6 +33,7 @@ namespace Start
 			quests.Set("storyMomementReminder", reminder.Set("reminderText", Text("Text", reminder.transform))
 				.Set("tick", Obj("Tick", reminder.transform)).Set("animator", reminder.gameObject.AddComponent<Animator>()));
 			Obj<MapPanel>("MapPanel", panels, false);
+			Obj<ConflictResolverPanel>("ConflictResolverPanel", panels, false);
 			var dialogue = Obj<DialoguePanel>("DialoguePanel", panels, false);
 			dialogue.Set("characterImage", Obj<ManagedImage>("Portrait", dialogue.transform)).Set("characterName", Text("Name", dialogue.transform))
 				.Set("dialogueText", Text("Dialogue", dialogue.transform));
@@ -80,7 +81,7 @@ namespace Start
 			var welcome = Resources.Load<StoryMomentGroupIntro>("StoryMoments/WelcomeFTU")
 				.Set("initialFurniture", Resources.Load<TextAsset>("StoryMoments/InitialFurniture"))
 				.Set("storyMoments", new List<StoryMoment> { Resources.Load<StoryMomentDialogue>("StoryMoments/IntroWelcome"),
-					Resources.Load<StoryMomentCompleteOnTrigger>("StoryMoments/IntroRenovateEntrance") });
+					Resources.Load<StoryMomentDialogue>("StoryMoments/IntroFreeplayToLevel6") });
 			Obj<StoryMomentManager>("StoryMomentManager").Set("storyMomentGroups", new List<StoryMomentGroup> { welcome })
 				.Set("anytimeStoryMomentGroup", ScriptableObject.CreateInstance<StoryMomentGroupAnyTime>());
 			Obj<TreeRewardsManager>("TreeRewardsManager").Set("externalTreesParent", Obj("Trees").transform);

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorvaRa.Networking;
+using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -15,17 +16,19 @@ namespace Start
 		public static readonly List<string> Seen = new List<string>();
 
 		private static readonly Dictionary<TMPro.TMP_Text, string> texts = new Dictionary<TMPro.TMP_Text, string>();
-		private static readonly HashSet<string> answered = new HashSet<string>();
-		private static string scene, buttons, state;
+		private static DateTime buttonsShownAt;
+		private static string scene, buttons, state, user;
 
 		/// <summary>Runs the start-up hooks, registers scene 0 (the splash) and scene 1 (Home), and loads scene 0.</summary>
 		public static void Boot()
 		{
 			Seen.Clear();
 			texts.Clear();
-			answered.Clear();
-			scene = buttons = state = null;
+			scene = buttons = state = user = null;
 			EngineHost.RunInitializeHooks(typeof(MinoLio).Assembly, typeof(HouseController).Assembly);
+			if (!HarmonyLib.Harmony.HasAnyPatches("start"))
+				new HarmonyLib.Harmony("start").Patch(typeof(StateMachine).GetMethod(nameof(StateMachine.ChangeState)),
+					prefix: new HarmonyLib.HarmonyMethod(typeof(Launcher), nameof(StateChanging)));
 			EngineHost.RegisterScene(0, "Splash", SplashScene.Build);
 			EngineHost.RegisterScene(1, Utils.Scenes.Home, HomeScene.Build);
 			SceneManager.LoadScene(0);
@@ -45,8 +48,9 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Called after each frame: tells what changed on screen (the scene, the texts shown, the buttons one can tap,
-		/// the house state at the frame's end); with auto, taps Accept and Play the first time each shows.
+		/// Called after each frame: tells what changed on screen (the scene, the texts shown, the buttons one can tap)
+		/// and the user signed in on the server; with auto, taps Accept, Play or Continue a second after
+		/// the buttons change.
 		/// </summary>
 		public static void AfterFrame(bool auto)
 		{
@@ -55,12 +59,24 @@ namespace Start
 				if (!string.IsNullOrEmpty(text.text) && (!texts.TryGetValue(text, out string was) || was != text.text))
 					Say(text.name + ": " + (texts[text] = text.text));
 			string[] tappable = UnityEngine.Object.FindObjectsOfType<KittyButton>().Where(b => b.Interactable).Select(b => b.name).ToArray();
+			if (string.Join(", ", tappable) != buttons)
+				buttonsShownAt = DateTime.UtcNow;
 			Show(ref buttons, string.Join(", ", tappable), "buttons: ");
-			Show(ref state, HouseController.Instance != null ? HouseController.Instance.StateMachine?.GetCurrentState()?.GetType().Name : null, "house state: ");
-			if (auto)
-				foreach (string name in new[] { "Accept", "Play" })
-					if (tappable.Contains(name) && answered.Add(name))
-						Click(name);
+			Show(ref user, MKUserID.CurrentUser?.userId, "user on the server: ");
+			// As a player would: reads the screen for a second of the clock on the wall, then taps.
+			string next = new[] { "Accept", "Play", "Continue" }.FirstOrDefault(tappable.Contains);
+			if (auto && next != null && DateTime.UtcNow - buttonsShownAt >= TimeSpan.FromSeconds(1))
+			{
+				Click(next);
+				buttonsShownAt = DateTime.MaxValue;
+			}
+		}
+
+		/// <summary>Runs before each StateMachine.ChangeState: the house's states, each one as it is entered.</summary>
+		private static void StateChanging(StateMachine __instance, TorvaRa.IState newState)
+		{
+			if (HouseController.Instance != null && __instance == HouseController.Instance.StateMachine)
+				Show(ref state, newState.GetType().Name, "house state: ");
 		}
 
 		private static void Show(ref string last, string now, string what)

@@ -48,6 +48,8 @@ public class MinoLioInitializeState : State
         if (runInit && StoryMomentManager.Instance != null)
         {
             runInit = false;
+            // Server loads and saves of user data need a resolver; the player picks one copy on a conflict.
+            MKUserData.conflictResolver = Singleton<PanelManager>.Instance.GetPanel<ConflictResolverPanel>().HandleConflict;
 
             if (MKUserID.CurrentUser != null)
             {

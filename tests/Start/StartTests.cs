@@ -11,38 +11,49 @@ namespace Tests;
 
 /// <summary>
 /// The start's own path, in-process against the stand-in server: splash, consent, loading, Play, Home and the
-/// house start-up states to GameState; started again, it asks no consent.
+/// house start-up states to GameState, the user created at the tutorial's end; started again, it asks no
+/// consent and recovers that user.
 /// </summary>
 public class StartTests : NetworkingTest
 {
 	public StartTests(ServerFixture fixture) : base(fixture) { }
 
-	static void RunToGameState()
+	static void RunToGameState(bool newUser)
 	{
 		Launcher.Boot();
-		Assert.True(EngineHost.RunUntil(() => { Launcher.AfterFrame(true); return Launcher.Seen.Contains("house state: GameState"); }, 30f));
+		Assert.True(EngineHost.RunUntil(() =>
+		{
+			Launcher.AfterFrame(true);
+			return Launcher.Seen.Contains("house state: GameState") && (!newUser || MKUserID.CurrentUser != null);
+		}, 30f));
 	}
 
 	[Fact]
-	public void StartsToTheHouseGameStateAndAsksConsentOnce()
+	public void StartsToTheHouseGameStateWithAUserCreatedOnceAndAsksConsentOnce()
 	{
 		// A new device: no user in this process, none on the server for this device.
 		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
 		string deviceKey = MinoLioStandInServer.Key(UserDataSyncServiceIdType.DevicePlatform, SystemInfo.deviceUniqueIdentifier);
 		Server.Edit(s => s.identifiers.Remove(deviceKey));
 		EngineHost.FixedStep = 0.05f;
-		RunToGameState();
-		string[] milestones = { "scene: Splash", "buttons: Accept, Decline, Support", "tap Accept", "Loading: 100%", "tap Play", "scene: Home",
-			"house state: LoadingState", "house state: MinoLioInitializeState", "house state: PassiveRewardsState", "house state: SpecialOfferState", "house state: GameState" };
+		RunToGameState(true);
+		string[] milestones = { "scene: Splash", "buttons: Accept, Decline, Support", "tap Accept", "Loading: 100%", "tap Play", "house state: LoadingState",
+			"scene: Home", "house state: MinoLioInitializeState", "house state: PassiveRewardsState", "house state: DailyRewardsState",
+			"house state: SpecialOfferState", "house state: ProcessPendingRewardsState", "house state: IAPSpecialsState", "house state: GameState" };
 		Assert.Equal(milestones, Launcher.Seen.Where(milestones.Contains).Distinct());
 		Assert.True(MKPlayerPrefs.GetBool("PlayerManager_GDPR", false));
-		// Below level 3, with the tutorial not done, the game only asks the server to recover a user: none is made.
-		Assert.Null(MKUserID.CurrentUser);
-		Assert.False(Server.State.identifiers.ContainsKey(deviceKey));
+		// The end of the tutorial creates the user.
+		string userId = MKUserID.CurrentUser.userId;
+		Assert.Contains("user on the server: " + userId, Launcher.Seen);
+		Assert.Equal(userId, Server.State.identifiers[deviceKey]);
 
 		EngineHost.Reset();
-		RunToGameState();
+		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
+		RunToGameState(true);
 		Assert.DoesNotContain("tap Accept", Launcher.Seen);
 		Assert.Contains("tap Play", Launcher.Seen);
+		Assert.Equal(userId, MKUserID.CurrentUser.userId);
+		// Prefs saved once the user is known reach the server, with those kept from before.
+		Assert.True(EngineHost.RunUntil(() => Server.State.userData.TryGetValue(userId, out var saved) && saved.data.HasKey("PlayerManager_GDPR"), 10f));
 	}
 }
