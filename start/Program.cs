@@ -10,7 +10,7 @@ namespace Start
 {
 	public static class Program
 	{
-		/// <summary>Options: --auto taps Accept, Play and Continue when they show; --seconds N stops after N seconds. A line "quit" stops.</summary>
+		/// <summary>Options: --auto taps Accept, Play and Continue a second after they show; --seconds N stops after N seconds. A line "quit" stops.</summary>
 		public static int Main(string[] args)
 		{
 			bool auto = args.Contains("--auto");

@@ -18,13 +18,13 @@ public class StartTests : NetworkingTest
 {
 	public StartTests(ServerFixture fixture) : base(fixture) { }
 
-	static void RunToGameState(bool newUser)
+	static void RunToGameStateSignedIn()
 	{
 		Launcher.Boot();
 		Assert.True(EngineHost.RunUntil(() =>
 		{
 			Launcher.AfterFrame(true);
-			return Launcher.Seen.Contains("house state: GameState") && (!newUser || MKUserID.CurrentUser != null);
+			return Launcher.Seen.Contains("house state: GameState") && MKUserID.CurrentUser != null;
 		}, 30f));
 	}
 
@@ -36,7 +36,7 @@ public class StartTests : NetworkingTest
 		string deviceKey = MinoLioStandInServer.Key(UserDataSyncServiceIdType.DevicePlatform, SystemInfo.deviceUniqueIdentifier);
 		Server.Edit(s => s.identifiers.Remove(deviceKey));
 		EngineHost.FixedStep = 0.05f;
-		RunToGameState(true);
+		RunToGameStateSignedIn();
 		string[] milestones = { "scene: Splash", "buttons: Accept, Decline, Support", "tap Accept", "Loading: 100%", "tap Play", "house state: LoadingState",
 			"scene: Home", "house state: MinoLioInitializeState", "house state: PassiveRewardsState", "house state: DailyRewardsState",
 			"house state: SpecialOfferState", "house state: ProcessPendingRewardsState", "house state: IAPSpecialsState", "house state: GameState" };
@@ -49,7 +49,7 @@ public class StartTests : NetworkingTest
 
 		EngineHost.Reset();
 		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
-		RunToGameState(true);
+		RunToGameStateSignedIn();
 		Assert.DoesNotContain("tap Accept", Launcher.Seen);
 		Assert.Contains("tap Play", Launcher.Seen);
 		Assert.Equal(userId, MKUserID.CurrentUser.userId);
