@@ -99,6 +99,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Sets an object's serialized fields from JSON as a scene file holds them: other assets by their Resources path.</summary>
+		public static void Fill(Object target, string json) => Resources.Fill(Newtonsoft.Json.Linq.JObject.Parse(json), target);
+
 		/// <summary>Queues a call for the main thread at the start of the next frame. Thread-safe.</summary>
 		public static void Post(Action action) => posted.Enqueue(action);
 

@@ -1,0 +1,75 @@
+// Home's house: the cameras with their nodes, and one room per Resources/Home/Rooms file with its nodes, colliders and popups.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using static Start.Wiring;
+
+namespace Start
+{
+	public static class HomeHouse
+	{
+		public static void Build()
+		{
+			var house = Obj<HouseController>("HouseController");
+			var rooms = Obj("Rooms", house.transform).transform;
+			house.Set("roomTransform", rooms).Set("pendingManager", Obj<PendingManager>("PendingManager"));
+			var cameras = Obj<MasterCamera>("MasterCamera").Set("roomSelectionMask", (LayerMask)LayerMask.GetMask(Utils.LayerMasks.RoomSelection));
+			var panNode = Node("PanNode", CameraNode.CameraNodeTypes.Pan, cameras.transform, new Vector3(60, 20, 60));
+			var follow = Obj("CamFollow").transform;
+			var walls = Obj<HideWalls>("HideWalls", cameras.transform);
+			var mainCam = Obj<Camera>("MainCamera", walls.transform);
+			mainCam.tag = "MainCamera";
+			cameras.Set("defaultPanNode", panNode).Set("camFollowObject", follow).Set("hideWalls", walls).Set("mainCam", mainCam)
+				.Set("cameraFollow", cameras.gameObject.AddComponent<CameraFollow>().Set("followTarget", follow))
+				.Set("uiCam", Obj<Camera>("UICamera")).Set("mansionOverlay", Obj("MansionOverlay", cameras.transform, false).transform);
+
+			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "Home", "Rooms");
+			int index = 0;
+			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f))
+				Room(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file), rooms, index++);
+			var tutorial = UnityEngine.Object.FindObjectOfType<TutorialRoom>();
+			tutorial.Set("tutorialRoomManager", rooms.GetComponentInChildren<RoomManager>()).Set("tutorialRoomFurniture", rooms.GetComponentInChildren<RoomFurniture>());
+			UnityEngine.Object.FindObjectOfType<TreeRewardsManager>().Set("externalTreesParent", Obj("Trees").transform);
+		}
+
+		/// <summary>A room in a row along x: its managers filled from the file, camera nodes, colliders to tap and place on, its info panel.</summary>
+		private static void Room(string name, string json, Transform rooms, int index)
+		{
+			var room = Obj<RoomManager>(name, rooms);
+			room.transform.position = new Vector3(index * 15, 0, 0);
+			foreach (MonoBehaviour part in room.GetComponents<MonoBehaviour>())
+				EngineHost.Fill(part, json);
+			var size = new Vector3(room.RoomSize.x, 3, room.RoomSize.y);
+			var overlay = Obj<Renderer>("SelectionOverlay", room.transform);
+			overlay.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.RoomSelection);
+			overlay.gameObject.AddComponent<BoxCollider>().size = size;
+			var floor = Obj<BoxCollider>("Room", room.transform);
+			floor.gameObject.layer = LayerMask.NameToLayer("Room");
+			floor.size = size;
+			var grid = Obj<BoxCollider>("Grid", room.transform, false);
+			grid.gameObject.layer = LayerMask.NameToLayer("RoomGrid");
+			grid.size = new Vector3(size.x, 0.1f, size.z);
+			var info = Obj<RoomInfoPanel>("RoomInfoPanel", room.transform, false).Set("room", room);
+			room.Set("roomCameraNode", Node("RoomNode", CameraNode.CameraNodeTypes.Room, room.transform, size))
+				.Set("roomFurniturePlacementNode", Node("PlacementNode", CameraNode.CameraNodeTypes.Placement, room.transform, size))
+				.Set("roomSelectionOverlay", overlay.gameObject.AddComponent<RoomSelectionOverlay>()).Set("grid", grid.gameObject)
+				.Set("groundMesh", Obj("Ground", room.transform).transform).Set("RoomInfoPanel", info)
+				.Set("renovateInfoPrefab", Prefab(typeof(RenovateInfo)))
+				.Set("dragRangeColliders", new Collider[] { floor });
+		}
+
+		/// <summary>A camera node with the values of Resources/Home/Cameras/(type).json and its pan bounds.</summary>
+		private static CameraNode Node(string name, CameraNode.CameraNodeTypes type, Transform parent, Vector3 bounds)
+		{
+			var node = Obj<CameraNode>(name, parent);
+			EngineHost.Fill(node, Resources.Load<TextAsset>("Home/Cameras/" + type).text);
+			node.cameraType = type;
+			node.cameraPosition = Obj("Position", node.transform).transform;
+			node.Set("panBoundsCollider", Obj<BoxCollider>("PanBounds", node.transform));
+			node.GetComponentInChildren<BoxCollider>().size = bounds;
+			return node;
+		}
+	}
+}
