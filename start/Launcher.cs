@@ -1,7 +1,10 @@
-// The engine's part for this game: the start-up hooks, the two scenes, taps by name, and the screen told as lines.
+// The engine's part for this game: the start-up hooks, the scenes, the player's taps, and the screen told as lines.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using TorvaRa;
 using TorvaRa.Networking;
 using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
@@ -16,15 +19,22 @@ namespace Start
 		public static readonly List<string> Seen = new List<string>();
 
 		private static readonly Dictionary<TMPro.TMP_Text, string> texts = new Dictionary<TMPro.TMP_Text, string>();
+		/// <summary>The steps of a tap or drag still to come, one after each frame.</summary>
+		private static readonly Queue<Action> gesture = new Queue<Action>();
 		private static DateTime buttonsShownAt;
 		private static string scene, buttons, state, user;
+		private static PanelManager panels;
 
 		/// <summary>Runs the start-up hooks, registers scene 0 (the splash) and scene 1 (Home), and loads scene 0.</summary>
 		public static void Boot()
 		{
 			Seen.Clear();
 			texts.Clear();
+			gesture.Clear();
 			scene = buttons = state = user = null;
+			panels = null;
+			EngineHost.DeviceEvent -= Say;
+			EngineHost.DeviceEvent += Say;
 			EngineHost.RunInitializeHooks(typeof(MinoLio).Assembly, typeof(HouseController).Assembly);
 			if (!HarmonyLib.Harmony.HasAnyPatches("start"))
 				new HarmonyLib.Harmony("start").Patch(typeof(StateMachine).GetMethod(nameof(StateMachine.ChangeState)),
@@ -32,6 +42,32 @@ namespace Start
 			EngineHost.RegisterScene(0, "Splash", SplashScene.Build);
 			EngineHost.RegisterScene(1, Utils.Scenes.Home, HomeScene.Build);
 			SceneManager.LoadScene(0);
+		}
+
+		/// <summary>
+		/// One line the player typed: "Type.Method" (or "Type[2].Method", "Type[text it shows].Method") calls that
+		/// handler as a button bound to it would; "type NAME text" fills an input field; "back" presses the back
+		/// key; "tap NAME" taps a thing in the world; "drag NAME onto NAME" drags one onto another; any other
+		/// line taps the UI object of that name.
+		/// </summary>
+		public static void Command(string line)
+		{
+			string[] words = line.Split(' ', 3);
+			if (words[0] == "back")
+			{
+				Say("back key");
+				EngineHost.PressKey(KeyCode.Escape);
+			}
+			else if (words[0] == "type" && words.Length == 3)
+				TypeInto(words[1], words[2]);
+			else if (words[0] == "tap" && words.Length > 1)
+				WorldTap(line.Substring(4));
+			else if (words[0] == "drag" && line.Contains(" onto "))
+				Drag(line.Substring(5, line.IndexOf(" onto ") - 5), line.Substring(line.IndexOf(" onto ") + 6));
+			else if (Regex.IsMatch(line, @"^\w+(\[[^\]]*\])?\.\w+$"))
+				Handler(line);
+			else
+				Click(line);
 		}
 
 		/// <summary>Taps the active object of that name as a finger would: press, release, click.</summary>
@@ -47,14 +83,127 @@ namespace Start
 			ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerClickHandler);
 		}
 
+		/// <summary>Calls a public parameterless method on the object of that type on screen (a panel not yet shown too).</summary>
+		private static void Handler(string line)
+		{
+			int dot = line.LastIndexOf('.'), open = line.IndexOf('[');
+			string typeName = line.Substring(0, open > 0 && open < dot ? open : dot), method = line.Substring(dot + 1);
+			string pick = open > 0 && open < dot ? line.Substring(open + 1, line.LastIndexOf(']', dot) - open - 1) : null;
+			Type[] types = new[] { typeof(HouseController).Assembly, typeof(PanelManager).Assembly }.SelectMany(a => a.GetTypes())
+				.Where(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t)).ToArray();
+			MethodInfo handler = types.Length == 1 ? types[0].GetMethod(method, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null) : null;
+			if (handler == null)
+			{
+				Say(types.Length == 1 ? "no handler " + line : "no type " + typeName);
+				return;
+			}
+			Component[] onScreen = OnScreen(types[0]);
+			if (onScreen.Length == 0 && typeof(Panel).IsAssignableFrom(types[0]) && PanelManager.Instance?.GetPanel(types[0]) is Panel panel)
+				onScreen = new Component[] { panel };
+			Component target = pick == null ? (onScreen.Length == 1 ? onScreen[0] : null)
+				: int.TryParse(pick, out int i) ? onScreen.ElementAtOrDefault(i)
+				: onScreen.FirstOrDefault(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text.Contains(pick)));
+			if (target == null)
+			{
+				Say(onScreen.Length == 0 ? "no " + typeName + " on screen" : "which " + typeName + "?");
+				for (int n = 0; n < onScreen.Length; n++)
+					Say(typeName + "[" + n + "]: " + string.Join(", ", onScreen[n].GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Where(t => t != "")));
+				return;
+			}
+			Say(line);
+			handler.Invoke(target, null);
+		}
+
+		private static Component[] OnScreen(Type type) => ((IEnumerable<Component>)typeof(UnityEngine.Object).GetMethod("FindObjectsOfType")
+			.MakeGenericMethod(type).Invoke(null, null)).ToArray();
+
+		/// <summary>Fills the input field of that name on screen, as the player's typing would.</summary>
+		private static void TypeInto(string name, string text)
+		{
+			var field = OnScreen(typeof(TMPro.TMP_InputField)).Cast<TMPro.TMP_InputField>().FirstOrDefault(f => f.name == name);
+			Say(field == null ? "no input field '" + name + "' on screen" : "type " + name + ": " + text);
+			if (field != null)
+				field.text = text;
+		}
+
 		/// <summary>
-		/// Called after each frame: tells what changed on screen (the scene, the texts shown, the buttons one can tap)
-		/// and the user signed in on the server; with auto, taps Accept, Play or Continue a second after
-		/// the buttons change.
+		/// A finger on the named thing in the world: down for a frame (OnMouseDown on what it touches), then up
+		/// (OnMouseUp, the tap gesture) and lifted.
+		/// </summary>
+		private static void WorldTap(string name)
+		{
+			if (!ScreenPoint(name, out Vector2 at, out GameObject touched))
+				return;
+			Say("world tap " + name);
+			EngineHost.Touch(at);
+			touched?.SendMessage("OnMouseDown");
+			gesture.Enqueue(() =>
+			{
+				touched?.SendMessage("OnMouseUp");
+				touched?.SendMessage("OnMouseUpAsButton");
+				TouchKit.Raise<TKTapRecognizer>(r => r.Tap(at));
+				EngineHost.Touch(null);
+			});
+		}
+
+		/// <summary>Drags the named thing onto another over a few frames, through the drag handlers of the first.</summary>
+		private static void Drag(string from, string to)
+		{
+			if (!ScreenPoint(from, out Vector2 a, out GameObject dragged) || !ScreenPoint(to, out Vector2 b, out _))
+				return;
+			Say("drag " + from + " onto " + to);
+			var pointer = new PointerEventData(EventSystem.current) { position = a };
+			EngineHost.Touch(a);
+			ExecuteEvents.ExecuteHierarchy(dragged, pointer, ExecuteEvents.beginDragHandler);
+			for (int step = 1; step <= 5; step++)
+			{
+				Vector2 at = Vector2.Lerp(a, b, step / 5f);
+				gesture.Enqueue(() =>
+				{
+					EngineHost.Touch(pointer.position = at);
+					ExecuteEvents.ExecuteHierarchy(dragged, pointer, ExecuteEvents.dragHandler);
+				});
+			}
+			gesture.Enqueue(() =>
+			{
+				ExecuteEvents.ExecuteHierarchy(dragged, pointer, ExecuteEvents.endDragHandler);
+				EngineHost.Touch(null);
+			});
+		}
+
+		/// <summary>Where the main camera sees the named object's collider, and the object a ray from there first touches.</summary>
+		private static bool ScreenPoint(string name, out Vector2 at, out GameObject touched)
+		{
+			at = default;
+			touched = null;
+			Collider collider = GameObject.Find(name)?.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled);
+			Camera camera = Camera.main;
+			Vector3 p = collider != null && camera != null ? camera.WorldToScreenPoint(collider.bounds.center) : new Vector3(-1, -1, -1);
+			if (p.z <= 0 || p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height)
+			{
+				Say(collider == null ? "nothing named '" + name + "' to touch" : name + " is not in view");
+				return false;
+			}
+			at = p;
+			touched = Physics.Raycast(camera.ScreenPointToRay(p), out RaycastHit hit, Mathf.Infinity, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))) ? hit.collider.gameObject : null;
+			return true;
+		}
+
+		/// <summary>
+		/// Called after each frame: the next step of a gesture; tells what changed on screen (the scene, the panels,
+		/// the texts shown, the buttons one can tap) and the user signed in on the server; with auto, taps Accept,
+		/// Play or Continue a second after the buttons change.
 		/// </summary>
 		public static void AfterFrame(bool auto)
 		{
+			if (gesture.Count > 0)
+				gesture.Dequeue()();
 			Show(ref scene, SceneManager.GetActiveScene().name, "scene: ");
+			if (PanelManager.Instance != panels && (panels = PanelManager.Instance) != null)
+			{
+				panels.onPanelShown += p => Say("panel shown: " + p.GetType().Name);
+				panels.onPanelHidden += p => Say("panel hidden: " + p.GetType().Name);
+			}
 			foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
 				if (!string.IsNullOrEmpty(text.text) && (!texts.TryGetValue(text, out string was) || was != text.text))
 					Say(text.name + ": " + (texts[text] = text.text));

@@ -10,7 +10,10 @@ namespace Start
 {
 	public static class Program
 	{
-		/// <summary>Options: --auto taps Accept, Play and Continue a second after they show; --seconds N stops after N seconds. A line "quit" stops.</summary>
+		/// <summary>
+		/// Options: --auto taps Accept, Play and Continue a second after they show; --seconds N stops after N seconds.
+		/// A line "quit", or the game's own Application.Quit, stops.
+		/// </summary>
 		public static int Main(string[] args)
 		{
 			bool auto = args.Contains("--auto");
@@ -25,7 +28,7 @@ namespace Start
 			}) { IsBackground = true }.Start();
 
 			Launcher.Boot();
-			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds; Thread.Sleep(15))
+			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds && !EngineHost.QuitRequested; Thread.Sleep(15))
 			{
 				EngineHost.Step();
 				Launcher.AfterFrame(auto);
@@ -34,7 +37,7 @@ namespace Start
 					if (line == "quit")
 						return 0;
 					if (line.Length > 0)
-						Launcher.Click(line);
+						Launcher.Command(line);
 				}
 			}
 			return 0;

@@ -12,6 +12,7 @@ namespace Framework
 		{
 			EngineHost.Reset();
 			EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "torvara-tests", Path.GetRandomFileName());
+			TorvaRa.MKAdManager.SetAdAvailableForTest(false);
 		}
 	}
 }

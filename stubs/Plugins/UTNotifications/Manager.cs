@@ -40,6 +40,7 @@ namespace UTNotifications
 		public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
 		{
 			scheduled[id] = (triggerDateTime, new ReceivedNotification(title, text, id, userData));
+			UnityEngine.EngineHost.Tell("notification " + id + " scheduled for " + triggerDateTime.ToString("u") + ": " + title + " / " + text);
 		}
 
 		public void CancelNotification(int id)

@@ -49,7 +49,8 @@ namespace UnityEngine.AI
 	{
 		public float speed { get; set; } = 3.5f;
 		public float angularSpeed { get; set; } = 120f;
-		public float stoppingDistance { get; set; }
+		/// <summary>Not 0, as on the game's agents: remainingDistance falls below it on arrival.</summary>
+		public float stoppingDistance { get; set; } = 0.1f;
 		public bool autoBraking { get; set; } = true;
 		public int avoidancePriority { get; set; } = 50;
 		public int areaMask { get; set; } = NavMesh.AllAreas;

@@ -47,6 +47,26 @@ namespace UnityEngine
 		/// <summary>When above 0, each frame advances the clocks by this many seconds instead of the real time passed.</summary>
 		public static float FixedStep { get; set; }
 
+		/// <summary>Set once the game has called Application.Quit: the frame loop's owner stops.</summary>
+		public static bool QuitRequested { get; internal set; }
+
+		/// <summary>What the device does outside the game's own screen: a URL opened, the app quit, a notification scheduled.</summary>
+		public static event Action<string> DeviceEvent;
+
+		public static void Tell(string what) => DeviceEvent?.Invoke(what);
+
+		/// <summary>Presses the device's key: it is down for the next frame.</summary>
+		public static void PressKey(KeyCode key) => Input.keysPressed.Add(key);
+
+		/// <summary>Puts the finger down on a screen point, or moves it there; null lifts it (a release seen in the next frame).</summary>
+		public static void Touch(Vector2? at)
+		{
+			Input.released |= at == null && Input.finger != null;
+			Input.finger = at;
+			if (at != null)
+				Input.mousePosition = at.Value;
+		}
+
 		/// <summary>Runs the [RuntimeInitializeOnLoadMethod] static methods, BeforeSceneLoad ones first.</summary>
 		public static void RunInitializeHooks(params Assembly[] assemblies)
 		{
@@ -109,6 +129,7 @@ namespace UnityEngine
 			try
 			{
 				Time.Advance(FixedStep);
+				Input.BeginFrame();
 				for (int n = posted.Count; n > 0 && posted.TryDequeue(out var action); n--)
 				{
 					try
@@ -187,6 +208,9 @@ namespace UnityEngine
 			SceneManager.Reset();
 			Time.Reset();
 			FixedStep = 0;
+			QuitRequested = false;
+			Input.finger = null;
+			Input.keysPressed.Clear();
 		}
 
 		private static void SendStarted(string message)

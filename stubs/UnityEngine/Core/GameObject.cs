@@ -87,6 +87,13 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag) => this.tag == tag;
 
+		/// <summary>Calls the named method, of any visibility, on every component of this object.</summary>
+		public void SendMessage(string methodName)
+		{
+			foreach (var c in comps.ToArray())
+				EngineHost.Send(c, methodName);
+		}
+
 		internal Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
 
 		public T GetComponentInChildren<T>(bool includeInactive = false)

@@ -34,13 +34,14 @@ namespace UnityEngine
 			}
 		}
 
-		public static void OpenURL(string url) => Debug.Log("[Application] OpenURL: " + url);
+		public static void OpenURL(string url) => EngineHost.Tell("open URL " + url);
 
-		/// <summary>Saves PlayerPrefs and logs; the frame loop's owner decides whether to stop.</summary>
+		/// <summary>Saves PlayerPrefs and asks the frame loop's owner to stop.</summary>
 		public static void Quit()
 		{
 			PlayerPrefs.Save();
-			Debug.Log("[Application] Quit");
+			EngineHost.QuitRequested = true;
+			EngineHost.Tell("quit");
 		}
 	}
 }

@@ -28,8 +28,13 @@ namespace TorvaRa
 				panelAnimator = GetComponent<Animator>();
 		}
 
+		/// <summary>
+		/// Presents the panel; a panel already shown stays as it is, without a second OnShow.
+		/// </summary>
 		public void Show()
 		{
+			if (isBeingPresented && gameObject.activeSelf)
+				return;
 			gameObject.SetActive(true);
 			isBeingPresented = true;
 			// The manager hears of the panel before OnShow, so an OnShow that hides again at once leaves the

@@ -17,6 +17,11 @@ namespace TorvaRa
 
 		[SerializeField]
 		private Transform scalarParent;
+		/// <summary>
+		/// Shown by the back key when no panel is open.
+		/// </summary>
+		[SerializeField]
+		private Panel closeAppPanel;
 
 		private readonly List<Panel> panels = new List<Panel>();
 		private readonly List<Panel> activePanels = new List<Panel>();
@@ -48,10 +53,17 @@ namespace TorvaRa
 			panels.AddRange(GetComponentsInChildren<Panel>(true));
 		}
 
+		/// <summary>
+		/// The back key goes to the active panel; with no panel open it asks whether to close the app.
+		/// </summary>
 		private void Update()
 		{
-			if (Input.GetKeyDown(KeyCode.Escape) && GetActivePanel() != null)
+			if (!Input.GetKeyDown(KeyCode.Escape))
+				return;
+			if (GetActivePanel() != null)
 				GetActivePanel().OnBackPressed();
+			else if (closeAppPanel != null)
+				closeAppPanel.Show();
 		}
 
 		public T GetPanel<T>() where T : Panel
