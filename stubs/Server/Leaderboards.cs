@@ -25,9 +25,10 @@ namespace MinoLioServer
 				return true;
 			} );
 
-			// Rows name the team in the user slot: there is no team row type.
+			// Rows name the team in the user slot: there is no team row type. The asking team must exist.
 			On<MKRequestTeamLeaderboard>( "teamleaderboard", ( caller, body ) =>
-				Board( body.leaderboardId, false ).scores.Select( s => new MKLeaderboardRow
+				( State.teams.Any( t => t.id == body.teamId ) ? Board( body.leaderboardId, false ) : throw new ServerError( TeamErrors.TEAM_NOT_FOUND, 404 ) )
+				.scores.Select( s => new MKLeaderboardRow
 				{
 					user = new MKUser( s.Key, State.teams.FirstOrDefault( t => t.id.ToString() == s.Key )?.name ),
 					score = s.Value,

@@ -38,6 +38,17 @@ public class NetworkingUtilsTests
 	}
 
 	[Fact]
+	public void ServerTimeUsesTheOffsetSavedByAnEarlierRun()
+	{
+		PlayerPrefs.SetString("MinoLio_Time_Delta_MS", "7200000");
+		// A new run: nothing read from the prefs yet.
+		typeof(MinoLioTime).GetField("needsCacheLoad", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
+		typeof(MinoLioTime).GetField("offsetFromServerMilliseconds", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0L);
+
+		Assert.InRange(MinoLioTime.GetServerUTCNow() - DateTime.UtcNow, TimeSpan.FromMinutes(119), TimeSpan.FromMinutes(121));
+	}
+
+	[Fact]
 	public void ClientClockSetBackIsTimeTravel()
 	{
 		Assert.False(MinoLioTime.CheckClientTimeTravel());

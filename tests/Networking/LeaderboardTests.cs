@@ -81,8 +81,14 @@ public class LeaderboardTests : NetworkingTest
 		Assert.True(Call(cb => MKLeaderboards.SubmitTeamLeaderboardScore(board, 30, -1, cb)));
 		Assert.True(Call(cb => MKLeaderboards.SubmitTeamLeaderboardScore(board, 20, -1, cb)));
 
-		var row = Assert.Single(Rows(cb => MKLeaderboards.GetTeamLeaderboard(board, team.id, cb)));
-		Assert.Equal(teamName, row.user.name);
-		Assert.Equal(50, row.score);
+		// Another team ahead: the rows come highest first, for the team that asks.
+		Server.Edit(s => s.leaderboards.Find(b => b.id == board).scores["-5"] = 80);
+		var rows = Rows(cb => MKLeaderboards.GetTeamLeaderboard(board, team.id, cb));
+		Assert.Equal(new[] { 80L, 50L }, rows.ConvertAll(r => r.score));
+		Assert.Equal(teamName, rows[1].user.name);
+		bool answered = false;
+		MKLeaderboards.GetTeamLeaderboard(board, -5, r => { rows = r; answered = true; });
+		Assert.True(Run(() => answered));
+		Assert.Null(rows);
 	}
 }

@@ -10,6 +10,7 @@ namespace TorvaRa.Networking.Teams
 	public class MKRequestTeamLeaderboard : MKRequestBody
 	{
 		public int leaderboardId;
+		public int teamId;
 	}
 
 	/// <summary>

@@ -216,14 +216,12 @@ namespace TorvaRa.Networking
             });
         }
 
-        /// <summary>
-        /// teamId is not put in the request; only leaderboardId is sent.
-        /// </summary>
         public static void GetTeamLeaderboard(int leaderboardId, int teamId, LeaderboardRowsDelegate onComplete)
         {
             var serverType = "teamleaderboard";
             var rb = new Teams.MKRequestTeamLeaderboard();
             rb.leaderboardId = leaderboardId;
+            rb.teamId = teamId;
             MinoLio.SendPostRequest(serverType, null, rb, (response) =>
             {
                 List<MKLeaderboardRow> leaderboardRows = null;
@@ -246,11 +244,10 @@ namespace TorvaRa.Networking
                     }
                     else
                     {
-                        // Team rows are sorted with the lowest score first, the reverse of
-                        // GetLeaderboard.
+                        // Team rows are sorted with the highest score first, as in GetLeaderboard.
                         leaderboardRows.Sort(delegate (MKLeaderboardRow a, MKLeaderboardRow b)
                         {
-                            return a.score.CompareTo(b.score);
+                            return b.score.CompareTo(a.score);
                         });
                     }
                 }

@@ -14,8 +14,7 @@ namespace TorvaRa.Networking
         private static DateTime epochZero = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
-        /// Loaded lazily from PlayerPrefs by OffsetFromServerMilliseconds. GetServerUTCNowTimestamp
-        /// reads the field directly, so it uses 0 until the property has been read or set once.
+        /// Loaded lazily from PlayerPrefs by OffsetFromServerMilliseconds.
         /// </summary>
         private static long offsetFromServerMilliseconds = 0;
         private static bool needsCacheLoad = true;
@@ -121,7 +120,7 @@ namespace TorvaRa.Networking
         /// </summary>
         public static long GetServerUTCNowTimestamp()
         {
-            return GetLocalUTCNowTimestamp() + offsetFromServerMilliseconds;
+            return GetLocalUTCNowTimestamp() + OffsetFromServerMilliseconds;
         }
 
         /// <summary>
