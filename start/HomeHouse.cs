@@ -25,13 +25,19 @@ namespace Start
 				.Set("cameraFollow", cameras.gameObject.AddComponent<CameraFollow>().Set("followTarget", follow))
 				.Set("uiCam", Obj<Camera>("UICamera")).Set("mansionOverlay", Obj("MansionOverlay", cameras.transform, false).transform);
 
-			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "Home", "Rooms");
-			int index = 0;
-			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f))
-				Room(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file), rooms, index++);
+			Rooms(rooms);
 			var tutorial = UnityEngine.Object.FindObjectOfType<TutorialRoom>();
 			tutorial.Set("tutorialRoomManager", rooms.GetComponentInChildren<RoomManager>()).Set("tutorialRoomFurniture", rooms.GetComponentInChildren<RoomFurniture>());
 			UnityEngine.Object.FindObjectOfType<TreeRewardsManager>().Set("externalTreesParent", Obj("Trees").transform);
+		}
+
+		/// <summary>The rooms of Resources/Home/Rooms, one per file, in a row along x.</summary>
+		public static void Rooms(Transform parent)
+		{
+			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "Home", "Rooms");
+			int index = 0;
+			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f))
+				Room(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file), parent, index++);
 		}
 
 		/// <summary>A room in a row along x: its managers filled from the file, camera nodes, colliders to tap and place on, its info panel.</summary>
@@ -52,11 +58,12 @@ namespace Start
 			grid.gameObject.layer = LayerMask.NameToLayer("RoomGrid");
 			grid.size = new Vector3(size.x, 0.1f, size.z);
 			var info = Obj<RoomInfoPanel>("RoomInfoPanel", room.transform, false).Set("room", room);
+			info.gameObject.AddComponent<Canvas>();
 			room.Set("roomCameraNode", Node("RoomNode", CameraNode.CameraNodeTypes.Room, room.transform, size))
 				.Set("roomFurniturePlacementNode", Node("PlacementNode", CameraNode.CameraNodeTypes.Placement, room.transform, size))
 				.Set("roomSelectionOverlay", overlay.gameObject.AddComponent<RoomSelectionOverlay>()).Set("grid", grid.gameObject)
 				.Set("groundMesh", Obj("Ground", room.transform).transform).Set("RoomInfoPanel", info)
-				.Set("renovateInfoPrefab", Prefab(typeof(RenovateInfo)))
+				.Set("renovateInfoPrefab", Prefab(typeof(RenovateInfo))).Set("revealPopupPrefab", Obj<RevealPopup>("RevealPopup", room.transform, false))
 				.Set("dragRangeColliders", new Collider[] { floor });
 		}
 

@@ -49,6 +49,16 @@ namespace Start
 			foreach (Panel panel in new Panel[] { hud, panels.GetComponentInChildren<QuestPopupPanel>(true), panels.GetComponentInChildren<TabPanel>(true) })
 				panel.gameObject.SetActive(true);
 
+			// The card reveal waits in its chest and cards idle states before a tap reveals or closes.
+			var cards = panels.GetComponentInChildren<CardRevealPanel>(true);
+			var reveal = new RuntimeAnimatorController();
+			reveal.State("Closed", 0f);
+			reveal.State("KittyCardChestIdle", 0f, null, "Show");
+			reveal.State("ChestOpen", 1f, "KittyCardsIdle1", "tapChest");
+			reveal.State("KittyCardsIdle1", 0f);
+			reveal.State("Hide", 0.3f, null, "Hide").With(ScriptableObject.CreateInstance<PanelHideListener>());
+			cards.Set("panelAnimator", cards.gameObject.AddComponent<Animator>()).GetComponent<Animator>().runtimeAnimatorController = reveal;
+
 			var dialogue = panels.GetComponentInChildren<DialoguePanel>(true);
 			Button("Continue", dialogue.transform, dialogue.CloseDialogue);
 		}

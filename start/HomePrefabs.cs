@@ -16,6 +16,7 @@ namespace Start
 				return;
 			foreach (var cell in typeof(InventoryShopPanelCell).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(InventoryShopPanelCell)) && !t.IsAbstract))
 				EngineHost.RegisterResource("Prefabs/Cells/" + cell.Name, Prefab(cell));
+			EngineHost.RegisterResource("Animators/Cat", CatStates());
 			Register("Prefabs/Cats/Body", Cat("Body", typeof(KittyController)));
 			Register("Prefabs/Cats/Head", Bones(Obj("Head", null, false), "Head_M"));
 			foreach (string hero in new[] { "Jude", "Boots", "Custard", "Taco" })
@@ -25,6 +26,17 @@ namespace Start
 			Register("Prefabs/KittyCelebration", Obj<KittyCelebration>("KittyCelebration", null, false).gameObject);
 			Register("Prefabs/TreeParticles", Obj<ParticleSystem>("TreeParticles", null, false).gameObject);
 			Register("Prefabs/Containers/XPDoublerContainer", Obj<SpecialsContainerPanel>("XPDoublerContainer", null, false).gameObject);
+			Register("Prefabs/Furniture", Furniture());
+			var guide = Obj<ItemPlacementGuide>("PlacementGuide", null, false).gameObject;
+			guide.layer = LayerMask.NameToLayer(Utils.LayerMasks.PlacementGuide);
+			guide.AddComponent<BoxCollider>();
+			guide.AddComponent<Renderer>();
+			Register("Prefabs/PlacementGuide", guide);
+			Register("Prefabs/FurnitureEditPopup", Obj<FurnitureEditPopup>("FurnitureEditPopup", null, false).gameObject);
+			var hand = Obj<TutorialHand>("TutorialHand", null, false);
+			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
+			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform);
+			Register("Prefabs/TutorialHand", hand.gameObject);
 			Register("Panels/ExplorationPanel", Obj<ExplorationPanel>("ExplorationPanel", null, false).gameObject);
 		}
 
@@ -53,7 +65,7 @@ namespace Start
 		{
 			var cat = Bones(Obj(name, null, false), null);
 			cat.AddComponent<NavMeshAgent>();
-			cat.AddComponent<Animator>();
+			cat.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Cat");
 			Add(cat, controller);
 			cat.AddComponent<DragKitty>();
 			cat.AddComponent<BoxCollider>();
@@ -64,6 +76,42 @@ namespace Start
 			node.gameObject.AddComponent<BoxCollider>();
 			Obj<CustomKittyRenderers>("Renderers", cat.transform);
 			return cat;
+		}
+
+		/// <summary>
+		/// A cat's animator states as the code triggers them, each behaviour on the state whose end it waits for: idle, walking,
+		/// picked up and dropped, walking up to furniture or dropped on it and playing there, a treat eaten, a level-up celebration.
+		/// </summary>
+		private static RuntimeAnimatorController CatStates()
+		{
+			var states = new RuntimeAnimatorController();
+			states.State("Standing", 0f);
+			states.State("Idle", 3f, "Standing", "Idle").With(ScriptableObject.CreateInstance<KittyIdleAnimBehaviour>());
+			states.State("Walk", 0f, null, "Walk");
+			states.State("PickedUp", 0f, null, "PickedUp");
+			states.State("Dropped", 0.5f, "Standing", "Dropped");
+			states.State("WalkUp", 1f, "OnProp", "WalkUp");
+			states.State("Drop", 0.5f, "OnProp", "Drop");
+			states.State("OnProp", 3f, "Standing").With(ScriptableObject.CreateInstance<KittyFurnitureAnimBehaviour>());
+			states.State("Sleep", 0f, null, "Sleep");
+			states.State("TreatBeforeDrop", 1f, "TreatExit", "TreatBeforeDrop").With(ScriptableObject.CreateInstance<KittyTreatAnimBehaviour>());
+			states.State("TreatExit", 1f, "Standing").With(ScriptableObject.CreateInstance<KittyTreatExitAnimBehaviour>())
+				.With(ScriptableObject.CreateInstance<KittyTreatCompleteBehaviour>());
+			states.State("Celebrate_LevelUp", 2f, "Standing", "Celebrate_LevelUp").With(ScriptableObject.CreateInstance<KittyCelebrateAnimBehaviour>());
+			return states;
+		}
+
+		/// <summary>A piece of furniture: its collider, the collider a dragged cat is dropped on, an obstacle for the cats' agents, its animator and renderer.</summary>
+		private static GameObject Furniture()
+		{
+			var furniture = Obj<FurnitureItem>("Furniture", null, false).Set("walkUpTrigger", "WalkUp").Set("dropTrigger", "Drop").Set("sleepingTrigger", "Sleep").gameObject;
+			furniture.AddComponent<Animator>();
+			furniture.AddComponent<NavMeshObstacle>();
+			furniture.AddComponent<BoxCollider>();
+			Obj<Renderer>("Model", furniture.transform);
+			var drop = Obj<BoxCollider>("DropCollider", furniture.transform);
+			drop.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.FloatCollider);
+			return furniture;
 		}
 
 		/// <summary>The rig's bone chain from its root to the neck's end, and a last bone below it when named.</summary>

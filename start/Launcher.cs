@@ -41,6 +41,10 @@ namespace Start
 					prefix: new HarmonyLib.HarmonyMethod(typeof(Launcher), nameof(StateChanging)));
 			EngineHost.RegisterScene(0, "Splash", SplashScene.Build);
 			EngineHost.RegisterScene(1, Utils.Scenes.Home, HomeScene.Build);
+			EngineHost.RegisterScene(2, "FriendHouse", OtherScenes.FriendHouse);
+			EngineHost.RegisterScene(3, Utils.Scenes.ToyHome, OtherScenes.ToyHome);
+			EngineHost.RegisterScene(4, "RemoteDataReplace", OtherScenes.RemoteDataReplace);
+			EngineHost.RegisterScene(5, "DeleteDataScene", OtherScenes.DeleteDataScene);
 			SceneManager.LoadScene(0);
 		}
 

@@ -46,6 +46,7 @@ public class ToyInteractionLauncher : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         GameObject kitty = HouseController.Instance.FindCatInRooms(nextKitty.catId);
+        nextKitty = null;
         MasterCamera.Instance.EnterKittyCam(kitty.GetComponentInChildren<KittyController>(), false);
     }
 

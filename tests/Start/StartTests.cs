@@ -24,6 +24,9 @@ public class StartTests : NetworkingTest
 		Assert.True(EngineHost.RunUntil(() =>
 		{
 			Launcher.AfterFrame(true);
+			// On a later run the living room's cat has earned passive rewards: the player collects them.
+			if (Object.FindObjectOfType<PassiveRewards>() != null)
+				Launcher.Command("PassiveRewards.OnDismiss");
 			return Launcher.Seen.Contains("house state: GameState") && MKUserID.CurrentUser != null;
 		}, 30f));
 	}

@@ -145,6 +145,8 @@ namespace UnityEngine
 					}
 				}
 				SceneManager.ProcessLoads();
+				// What a loaded scene's Awake destroyed (a duplicate of a kept object) goes before its first Start.
+				FlushDestroyed();
 				for (int i = 0, n = components.Count; i < n; i++)
 				{
 					var c = components[i];

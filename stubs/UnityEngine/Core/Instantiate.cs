@@ -172,21 +172,25 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>As after loading: null strings, arrays, lists and [Serializable] classes in the game's fields become empty ones.</summary>
+		/// <summary>As after loading: null strings, arrays, lists and [Serializable] classes in the game's fields become empty ones, nested ones too.</summary>
 		internal static void FillNulls(object target, int depth = 0)
 		{
 			foreach (var f in Of(target.GetType()))
 			{
 				var t = f.FieldType;
-				if (IsStandIn(f.DeclaringType) || t.IsValueType || f.GetValue(target) != null)
+				if (IsStandIn(f.DeclaringType) || t.IsValueType || depth >= 10)
 					continue;
-				object value = t == typeof(string) ? "" : t.IsArray && t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0)
-					: IsList(t) || IsSerializableClass(t) && depth < 10 ? New(t) : null;
-				if (value != null && IsSerializableClass(t))
+				object value = f.GetValue(target) ?? (t == typeof(string) ? "" : t.IsArray && t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0)
+					: IsList(t) || IsSerializableClass(t) ? New(t) : null);
+				if (value != null && IsSerializableClass(value.GetType()))
 					FillNulls(value, depth + 1);
-				if (value != null)
-					f.SetValue(target, value);
+				else if (value is IList items && !(value is Array array && array.GetType().GetElementType().IsValueType))
+					foreach (var item in items)
+						if (item != null && IsSerializableClass(item.GetType()))
+							FillNulls(item, depth + 1);
+				f.SetValue(target, value);
 			}
 		}
+
 	}
 }

@@ -56,6 +56,7 @@ namespace UnityEngine
 		{
 			JsonUtility.FromJsonOverwrite(json.ToString(), target);
 			Link(json, target);
+			SerializedFields.FillNulls(target);
 		}
 
 		private static void Link(JObject json, object target)
@@ -83,8 +84,13 @@ namespace UnityEngine
 				else if (token is JArray values && field.GetValue(target) is IList nested)
 				{
 					for (int i = 0; i < values.Count && i < nested.Count; i++)
-						if (values[i] is JObject o && nested[i] != null && !nested[i].GetType().IsValueType)
-							Link(o, nested[i]);
+					{
+						if (values[i] is JObject o && nested[i] is object item)
+						{
+							Link(o, item);
+							nested[i] = item;
+						}
+					}
 				}
 				else if (token is JObject inner && field.GetValue(target) is object value && !(value is Object))
 				{

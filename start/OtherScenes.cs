@@ -1,0 +1,68 @@
+// The scenes Home leaves for and comes back from: the toy room, a friend's house, the data replace and the data wipe.
+using System.IO;
+using System.Linq;
+using TorvaRa;
+using UnityEngine;
+using static Start.Wiring;
+
+namespace Start
+{
+	public static class OtherScenes
+	{
+		/// <summary>"ToyHome": a toy room per room of the house with the laser pointer, the camera, a floor to point at, the exit panel.</summary>
+		public static void ToyHome()
+		{
+			var toys = Obj<ToyInteractionManager>("ToyInteractionManager");
+			var floor = Obj<BoxCollider>("Floor", toys.transform);
+			floor.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.Floor);
+			floor.size = new Vector3(20, 0.1f, 20);
+			string folder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Home", "Rooms");
+			toys.Set("toyRooms", Directory.GetFiles(folder, "*.json").OrderBy(f => f).Select(file => Obj<ToyRoom>(Path.GetFileNameWithoutExtension(file), toys.transform)
+				.Set("roomId", Path.GetFileNameWithoutExtension(file)).Set("groundCollider", floor)).ToList());
+			Obj<Camera>("MainCamera").tag = "MainCamera";
+			Obj<KittyGenerator>("KittyGenerator");
+			Obj<ToyUIPanel>("ToyUIPanel", Obj<PanelManager>("PanelManager", Obj<Canvas>("Canvas").transform).transform);
+			if (Resources.Load<GameObject>("Prefabs/Toys/LaserPointer") == null)
+			{
+				var laser = Obj<ToyInteractionLaserPointer>("LaserPointer", null, false).Set("laserClampRadius", 3f);
+				FillBlanks(laser.gameObject);
+				EngineHost.RegisterResource("Prefabs/Toys/LaserPointer", laser.gameObject);
+				laser.gameObject.SetActive(true);
+			}
+			Finish();
+		}
+
+		/// <summary>Scene 2, a friend's house: its rooms under the controller, the cats' generator, the panel to go home.</summary>
+		public static void FriendHouse()
+		{
+			var house = Obj<FriendHouseController>("FriendHouseController");
+			var rooms = Obj("Rooms", house.transform).transform;
+			house.Set("roomTransform", rooms).Set("itemPlacement", Obj<ItemPlacement>("ItemPlacement"));
+			HomeHouse.Rooms(rooms);
+			Obj<KittyGenerator>("KittyGenerator");
+			Obj<KittyManager>("KittyManager");
+			Obj<FriendsHousePanel>("FriendsHousePanel", Obj<PanelManager>("PanelManager", Obj<Canvas>("Canvas").transform).transform);
+			Finish();
+		}
+
+		/// <summary>"RemoteDataReplace": the replace or reset, with the popup it shows when the reset is saved.</summary>
+		public static void RemoteDataReplace()
+		{
+			Obj<RemoteDataReplace>("RemoteDataReplace").Set("resetPopup", Obj("ResetPopup", Obj<Canvas>("Canvas").transform, false));
+		}
+
+		public static void DeleteDataScene()
+		{
+			Obj<DeleteAllDataScene>("DeleteAllDataScene");
+		}
+
+		/// <summary>The scene's objects filled from their data and their unset references with blanks.</summary>
+		private static void Finish()
+		{
+			GameObject[] roots = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
+			foreach (Component part in roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).Where(p => !(p is RoomManager)))
+				Data(part);
+			FillBlanks(roots);
+		}
+	}
+}
