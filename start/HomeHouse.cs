@@ -1,6 +1,5 @@
 // Home's house: the cameras with their nodes, and one room per Resources/Home/Rooms file with its nodes, colliders and popups.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -31,13 +30,15 @@ namespace Start
 			UnityEngine.Object.FindObjectOfType<TreeRewardsManager>().Set("externalTreesParent", Obj("Trees").transform);
 		}
 
-		/// <summary>The rooms of Resources/Home/Rooms, one per file, in a row along x.</summary>
+		/// <summary>The rooms' files, Resources/Home/Rooms/(room number).json.</summary>
+		public static string[] RoomFiles() => Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "Home", "Rooms"), "*.json").OrderBy(f => f).ToArray();
+
+		/// <summary>One room per file, in a row along x.</summary>
 		public static void Rooms(Transform parent)
 		{
-			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "Home", "Rooms");
-			int index = 0;
-			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f))
-				Room(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file), parent, index++);
+			string[] files = RoomFiles();
+			for (int i = 0; i < files.Length; i++)
+				Room(Path.GetFileNameWithoutExtension(files[i]), File.ReadAllText(files[i]), parent, i);
 		}
 
 		/// <summary>A room in a row along x: its managers filled from the file, camera nodes, colliders to tap and place on, its info panel.</summary>
@@ -74,9 +75,9 @@ namespace Start
 			EngineHost.Fill(node, Resources.Load<TextAsset>("Home/Cameras/" + type).text);
 			node.cameraType = type;
 			node.cameraPosition = Obj("Position", node.transform).transform;
-			node.Set("panBoundsCollider", Obj<BoxCollider>("PanBounds", node.transform));
-			node.GetComponentInChildren<BoxCollider>().size = bounds;
-			return node;
+			var pan = Obj<BoxCollider>("PanBounds", node.transform);
+			pan.size = bounds;
+			return node.Set("panBoundsCollider", pan);
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace Start
 			}
 
 			var hud = panels.GetComponentInChildren<HUDPanel>(true);
-			var hudButtons = new List<KittyButton> { Button("Shop", hud.transform, hud.ShowStorePanel), Button("MyStuff", hud.transform, hud.ShowInventoryPanel),
+			var hudButtons = new List<KittyButton> { Button("Shop", hud.transform, hud.ShowStorePanel), Button("MyStuff", hud.transform, panels.GetComponentInChildren<MyStuffPanel>(true).Show),
 				Button("Map", hud.transform, hud.ShowMapPanel), Button("Treats", hud.transform, hud.ShowTreatsPanel) };
 			hud.Set("buttons", hudButtons).Set("mainButtons", hudButtons.ToList());
 

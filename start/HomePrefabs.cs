@@ -37,6 +37,7 @@ namespace Start
 			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
 			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform);
 			Register("Prefabs/TutorialHand", hand.gameObject);
+			Register("Prefabs/Toys/LaserPointer", Obj<ToyInteractionLaserPointer>("LaserPointer", null, false).Set("laserClampRadius", 3f).gameObject);
 			Register("Panels/ExplorationPanel", Obj<ExplorationPanel>("ExplorationPanel", null, false).gameObject);
 		}
 

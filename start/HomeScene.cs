@@ -45,7 +45,7 @@ namespace Start
 		}
 
 		/// <summary>A canvas with the debug menu that many managers add their entries to.</summary>
-		public static Transform Canvas(string name)
+		private static Transform Canvas(string name)
 		{
 			Transform canvas = Obj<Canvas>(name).transform;
 			var debugMenu = Obj<DebugMenu>("DebugMenu", canvas, false);
@@ -55,7 +55,7 @@ namespace Start
 			return canvas;
 		}
 
-		public static ScrollRect Scroll(string name, Transform parent)
+		private static ScrollRect Scroll(string name, Transform parent)
 		{
 			var scroll = Obj<ScrollRect>(name, parent);
 			scroll.content = (RectTransform)Obj("Content", scroll.transform).transform;

@@ -9,26 +9,18 @@ namespace Start
 {
 	public static class OtherScenes
 	{
-		/// <summary>"ToyHome": a toy room per room of the house with the laser pointer, the camera, a floor to point at, the exit panel.</summary>
+		/// <summary>"ToyHome": a toy room per room of the house (its toys are prefabs of Home), the camera, a floor to point at, the exit panel.</summary>
 		public static void ToyHome()
 		{
 			var toys = Obj<ToyInteractionManager>("ToyInteractionManager");
 			var floor = Obj<BoxCollider>("Floor", toys.transform);
 			floor.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.Floor);
 			floor.size = new Vector3(20, 0.1f, 20);
-			string folder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Home", "Rooms");
-			toys.Set("toyRooms", Directory.GetFiles(folder, "*.json").OrderBy(f => f).Select(file => Obj<ToyRoom>(Path.GetFileNameWithoutExtension(file), toys.transform)
-				.Set("roomId", Path.GetFileNameWithoutExtension(file)).Set("groundCollider", floor)).ToList());
+			toys.Set("toyRooms", HomeHouse.RoomFiles().Select(Path.GetFileNameWithoutExtension).Select(room => Obj<ToyRoom>(room, toys.transform)
+				.Set("roomId", room).Set("groundCollider", floor)).ToList());
 			Obj<Camera>("MainCamera").tag = "MainCamera";
 			Obj<KittyGenerator>("KittyGenerator");
 			Obj<ToyUIPanel>("ToyUIPanel", Obj<PanelManager>("PanelManager", Obj<Canvas>("Canvas").transform).transform);
-			if (Resources.Load<GameObject>("Prefabs/Toys/LaserPointer") == null)
-			{
-				var laser = Obj<ToyInteractionLaserPointer>("LaserPointer", null, false).Set("laserClampRadius", 3f);
-				FillBlanks(laser.gameObject);
-				EngineHost.RegisterResource("Prefabs/Toys/LaserPointer", laser.gameObject);
-				laser.gameObject.SetActive(true);
-			}
 			Finish();
 		}
 
@@ -60,7 +52,7 @@ namespace Start
 		private static void Finish()
 		{
 			GameObject[] roots = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
-			foreach (Component part in roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).Where(p => !(p is RoomManager)))
+			foreach (Component part in roots.SelectMany(r => r.GetComponents<MonoBehaviour>()))
 				Data(part);
 			FillBlanks(roots);
 		}
