@@ -26,7 +26,8 @@ namespace Start
 
 			Rooms(rooms);
 			var tutorial = UnityEngine.Object.FindObjectOfType<TutorialRoom>();
-			tutorial.Set("tutorialRoomManager", rooms.GetComponentInChildren<RoomManager>()).Set("tutorialRoomFurniture", rooms.GetComponentInChildren<RoomFurniture>());
+			var living = rooms.GetComponentsInChildren<RoomManager>().First(room => room.IsInsideRoom);
+			tutorial.Set("tutorialRoomManager", living).Set("tutorialRoomFurniture", living.GetComponent<RoomFurniture>());
 			UnityEngine.Object.FindObjectOfType<TreeRewardsManager>().Set("externalTreesParent", Obj("Trees").transform);
 		}
 
