@@ -51,8 +51,9 @@ namespace Start
 				EngineHost.Fill(part, json);
 			var size = new Vector3(room.RoomSize.x, 3, room.RoomSize.y);
 			var overlay = Obj<Renderer>("SelectionOverlay", room.transform);
-			overlay.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.RoomSelection);
-			overlay.gameObject.AddComponent<BoxCollider>().size = size;
+			var select = Obj<BoxCollider>("Selection", room.transform);
+			select.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.RoomSelection);
+			select.size = size;
 			var floor = Obj<BoxCollider>("Room", room.transform);
 			floor.gameObject.layer = LayerMask.NameToLayer("Room");
 			floor.size = size;

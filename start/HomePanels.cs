@@ -18,6 +18,7 @@ namespace Start
 			Transform panels = Obj<PanelManager>("PanelManager", canvas).transform;
 			foreach (Type type in PanelTypes().Except(elsewhere))
 				Data(Add(Obj(type.Name, panels, false), type));
+			panels.GetComponent<PanelManager>().Set("closeAppPanel", panels.GetComponentInChildren<CloseAppPanel>(true));
 
 			// The shop and inventory panels: a tab per category container of their data, the preview cell their containers cast to.
 			foreach (var shop in panels.GetComponentsInChildren<InventoryShopBasePanel>(true))
