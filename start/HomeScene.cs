@@ -22,7 +22,7 @@ namespace Start
 			typeof(LuresManager), typeof(KittyCardManager), typeof(CatLevelManager), typeof(KittyQuestManager),
 			typeof(StoryChainController), typeof(ParticleStorms), typeof(CandyManager), typeof(DailyRewardsManager), typeof(RoomFurnitureLoader),
 			typeof(KeepsakesManager), typeof(ScrapbookController), typeof(ToysManager), typeof(ToyInteractionLauncher), typeof(Notifications),
-			typeof(SocialManager), typeof(FacebookManager), typeof(FriendHouseLoader), typeof(LureRewardManager), typeof(FurnitureAudioHelper),
+			typeof(SocialManager), typeof(FriendHouseLoader), typeof(LureRewardManager), typeof(FurnitureAudioHelper),
 			typeof(AppsFlyerController), typeof(TutorialRoom), typeof(StoryMomentManager),
 		};
 
@@ -35,6 +35,7 @@ namespace Start
 			HomeHouse.Build();
 			Transform canvas = Canvas("Canvas");
 			HomePanels.Build(canvas);
+			HomeCollectables.Build(canvas);
 			Obj<SavingIndicator>("SavingIndicator", canvas, false);
 
 			GameObject[] roots = SceneManager.GetActiveScene().GetRootGameObjects();

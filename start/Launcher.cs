@@ -51,8 +51,8 @@ namespace Start
 		/// <summary>
 		/// One line the player typed: "Type.Method" (or "Type[2].Method", "Type[text it shows].Method") calls that
 		/// handler as a button bound to it would; "type NAME text" fills an input field; "back" presses the back
-		/// key; "tap NAME" taps a thing in the world; "drag NAME onto NAME" drags one onto another; any other
-		/// line taps the UI object of that name.
+		/// key; "tap NAME" taps a thing in the world; "drag NAME onto NAME" drags one onto another; "swipe left"
+		/// or "swipe right" swipes; any other line taps the UI object of that name.
 		/// </summary>
 		public static void Command(string line)
 		{
@@ -68,6 +68,8 @@ namespace Start
 				WorldTap(line.Substring(4));
 			else if (words[0] == "drag" && line.Contains(" onto "))
 				Drag(line.Substring(5, line.IndexOf(" onto ") - 5), line.Substring(line.IndexOf(" onto ") + 6));
+			else if (line == "swipe left" || line == "swipe right")
+				Swipe(line == "swipe left" ? -1 : 1);
 			else if (Regex.IsMatch(line, @"^\w+(\[[^\]]*\])?\.\w+$"))
 				Handler(line);
 			else
@@ -173,6 +175,14 @@ namespace Start
 				ExecuteEvents.ExecuteHierarchy(dragged, pointer, ExecuteEvents.endDragHandler);
 				EngineHost.Touch(null);
 			});
+		}
+
+		/// <summary>A finger swept across the middle of the screen, leftwards (-1) or rightwards (1): the swipe gesture.</summary>
+		private static void Swipe(int direction)
+		{
+			Say(direction < 0 ? "swipe left" : "swipe right");
+			var from = new Vector2(Screen.width / 2f - direction * 100, Screen.height / 2f);
+			TouchKit.Raise<TKSwipeRecognizer>(r => r.Swipe(from, new Vector2(Screen.width / 2f + direction * 100, Screen.height / 2f)));
 		}
 
 		/// <summary>Where the main camera sees the named object's collider, and the object a ray from there first touches.</summary>

@@ -24,13 +24,14 @@ namespace Start
 			Finish();
 		}
 
-		/// <summary>Scene 2, a friend's house: its rooms under the controller, the cats' generator, the panel to go home.</summary>
+		/// <summary>Scene 2, a friend's house: its rooms under the controller, the camera, the cats' generator, the panel to go home.</summary>
 		public static void FriendHouse()
 		{
 			var house = Obj<FriendHouseController>("FriendHouseController");
 			var rooms = Obj("Rooms", house.transform).transform;
 			house.Set("roomTransform", rooms).Set("itemPlacement", Obj<ItemPlacement>("ItemPlacement"));
 			HomeHouse.Rooms(rooms);
+			Obj<Camera>("MainCamera").tag = "MainCamera";
 			Obj<KittyGenerator>("KittyGenerator");
 			Obj<KittyManager>("KittyManager");
 			Obj<FriendsHousePanel>("FriendsHousePanel", Obj<PanelManager>("PanelManager", Obj<Canvas>("Canvas").transform).transform);

@@ -10,6 +10,8 @@ namespace Start
 		public static void Build()
 		{
 			Obj<GDPR>("GDPR");
+			// Kept from here on: the splash's Connect button already signs in through it.
+			Obj<FacebookManager>("FacebookManager");
 			var migrationKeys = ScriptableObject.CreateInstance<PrefKeyCollection>();
 			var minoLioLoader = Obj<MinoLioLoader>("MinoLioLoader").Set("migrationKeys", migrationKeys);
 

@@ -274,7 +274,14 @@ public class EditPhotoPanel : Panel
     {
         foreach(StickerType stickerType in Enum.GetValues(typeof(StickerType)))
         {
-
+            StickerItem[] itemsOfType = stickers.Where(x => x.Type == stickerType).ToArray();
+            if(itemsOfType.Length > 0)
+            {
+                StickerCell cell = Instantiate(stickerCellPrefab, transform);
+                cell.Configure(itemsOfType[UnityEngine.Random.Range(0, itemsOfType.Length)], stickerItemPrefab, photo.transform);
+                cell.OnCreateSticker();
+                Destroy(cell.gameObject);
+            }
         }
     }
 

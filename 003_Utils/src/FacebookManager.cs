@@ -434,10 +434,10 @@ public class FacebookManager : MonoBehaviour {
                 MKLog.Log (string.Format("Request for '{0}' Successful", callerName));
                 MKLog.Log (string.Format("RawResult is null. Unable to get '{0}'", callerName));
             } else {
-                // Friends are appended without clearing the list, so each refresh or login adds
-                // the same friends again. Only the first page under "data" is read.
+                // The list is refilled on each refresh or login. Only the first page under "data" is read.
                 var dict = Facebook.MiniJSON.Json.Deserialize (result.RawResult) as Dictionary<string, object>;
                 List<object> friendsList = (List<object>) dict ["data"];
+                this.friendsList.Clear();
                 string friendName;
                 string friendId;
                 foreach (var friend in friendsList) {

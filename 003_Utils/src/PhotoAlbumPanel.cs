@@ -128,7 +128,7 @@ public class PhotoAlbumPanel : Panel
 
                         if (panel != null)
                         {
-                            panel.Configure(filepath, files, pos);
+                            panel.Configure(filepath, photoFiles, pos);
                         }
                     });
 

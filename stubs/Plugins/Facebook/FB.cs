@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): a sign-in service that stays logged out until a caller sets an access token.
+// Stand-in for the Facebook SDK (Facebook.Unity): a sign-in service that stays logged out until a caller sets an access token; the Graph answers only what a test sets.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -99,9 +99,17 @@ namespace Facebook.Unity
 			AccessToken.CurrentAccessToken = null;
 		}
 
+		private static readonly Dictionary<string, Result> graph = new Dictionary<string, Result>();
+
+		/// <summary>What the Graph answers a signed-in account for a path ("/me", "/me/friends", "ID/picture"), set only by a test's own call.</summary>
+		public static void SetGraphAnswerForTest(string path, string rawResult, Texture2D texture = null)
+		{
+			graph[path] = new Result { RawResult = rawResult, Texture = texture };
+		}
+
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
-			callback?.Invoke(NotAvailable());
+			callback?.Invoke(IsLoggedIn && graph.TryGetValue(query.Split('?')[0], out Result answer) ? answer : NotAvailable());
 		}
 
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)

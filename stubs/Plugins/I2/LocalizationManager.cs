@@ -1,4 +1,4 @@
-// Stand-in for I2 Localization's LocalizationManager: a term-to-text table, empty: the game ships no translations here.
+// Stand-in for I2 Localization's LocalizationManager: a term-to-text table, the few translations of the game's Resources/I2Languages.json.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,8 +6,11 @@ namespace I2.Loc
 {
 	public static partial class LocalizationManager
 	{
-		/// <summary>Translations by term ("Category/Key").</summary>
-		private static readonly Dictionary<string, string> terms = new Dictionary<string, string>();
+		/// <summary>Translations by term ("Category/Key"), read from the language source once.</summary>
+		private static Dictionary<string, string> source;
+
+		private static Dictionary<string, string> terms => source ??= Resources.Load<TextAsset>("I2Languages") is TextAsset asset
+			? Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(asset.text) : new Dictionary<string, string>();
 
 		public static bool TryGetTranslation(string Term, out string Translation, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
 		{
