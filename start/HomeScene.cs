@@ -41,7 +41,10 @@ namespace Start
 			foreach (Component part in roots.SelectMany(r => r.GetComponents<MonoBehaviour>()))
 				Data(part);
 			HomePrefabs.RegisterNamed(UnityEngine.Object.FindObjectOfType<KittyManager>(), UnityEngine.Object.FindObjectOfType<TreatsManager>());
+			HomeExploration.Build(canvas.GetComponentInChildren<MapPanel>(true), UnityEngine.Object.FindObjectOfType<LocationManager>(),
+				canvas.GetComponentInChildren<InventoryCatCollectionPanel>(true));
 			FillBlanks(roots);
+			HomeExploration.AfterBlanks(roots);
 		}
 
 		/// <summary>A canvas with the debug menu that many managers add their entries to.</summary>

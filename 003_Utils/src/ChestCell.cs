@@ -39,17 +39,8 @@ public class ChestCell : MonoBehaviour
     {
         this.chestItem = chestItem;
 
-        // Sprites are set only once, so a reconfigure with another chest keeps the first chest's
-        // art.
-        if (chestType.sprite == null)
-        {
-            chestType.SetSprite(ManagedSprite.GetParameterWrapper(chestItem, false, null));
-        }
-
-        if (openedChestType.sprite == null)
-        {
-            openedChestType.SetSprite(ManagedSprite.GetParameterWrapper(chestItem, true, null));
-        }
+        chestType.SetSprite(ManagedSprite.GetParameterWrapper(chestItem, false, null));
+        openedChestType.SetSprite(ManagedSprite.GetParameterWrapper(chestItem, true, null));
         UpdateUI();
     }
 

@@ -74,10 +74,9 @@ public class KittyCardsPanel : Panel
                     Singleton<PanelManager>.Instance.GetPanel<InventoryCatCollectionPanel>().SelectedKittyCard = k;
                     Hide();
                 }, true);
-                // Shows the card at selectedIndex, not the inspected cell. selectedIndex starts at
-                // 0 and changes only on selection.
                 cell.SetInspectionDelegate((i) =>
                 {
+                    selectedIndex = i;
                     ShowCardPanel();
                 });
 

@@ -31,7 +31,7 @@ public class MapViewTouch : MonoBehaviour
 
     /// <summary>
     /// Only tap is set up here; pan and zoom stay off unless ConfigurePan or ConfigureZoom is
-    /// called. Nothing in this class applies targetPosition to the content, since Update is empty.
+    /// called.
     /// </summary>
     void Start()
     {
@@ -46,6 +46,7 @@ public class MapViewTouch : MonoBehaviour
 
     void Update()
     {
+        contentRect.localPosition = Vector3.Lerp(contentRect.localPosition, targetPosition, panLerpSpeed * Time.deltaTime);
     }
 
     private void ConfigurePan()
