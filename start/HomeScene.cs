@@ -41,6 +41,7 @@ namespace Start
 			foreach (Component part in roots.SelectMany(r => r.GetComponents<MonoBehaviour>()))
 				Data(part);
 			HomePrefabs.RegisterNamed(UnityEngine.Object.FindObjectOfType<KittyManager>(), UnityEngine.Object.FindObjectOfType<TreatsManager>());
+			HomeRewards.Build(canvas);
 			FillBlanks(roots);
 		}
 

@@ -67,14 +67,11 @@ public class FurnitureReward : BaseReward
                 {
                     panel.ConfigureShopItem(shopItem, true, false, false, false, HouseController.Instance.FtuReadyToRenovateFY02);
                 }
-                panel.Show();
-                
-                // This is called after Show, so by its name it applies to the next show, not the
-                // current one.
                 if (ForceAddFurnitureToHouse)
                 {
                     panel.ForceAddToHouseNextShow();
                 }
+                panel.Show();
             }
         }
     }

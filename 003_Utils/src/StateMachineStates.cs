@@ -52,7 +52,7 @@ public class GameState : State
 	/// </summary>
 	public override void Enter()
 	{
-		time = Time.time;
+		time = 0.0f;
 		house.FtuStateMachine = new StateMachine ();
 		house.FtuStateMachine.ChangeState (new FTUWaitingState ());
 	}
@@ -107,8 +107,8 @@ public class GameState : State
 
         CheckLuckySpinAvailability ();
 
-		// time starts at Time.time on entry and then has the frame delta added each frame, so the
-		// panel delay is compared against that running total.
+		// time starts at 0 on entry and then has the frame delta added each frame, so the panel
+		// delay is compared against the time spent in this state.
 		time += Time.deltaTime;
 
 		LuckySpinManager.Instance.CheckForFreeSpin ();

@@ -12,6 +12,18 @@ namespace TorvaRa
 		[SerializeField]
 		private string description;
 
+		/// <summary>
+		/// Coin and gem packs and bundles: used up when bought, so they can be bought again and are not restored.
+		/// </summary>
+		[SerializeField]
+		private bool consumable;
+
 		public string Description { get { return description; } }
+
+		private void OnEnable()
+		{
+			if (consumable)
+				MKIAPManager.RegisterConsumable(friendlyID);
+		}
 	}
 }

@@ -6,18 +6,21 @@ namespace TorvaRa
 {
 	/// <summary>
 	/// Buys and restores the game's products (by IAPItem.friendlyID) through Unity IAP and tells the
-	/// registered listeners. The store learns of a product the first time the game names it; purchases the
-	/// store completes before ReadyAndProcessPendingPurchases wait until then.
+	/// registered listeners. The store learns of a product the first time the game names it (a purchase of a product
+	/// it does not know yet starts once it is set up again with it); purchases the store completes before
+	/// ReadyAndProcessPendingPurchases wait until then.
 	/// </summary>
 	public static class MKIAPManager
 	{
 		private static readonly List<IPurchaseEventsListener> listeners = new List<IPurchaseEventsListener>();
 		private static readonly HashSet<string> productIds = new HashSet<string>();
+		private static readonly HashSet<string> consumables = new HashSet<string>();
 		private static readonly Dictionary<string, Action<string>[]> callbacks = new Dictionary<string, Action<string>[]>();
 		private static readonly List<Product> pendingPurchases = new List<Product>();
 		private static readonly StoreListener storeListener = new StoreListener();
 		private static IStoreController store;
 		private static bool ready;
+		private static string purchaseOnInitialized;
 
 		public static void RegisterListener(IPurchaseEventsListener listener)
 		{
@@ -55,9 +58,18 @@ namespace TorvaRa
 				listener.OnPurchaseStart(friendlyID);
 			Product product = GetProduct(friendlyID);
 			if (product == null)
-				PurchaseFailed(friendlyID, PurchaseFailureReason.PurchasingUnavailable);
+				purchaseOnInitialized = friendlyID;
 			else
 				store.InitiatePurchase(product);
+		}
+
+		/// <summary>
+		/// Called by each consumable IAPItem as it loads: the store uses such a product up when it is bought, and a
+		/// restore leaves it out.
+		/// </summary>
+		public static void RegisterConsumable(string friendlyID)
+		{
+			consumables.Add(friendlyID);
 		}
 
 		/// <summary>
@@ -79,7 +91,7 @@ namespace TorvaRa
 		}
 
 		/// <summary>
-		/// Grants again every product the store holds a receipt for.
+		/// Grants again every non-consumable product the store holds a receipt for.
 		/// </summary>
 		public static void RestorePurchases()
 		{
@@ -90,7 +102,7 @@ namespace TorvaRa
 			{
 				foreach (Product product in store.products.all)
 				{
-					if (product.hasReceipt)
+					if (product.hasReceipt && product.definition.type != ProductType.Consumable)
 					{
 						restored++;
 						PurchaseSucceeded(product.definition.id);
@@ -109,12 +121,12 @@ namespace TorvaRa
 			return store == null ? null : store.products.WithID(friendlyID);
 		}
 
-		// The items carry no product type: each is kept as non-consumable, so its receipt stays with the store.
+		// A product not registered consumable is kept as non-consumable, so its receipt stays with the store.
 		private static void InitializeStore()
 		{
 			ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
 			foreach (string id in productIds)
-				builder.AddProduct(id, ProductType.NonConsumable);
+				builder.AddProduct(id, consumables.Contains(id) ? ProductType.Consumable : ProductType.NonConsumable);
 			UnityPurchasing.Initialize(storeListener, builder);
 		}
 
@@ -144,11 +156,21 @@ namespace TorvaRa
 				store = controller;
 				foreach (IPurchaseEventsListener listener in listeners.ToArray())
 					listener.OnPurchasesInitialized();
+				Product waiting = purchaseOnInitialized == null ? null : controller.products.WithID(purchaseOnInitialized);
+				if (waiting != null)
+				{
+					purchaseOnInitialized = null;
+					controller.InitiatePurchase(waiting);
+				}
 			}
 
 			public void OnInitializeFailed(InitializationFailureReason error)
 			{
 				MKLog.LogError("[MKIAPManager] Store unavailable: " + error);
+				string waiting = purchaseOnInitialized;
+				purchaseOnInitialized = null;
+				if (waiting != null)
+					PurchaseFailed(waiting, PurchaseFailureReason.PurchasingUnavailable);
 			}
 
 			public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs purchaseEvent)
