@@ -44,6 +44,7 @@ namespace Start
 			HomePrefabs.RegisterNamed(UnityEngine.Object.FindObjectOfType<KittyManager>(), UnityEngine.Object.FindObjectOfType<TreatsManager>());
 			HomeExploration.Build(canvas.GetComponentInChildren<MapPanel>(true), UnityEngine.Object.FindObjectOfType<LocationManager>(),
 				canvas.GetComponentInChildren<InventoryCatCollectionPanel>(true));
+			HomeRewards.Build(canvas);
 			FillBlanks(roots);
 			HomeExploration.AfterBlanks(roots);
 		}

@@ -22,6 +22,8 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 	protected HomeTest(ServerFixture fixture) : base(fixture)
 	{
 		TorvaRa.Networking.UserData.MKUserData.DeleteAll(true);
+		MKAdManager.SetAdAvailableForTest(false);
+		UnityEngine.Purchasing.StandInStore.ClearPurchasesForTest();
 		EngineHost.FixedStep = 0.05f;
 		Console.SetOut(log);
 	}
