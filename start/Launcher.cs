@@ -74,10 +74,10 @@ namespace Start
 				Click(line);
 		}
 
-		/// <summary>Taps the active object of that name as a finger would: press, release, click.</summary>
+		/// <summary>Taps the active object of that name, or the text showing it (a debug menu entry), as a finger would: press, release, click.</summary>
 		public static void Click(string name)
 		{
-			GameObject target = GameObject.Find(name);
+			GameObject target = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.text == name)?.gameObject;
 			Say(target == null ? "nothing named '" + name + "' on screen" : "tap " + name);
 			if (target == null)
 				return;

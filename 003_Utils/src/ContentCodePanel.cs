@@ -30,15 +30,17 @@ public class ContentCodePanel : Panel
 
     public void ButtonEvent_RedeemCode()
     {
+        inputGroup.SetActive(false);
+        sendingGroup.SetActive(true);
+
         MKContentCodes.RequestContent(codeInput.text, CheckCodeForContent);
     }
 
-    /// <summary>
-    /// Static, so the callback reads no instance fields: it cannot hide sendingGroup or reach
-    /// codeInput, and any screen changes go through the static MessagePanel.
-    /// </summary>
-    static MKContentCodes.ContentCodeDelegate CheckCodeForContent = delegate(string error, MKContentCode contentCode)
+    void CheckCodeForContent(string error, MKContentCode contentCode)
     {
+        inputGroup.SetActive(true);
+        sendingGroup.SetActive(false);
+
         if(string.IsNullOrEmpty(error))
         {
             // Attempt to deserialize code information
@@ -50,6 +52,19 @@ public class ContentCodePanel : Panel
                 MessagePanel.ShowMessage(MessagePanel.MessageType.Generic, "Code response malformed, please contact support.", "Okay");
                 return;
             }
+
+            // Rewards that need no item of their own, each granted as its reward class applies it.
+            foreach (PlayerReward reward in code.rewards ?? new PlayerReward[0])
+            {
+                switch (reward.type)
+                {
+                    case PlayerReward.Reward.Coins: new CoinReward(reward).ApplyReward(); break;
+                    case PlayerReward.Reward.Gems: new GemReward(reward).ApplyReward(); break;
+                    case PlayerReward.Reward.XP: new XPReward(reward).ApplyReward(); break;
+                    case PlayerReward.Reward.Candy: new CandyReward(reward, reward.amount).ApplyReward(); break;
+                }
+            }
+            MessagePanel.ShowMessage(MessagePanel.MessageType.Generic, "Code redeemed, enjoy your rewards!", "Okay");
         }
         else
         {
@@ -69,5 +84,5 @@ public class ContentCodePanel : Panel
                     break;
             }
         }
-    };
+    }
 }

@@ -102,9 +102,9 @@ public class InfoPanel : MonoBehaviour
 
     string GetUserID()
     {
-        if (MKPlayerPrefs.HasKey("MinoLio_UserID"))
+        if (PlayerPrefs.HasKey("MinoLio_UserID"))
         {
-            userID = MKPlayerPrefs.GetString("MinoLio_UserID", string.Empty);
+            userID = PlayerPrefs.GetString("MinoLio_UserID", string.Empty);
 
             return userID;
         }

@@ -290,6 +290,12 @@ public class Notifications : MonoBehaviour
         // Passing null here only logs, so these fields may be left empty in the inspector.
         ScheduleNotification(dayEightNotification);
         ScheduleNotification(dayThirtyNotification);
+
+        // The next cat visit's reminder, at the visit timer's time, was cancelled with the rest.
+        if (KittySpawner.Instance != null)
+        {
+            KittySpawner.Instance.SetKittyNotification();
+        }
     }
 
     /// <summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using MinoLioServer;
 using Start;
 using Tests.Networking;
 using TorvaRa;
+using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +24,9 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 	protected HomeTest(ServerFixture fixture) : base(fixture)
 	{
 		TorvaRa.Networking.UserData.MKUserData.DeleteAll(true);
+		// A new device: no user signed in from an earlier test, none on the server for this device.
+		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
+		Server.Edit(s => s.identifiers.Remove(MinoLioStandInServer.Key(UserDataSyncServiceIdType.DevicePlatform, SystemInfo.deviceUniqueIdentifier)));
 		EngineHost.FixedStep = 0.05f;
 		Console.SetOut(log);
 	}

@@ -175,13 +175,13 @@ namespace TorvaRa.Networking.UserData
 				if (!changedKeys.Contains(key)) changedKeys.Add(key);
 			}
 
-			if (keyChangeListeners != null)
-				keyChangeListeners.Invoke(changedKeys);
-
 			// The remote copy is now the baseline, so the queue is emptied; otherwise the deletes
 			// queued by DeleteAll would be sent on the next save.
 			ClientDataVersion = remoteVersion;
 			pendingChanges.ClearAll();
+
+			if (keyChangeListeners != null)
+				keyChangeListeners.Invoke(changedKeys);
 
 			Save();
 
