@@ -17,6 +17,11 @@ namespace Start
 			foreach (var cell in typeof(InventoryShopPanelCell).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(InventoryShopPanelCell)) && !t.IsAbstract))
 				EngineHost.RegisterResource("Prefabs/Cells/" + cell.Name, Prefab(cell));
 			EngineHost.RegisterResource("Animators/Cat", CatStates());
+			// The level badge over a cat the camera follows: its canvas, and the animator it closes with.
+			var badge = Obj<KittyLevel>("KittyLevel", null, false);
+			badge.gameObject.AddComponent<Canvas>();
+			badge.gameObject.AddComponent<Animator>();
+			Register("Prefabs/KittyLevel", badge.gameObject);
 			Register("Prefabs/Cats/Body", Cat("Body", typeof(KittyController)));
 			Register("Prefabs/Cats/Head", Bones(Obj("Head", null, false), "Head_M"));
 			foreach (string hero in new[] { "Jude", "Boots", "Custard", "Taco" })
@@ -27,11 +32,18 @@ namespace Start
 			Register("Prefabs/TreeParticles", Obj<ParticleSystem>("TreeParticles", null, false).gameObject);
 			Register("Prefabs/Containers/XPDoublerContainer", Obj<SpecialsContainerPanel>("XPDoublerContainer", null, false).gameObject);
 			Register("Prefabs/Furniture", Furniture());
-			var guide = Obj<ItemPlacementGuide>("PlacementGuide", null, false).gameObject;
-			guide.layer = LayerMask.NameToLayer(Utils.LayerMasks.PlacementGuide);
-			guide.AddComponent<BoxCollider>();
-			guide.AddComponent<Renderer>();
-			Register("Prefabs/PlacementGuide", guide);
+			// The material furniture data names: the shader whose name the code swaps for a see-through one while placing.
+			EngineHost.RegisterResource("Materials/Furniture", new Material(Shader.Find("KittyKeeper/Colour Change + Specular Outline")));
+			var guide = Obj<ItemPlacementGuide>("PlacementGuide", null, false);
+			guide.Set("furniturePlacementCanvas", Obj<FurniturePlacementCanvas>("PlacementCanvas", guide.transform).Set("itemPlacementGuide", guide));
+			guide.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.PlacementGuide);
+			guide.gameObject.AddComponent<BoxCollider>();
+			guide.gameObject.AddComponent<Renderer>().material = new Material(Shader.Find("Unlit/Color"));
+			Register("Prefabs/PlacementGuide", guide.gameObject);
+			// A storage cell: the description a tap on it shows is its own.
+			var storage = Obj<StorageCell>("StorageCell", null, false);
+			storage.Set("description", Obj<DescriptionPanel>("Description", storage.transform, false));
+			Register("Prefabs/StorageCell", storage.gameObject);
 			Register("Prefabs/FurnitureEditPopup", Obj<FurnitureEditPopup>("FurnitureEditPopup", null, false).gameObject);
 			var hand = Obj<TutorialHand>("TutorialHand", null, false);
 			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
@@ -60,20 +72,23 @@ namespace Start
 
 		/// <summary>
 		/// A cat's body: bones up to the neck where KittyGenerator grafts the head, the controller and the parts the code looks up
-		/// (agent, animator, drag, hats, a camera node that follows it) and a collider on the Kitty layer to tap and drag.
+		/// (agent, animator, drag, hats, a camera node that follows it, with the collider on the Kitty layer to tap and drag).
 		/// </summary>
 		private static GameObject Cat(string name, Type controller)
 		{
 			var cat = Bones(Obj(name, null, false), null);
 			cat.AddComponent<NavMeshAgent>();
 			cat.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Cat");
-			Add(cat, controller);
+			Add(cat, controller).Set("kittyLevel", Resources.Load<KittyLevel>("Prefabs/KittyLevel"));
 			cat.AddComponent<DragKitty>();
-			cat.AddComponent<BoxCollider>();
 			cat.layer = LayerMask.NameToLayer(Utils.LayerMasks.Kitty);
 			Obj<KittyHats>("Hats", cat.transform);
+			// The node's collider is what a tap or drag on the cat touches (DragKitty puts its own there).
 			var node = Obj<KittyNodePosition>("KittyNode", cat.transform).Set("followTarget", cat.transform);
-			node.gameObject.AddComponent<CameraNode>().cameraType = CameraNode.CameraNodeTypes.Kitty;
+			var camera = node.gameObject.AddComponent<CameraNode>();
+			EngineHost.Fill(camera, Resources.Load<TextAsset>("Home/Cameras/Kitty").text);
+			camera.cameraType = CameraNode.CameraNodeTypes.Kitty;
+			node.gameObject.layer = cat.layer;
 			node.gameObject.AddComponent<BoxCollider>();
 			Obj<CustomKittyRenderers>("Renderers", cat.transform);
 			return cat;
@@ -102,16 +117,27 @@ namespace Start
 			return states;
 		}
 
-		/// <summary>A piece of furniture: its collider, the collider a dragged cat is dropped on, an obstacle for the cats' agents, its animator and renderer.</summary>
+		/// <summary>
+		/// A piece of furniture: its collider, the collider a dragged cat is dropped on, an obstacle for the cats' agents, its animator
+		/// and renderer, and the buffer its placement guide takes the footprint of (2 by 2, in front of its pivot as the guide sits).
+		/// </summary>
 		private static GameObject Furniture()
 		{
-			var furniture = Obj<FurnitureItem>("Furniture", null, false).Set("walkUpTrigger", "WalkUp").Set("dropTrigger", "Drop").Set("sleepingTrigger", "Sleep").gameObject;
+			var item = Obj<FurnitureItem>("Furniture", null, false).Set("walkUpTrigger", "WalkUp").Set("dropTrigger", "Drop").Set("sleepingTrigger", "Sleep");
+			var furniture = item.gameObject;
 			furniture.AddComponent<Animator>();
 			furniture.AddComponent<NavMeshObstacle>();
-			furniture.AddComponent<BoxCollider>();
 			Obj<Renderer>("Model", furniture.transform);
+			var buffer = Obj<BoxCollider>("Buffer", furniture.transform);
+			buffer.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.FurnitureBuffer);
+			item.Set("furnitureBuffer", buffer);
 			var drop = Obj<BoxCollider>("DropCollider", furniture.transform);
 			drop.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.FloatCollider);
+			foreach (var box in new[] { furniture.AddComponent<BoxCollider>(), buffer, drop })
+			{
+				box.center = new Vector3(0, 0.5f, 1);
+				box.size = new Vector3(2, 1, 2);
+			}
 			return furniture;
 		}
 

@@ -22,7 +22,7 @@ namespace Start
 		/// <summary>The steps of a tap or drag still to come, one after each frame.</summary>
 		private static readonly Queue<Action> gesture = new Queue<Action>();
 		private static DateTime buttonsShownAt;
-		private static string scene, buttons, state, user;
+		private static string scene, buttons, state, user, view;
 		private static PanelManager panels;
 
 		/// <summary>Runs the start-up hooks, registers scene 0 (the splash) and scene 1 (Home), and loads scene 0.</summary>
@@ -31,7 +31,7 @@ namespace Start
 			Seen.Clear();
 			texts.Clear();
 			gesture.Clear();
-			scene = buttons = state = user = null;
+			scene = buttons = state = user = view = null;
 			panels = null;
 			EngineHost.DeviceEvent -= Say;
 			EngineHost.DeviceEvent += Say;
@@ -51,8 +51,8 @@ namespace Start
 		/// <summary>
 		/// One line the player typed: "Type.Method" (or "Type[2].Method", "Type[text it shows].Method") calls that
 		/// handler as a button bound to it would; "type NAME text" fills an input field; "back" presses the back
-		/// key; "tap NAME" taps a thing in the world; "drag NAME onto NAME" drags one onto another; any other
-		/// line taps the UI object of that name.
+		/// key; "tap NAME" taps a thing in the world; "drag NAME onto NAME" drags one onto another; "pan X Y",
+		/// "pinch SCALE" and "rotate DEGREES" move the camera with fingers; any other line taps the UI object of that name.
 		/// </summary>
 		public static void Command(string line)
 		{
@@ -68,6 +68,9 @@ namespace Start
 				WorldTap(line.Substring(4));
 			else if (words[0] == "drag" && line.Contains(" onto "))
 				Drag(line.Substring(5, line.IndexOf(" onto ") - 5), line.Substring(line.IndexOf(" onto ") + 6));
+			else if ((words[0] == "pan" && words.Length == 3 || (words[0] == "pinch" || words[0] == "rotate") && words.Length == 2)
+				&& words.Skip(1).All(w => float.TryParse(w, out _)))
+				Gesture(words[0], words.Skip(1).Select(float.Parse).ToArray());
 			else if (Regex.IsMatch(line, @"^\w+(\[[^\]]*\])?\.\w+$"))
 				Handler(line);
 			else
@@ -175,6 +178,24 @@ namespace Start
 			});
 		}
 
+		/// <summary>
+		/// Fingers on the middle of the screen over a few frames: a pan by (x, y) pixels, a pinch by a scale (out when
+		/// below 0) or a turn by degrees, then lifted.
+		/// </summary>
+		private static void Gesture(string kind, float[] by)
+		{
+			Say(kind + " " + string.Join(" ", by));
+			Vector2 at = new Vector2(Screen.width, Screen.height) * 0.5f;
+			Action move = kind == "pan" ? () => TouchKit.Raise<TKPanRecognizer>(r => r.Pan(at, new Vector2(by[0], by[1]) * 0.2f))
+				: kind == "pinch" ? () => TouchKit.Raise<TKPinchRecognizer>(r => r.Pinch(at, by[0] * 0.2f))
+				: () => TouchKit.Raise<TKRotationRecognizer>(r => r.Rotate(at, by[0] * 0.2f));
+			Action lift = kind == "pan" ? () => TouchKit.Raise<TKPanRecognizer>(r => r.EndPan())
+				: kind == "pinch" ? () => TouchKit.Raise<TKPinchRecognizer>(r => r.EndPinch()) : () => TouchKit.Raise<TKRotationRecognizer>(r => r.EndRotate());
+			for (int step = 0; step < 5; step++)
+				gesture.Enqueue(move);
+			gesture.Enqueue(lift);
+		}
+
 		/// <summary>Where the main camera sees the named object's collider, and the object a ray from there first touches.</summary>
 		private static bool ScreenPoint(string name, out Vector2 at, out GameObject touched)
 		{
@@ -195,8 +216,8 @@ namespace Start
 
 		/// <summary>
 		/// Called after each frame: the next step of a gesture; tells what changed on screen (the scene, the panels,
-		/// the texts shown, the buttons one can tap) and the user signed in on the server; with auto, taps Accept,
-		/// Play or Continue a second after the buttons change.
+		/// the texts shown, the buttons one can tap, the camera's view and room) and the user signed in on the server;
+		/// with auto, taps Accept, Play or Continue a second after the buttons change.
 		/// </summary>
 		public static void AfterFrame(bool auto)
 		{
@@ -216,6 +237,8 @@ namespace Start
 				buttonsShownAt = DateTime.UtcNow;
 			Show(ref buttons, string.Join(", ", tappable), "buttons: ");
 			Show(ref user, MKUserID.CurrentUser?.userId, "user on the server: ");
+			Show(ref view, MasterCamera.Instance != null && HouseController.Instance != null
+				? (MasterCamera.Instance.CurrentCamType + " " + HouseController.Instance.CurrentRoom?.RoomNumber).Trim() : null, "camera: ");
 			// As a player would: reads the screen for a second of the clock on the wall, then taps.
 			string next = new[] { "Accept", "Play", "Continue" }.FirstOrDefault(tappable.Contains);
 			if (auto && next != null && DateTime.UtcNow - buttonsShownAt >= TimeSpan.FromSeconds(1))

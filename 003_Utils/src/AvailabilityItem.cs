@@ -54,8 +54,7 @@ public abstract class AvailabilityItem : ScriptableObject
     }
 
     /// <summary>
-    /// Never and Always fall through to false, so IsAvailableAt reports them as unavailable even
-    /// though the static overload would return true for Always.
+    /// Always needs no dates; Never falls through to false.
     /// </summary>
     public bool ValidateDates()
     {
@@ -64,7 +63,7 @@ public abstract class AvailabilityItem : ScriptableObject
             case AvailabilityType.Never:
                 break;
             case AvailabilityType.Always:
-                break;
+                return true;
             case AvailabilityType.StartDateOnly:
                 return ValidateStartDate();
             case AvailabilityType.EndDateOnly:

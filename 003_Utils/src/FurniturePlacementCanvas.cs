@@ -189,8 +189,20 @@ public class FurniturePlacementCanvas : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// An item with copies left in stock may go on to place the next copy; any other ends the edit as Done does.
+    /// </summary>
     public void ConfirmFurniturePressed()
     {
+        ShopFurnitureItem item = GetFurnitureItem().Data;
+        if (IsFreeItem(item))
+        {
+            ProcessFurnitureItem(item);
+        }
+        else
+        {
+            Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().ConfirmFurniturePressed();
+        }
     }
 
     public void EnableFinalise()

@@ -1618,7 +1618,7 @@ public class HouseController : MonoBehaviour
         }
     }
 
-    public IEnumerator PlaceFurnitureItem(RoomManager room, ShopFurnitureItem item)
+    public IEnumerator PlaceFurnitureItem(RoomManager room, ShopFurnitureItem item, bool purchaseMode = false)
     {
         if (room == null || item == null) yield break;
 
@@ -1634,7 +1634,7 @@ public class HouseController : MonoBehaviour
         // Clears any earlier completion callback so it does not run for this placement.
         ItemPlacement.Instance.SetCompletionDelegate(null);
 
-        ItemPlacement.Instance.PlaceFurnitureItem(item);
+        ItemPlacement.Instance.PlaceFurnitureItem(item, purchaseMode);
 
         Singleton<PanelManager>.Instance.HidePanel(typeof(StorePanel));
         Singleton<PanelManager>.Instance.HidePanel(typeof(InventoryPanel));

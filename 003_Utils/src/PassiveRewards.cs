@@ -41,11 +41,10 @@ public class PassiveRewards : MonoBehaviour
     public void OnDismiss()
     {
         // Clears the pending records before applying, so the same rewards are not restored from
-        // pending later.
+        // pending later; CollectPendingRewards empties the list, so the rewards are kept first.
+        var collected = rewards.ToArray();
         CollectPendingRewards();
-        // CollectPendingRewards empties the list, so this loop applies nothing; rewards reach the
-        // player only through code outside this method.
-        foreach (var reward in rewards)
+        foreach (var reward in collected)
         {
             reward.ApplyWithParticles(ScreenPos);
         }

@@ -266,7 +266,7 @@ public class StorePanelFurnitureContainer : InventoryShopPanelCategoryContainer
                 panel.ConfigureWithShop(item);
                 panel.SetConfirmDelegate(delegate (RoomManager room)
                 {
-                    MasterCamera.Instance.StartCoroutine(HouseController.Instance.PlaceFurnitureItem(room, item as ShopFurnitureItem));
+                    MasterCamera.Instance.StartCoroutine(HouseController.Instance.PlaceFurnitureItem(room, item as ShopFurnitureItem, true));
                 }, delegate
                 {
                 });

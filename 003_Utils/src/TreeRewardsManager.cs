@@ -50,9 +50,8 @@ public class TreeRewardsManager : MonoBehaviour
 
         for (int i = 0; i < PlayerDataManager.Instance.YardRewards.TotalYardRewards; i++)
         {
-            // A reward is placed when the roll is at or above ShowRewardChance, so a higher value
-            // means fewer rewards. For example, 70 gives a 30% chance.
-            if (UnityEngine.Random.Range(0, 100) >= PlayerDataManager.Instance.YardRewards.ShowRewardChance)
+            // A reward is placed when the roll is below ShowRewardChance, so 70 gives a 70% chance.
+            if (UnityEngine.Random.Range(0, 100) < PlayerDataManager.Instance.YardRewards.ShowRewardChance)
             {
                 Vector3 position;
                 int treeIndex;
