@@ -81,7 +81,7 @@ public class HouseTests : HomeTest
 		Assert.Equal(CameraNode.CameraNodeTypes.Kitty, Camera.CurrentCamType);
 		Assert.Equal("Jude(Clone)", Camera.CurrentKittyCamKitty.name);
 		// A tap off the cat goes back to its room, a tap in the room back to the house.
-		Type("tap R02");
+		Type("tap R03");
 		Frames(20);
 		Assert.Equal(CameraNode.CameraNodeTypes.Room, Camera.CurrentCamType);
 		Type("tap R01");
@@ -144,7 +144,7 @@ public class HouseTests : HomeTest
 		Type("HUDPanel.EditFurniture");
 		Assert.Equal(ItemPlacement.EditModes.Editing, ItemPlacement.Instance.CurrentEditMode);
 		Type("tap Furniture(Clone)");
-		Type("drag Furniture(Clone) onto Jude(Clone)");
+		Type("drag Furniture(Clone) onto R02");
 		Frames(10);
 		Type("FurniturePlacementCanvas.RotatePressed");
 		Type("FurniturePlacementCanvas.ConfirmFurniturePressed");
