@@ -55,13 +55,10 @@ namespace Start
 
 		/// <summary>
 		/// Once the blanks are filled: each chest popup's cells numbered as the slots they show; the kitty pile on each map
-		/// location shows a count, with no ad button; a storage cell tells of its material (one found exploring) in the
-		/// scene's description panel.
+		/// location shows a count, with no ad button.
 		/// </summary>
 		public static void AfterBlanks(GameObject[] roots)
 		{
-			Resources.Load<StorageCell>("Blank/" + typeof(StorageCell).FullName)
-				.Set("description", roots.SelectMany(r => r.GetComponentsInChildren<DescriptionPanel>(true)).Single());
 			foreach (var location in roots.SelectMany(r => r.GetComponentsInChildren<MapLocation>(true)))
 				location.KittyIcon.Set("watchButton", null);
 			foreach (var popup in roots.SelectMany(r => r.GetComponentsInChildren<ChestRewardsPopup>(true)))

@@ -21,9 +21,8 @@ public class KeepsakeTests : HomeTest
 		Frames(10);
 		Assert.DoesNotContain("KU004", KeepsakeInventory.Instance.GetItems());
 
-		Type("RoomInfoPanel.EnterRoom");
+		Type("tap R01");
 		Frames(20);
-		Type("InventoryPanel.Hide");
 		Type("tap Suitcase(Clone)");
 		Frames(10);
 		Assert.Contains("KU004", MKPlayerPrefs.GetString("PlayerInventory_Keepsakes", ""));

@@ -36,6 +36,13 @@ public class ExplorationTests : HomeTest
 		return UnityEngine.Object.FindObjectOfType<ExplorationPanel>();
 	}
 
+	/// <summary>A player who has spent the coins and gems the tutorial gave.</summary>
+	static void SpendAll()
+	{
+		PlayerCurrency.Instance.SpendCoins(PlayerCurrency.Instance.Coins.Value, PlayerCurrency.SpendTypes.Lures);
+		PlayerCurrency.Instance.SpendGems(PlayerCurrency.Instance.Gems.Value);
+	}
+
 	[Fact]
 	public void ACatSentExploringComesHomeWithWhatItFound()
 	{
@@ -65,6 +72,7 @@ public class ExplorationTests : HomeTest
 	public void ARushWithGemsBringsTheCatHomeAndTheAdIsNeverThere()
 	{
 		Boot();
+		SpendAll();
 		CustomKittyAttributes jude = PlayerKitties.Instance.Jude;
 		Type("HUDPanel.ShowMapPanel");
 		ChooseJudeFor("Waverly Park");
@@ -94,6 +102,7 @@ public class ExplorationTests : HomeTest
 	public void LuresCostCoinsAndAFullLocationTakesNoMoreCats()
 	{
 		Boot();
+		SpendAll();
 		CustomKittyAttributes jude = PlayerKitties.Instance.Jude;
 		// Islands open at level 5; one holds a single cat.
 		PlayerLevel.Instance.Level.Value = 5;
