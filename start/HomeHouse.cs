@@ -50,20 +50,26 @@ namespace Start
 			foreach (MonoBehaviour part in room.GetComponents<MonoBehaviour>())
 				EngineHost.Fill(part, json);
 			var size = new Vector3(room.RoomSize.x, 3, room.RoomSize.y);
+			// A room stands on the floor back from its position by half its size, where the game finds its bounds.
+			var center = new Vector3(-size.x / 2, 0, -size.z / 2);
+			// The room's colliders lie on its floor, under the cats and furniture; the overlay, shown while a room is chosen, a
+			// little above and wider, so it is tapped before the room's own.
 			var overlay = Obj<Renderer>("SelectionOverlay", room.transform);
+			overlay.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.RoomSelection);
+			overlay.gameObject.AddComponent<BoxCollider>().size = new Vector3(size.x + 1, 0.2f, size.z + 1);
+			overlay.transform.localPosition = center;
 			var select = Obj<BoxCollider>("Selection", room.transform);
 			select.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.RoomSelection);
-			select.size = size;
 			var floor = Obj<BoxCollider>("Room", room.transform);
 			floor.gameObject.layer = LayerMask.NameToLayer("Room");
-			floor.size = size;
 			var grid = Obj<BoxCollider>("Grid", room.transform, false);
 			grid.gameObject.layer = LayerMask.NameToLayer("RoomGrid");
-			grid.size = new Vector3(size.x, 0.1f, size.z);
+			select.size = floor.size = grid.size = new Vector3(size.x, 0.1f, size.z);
+			select.center = floor.center = grid.center = center;
 			var info = Obj<RoomInfoPanel>("RoomInfoPanel", room.transform, false).Set("room", room);
 			info.gameObject.AddComponent<Canvas>();
-			room.Set("roomCameraNode", Node("RoomNode", CameraNode.CameraNodeTypes.Room, room.transform, size))
-				.Set("roomFurniturePlacementNode", Node("PlacementNode", CameraNode.CameraNodeTypes.Placement, room.transform, size))
+			room.Set("roomCameraNode", Node("RoomNode", CameraNode.CameraNodeTypes.Room, room.transform, size, center))
+				.Set("roomFurniturePlacementNode", Node("PlacementNode", CameraNode.CameraNodeTypes.Placement, room.transform, size, center))
 				.Set("roomSelectionOverlay", overlay.gameObject.AddComponent<RoomSelectionOverlay>()).Set("grid", grid.gameObject)
 				.Set("groundMesh", Obj("Ground", room.transform).transform).Set("RoomInfoPanel", info)
 				.Set("renovateInfoPrefab", Prefab(typeof(RenovateInfo))).Set("revealPopupPrefab", Obj<RevealPopup>("RevealPopup", room.transform, false))
@@ -71,9 +77,10 @@ namespace Start
 		}
 
 		/// <summary>A camera node with the values of Resources/Home/Cameras/(type).json and its pan bounds.</summary>
-		private static CameraNode Node(string name, CameraNode.CameraNodeTypes type, Transform parent, Vector3 bounds)
+		private static CameraNode Node(string name, CameraNode.CameraNodeTypes type, Transform parent, Vector3 bounds, Vector3 at = default)
 		{
 			var node = Obj<CameraNode>(name, parent);
+			node.transform.localPosition = at;
 			EngineHost.Fill(node, Resources.Load<TextAsset>("Home/Cameras/" + type).text);
 			node.cameraType = type;
 			node.cameraPosition = Obj("Position", node.transform).transform;

@@ -1,5 +1,6 @@
 // The prefabs that Home's code and data load by path, built once and kept with the assets.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
@@ -17,6 +18,9 @@ namespace Start
 			foreach (var cell in typeof(InventoryShopPanelCell).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(InventoryShopPanelCell)) && !t.IsAbstract))
 				EngineHost.RegisterResource("Prefabs/Cells/" + cell.Name, Prefab(cell));
 			EngineHost.RegisterResource("Animators/Cat", CatStates());
+			// The popups over a cat close through their animators.
+			foreach (Type popup in new[] { typeof(CatMenu), typeof(KittyLevel) })
+				Prefab(popup).AddComponent<Animator>();
 			Register("Prefabs/Cats/Body", Cat("Body", typeof(KittyController)));
 			Register("Prefabs/Cats/Head", Bones(Obj("Head", null, false), "Head_M"));
 			foreach (string hero in new[] { "Jude", "Boots", "Custard", "Taco" })
@@ -25,6 +29,7 @@ namespace Start
 			Register("Prefabs/FurnitureCelebrationCollider", Collider<FurnitureCelebrationCollider>());
 			Register("Prefabs/KittyCelebration", Obj<KittyCelebration>("KittyCelebration", null, false).gameObject);
 			Register("Prefabs/TreeParticles", Obj<ParticleSystem>("TreeParticles", null, false).gameObject);
+			Register("Prefabs/TreatParticles", Obj<ParticleSystem>("TreatParticles", null, false).gameObject);
 			Register("Prefabs/Containers/XPDoublerContainer", Obj<SpecialsContainerPanel>("XPDoublerContainer", null, false).gameObject);
 			Register("Prefabs/Furniture", Furniture());
 			var guide = Obj<ItemPlacementGuide>("PlacementGuide", null, false).gameObject;
@@ -37,17 +42,24 @@ namespace Start
 			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
 			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform);
 			Register("Prefabs/TutorialHand", hand.gameObject);
-			Register("Prefabs/Toys/LaserPointer", Obj<ToyInteractionLaserPointer>("LaserPointer", null, false).Set("laserClampRadius", 3f).gameObject);
+			Register("Prefabs/Toys/LaserPointer", LaserPointer());
 			Register("Panels/ExplorationPanel", Obj<ExplorationPanel>("ExplorationPanel", null, false).gameObject);
 		}
 
-		/// <summary>The prefabs that the scene's data names: each cat's rig and each treat's objects.</summary>
+		/// <summary>
+		/// The prefabs that the scene's data names: each cat's rig and each treat's objects, with the points where a cat
+		/// walks up to a treat and leaves it.
+		/// </summary>
 		public static void RegisterNamed(KittyManager cats, TreatsManager treats)
 		{
 			foreach (string rig in cats.Kitties.Select(k => k.RigId).Where(r => !string.IsNullOrEmpty(r) && Resources.Load<GameObject>("Prefabs/Cats/" + r) == null))
 				Register("Prefabs/Cats/" + rig, Cat(rig, typeof(KittyController)));
+			var points = Obj("TreatTransitionPoints", treats.transform, false);
+			Obj("Treat_Entry", points.transform).transform.localPosition = new Vector3(0, 0, 0.5f);
+			Obj("Treat_Exit", points.transform).transform.localPosition = new Vector3(0, 0, -0.5f);
+			treats.Set("treatsTransitionPoints", points);
 			foreach (string item in treats.TreatObjects.SelectMany(t => t.items ?? new string[0]).Where(i => Resources.Load<GameObject>("Prefabs/Treats/" + i) == null))
-				Register("Prefabs/Treats/" + item, Obj<KittyTreat>(item, null, false).gameObject);
+				Register("Prefabs/Treats/" + item, Obj<KittyTreat>(item, null, false).Set("transitionPointSource", points).gameObject);
 		}
 
 		/// <summary>Registers a prefab built inactive, its unset references filled with blanks.</summary>
@@ -60,7 +72,8 @@ namespace Start
 
 		/// <summary>
 		/// A cat's body: bones up to the neck where KittyGenerator grafts the head, the controller and the parts the code looks up
-		/// (agent, animator, drag, hats, a camera node that follows it) and a collider on the Kitty layer to tap and drag.
+		/// (agent, animator, drag, one hat of each of Resources/Hats, a camera node that follows it, with the collider on the Kitty
+		/// layer to tap and drag).
 		/// </summary>
 		private static GameObject Cat(string name, Type controller)
 		{
@@ -69,12 +82,18 @@ namespace Start
 			cat.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Cat");
 			Add(cat, controller);
 			cat.AddComponent<DragKitty>();
-			cat.AddComponent<BoxCollider>();
 			cat.layer = LayerMask.NameToLayer(Utils.LayerMasks.Kitty);
-			Obj<KittyHats>("Hats", cat.transform);
+			var hats = Obj<KittyHats>("Hats", cat.transform).transform;
+			hats.GetComponent<KittyHats>().Set("hats", Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "Hats"), "*.json")
+				.Select(file => Resources.Load<ShopHatItem>("Hats/" + Path.GetFileNameWithoutExtension(file)).ItemId)
+				.Select(id => Obj<KittyHat>(id, hats, false).Set("hatId", id)).ToList());
 			var node = Obj<KittyNodePosition>("KittyNode", cat.transform).Set("followTarget", cat.transform);
-			node.gameObject.AddComponent<CameraNode>().cameraType = CameraNode.CameraNodeTypes.Kitty;
+			var camera = node.gameObject.AddComponent<CameraNode>();
+			EngineHost.Fill(camera, Resources.Load<TextAsset>("Home/Cameras/Kitty").text);
+			camera.cameraType = CameraNode.CameraNodeTypes.Kitty;
+			// The cat's one collider, on its camera node (DragKitty makes it a sphere), where the camera's kitty taps look.
 			node.gameObject.AddComponent<BoxCollider>();
+			node.gameObject.layer = cat.layer;
 			Obj<CustomKittyRenderers>("Renderers", cat.transform);
 			return cat;
 		}
@@ -113,6 +132,16 @@ namespace Start
 			var drop = Obj<BoxCollider>("DropCollider", furniture.transform);
 			drop.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.FloatCollider);
 			return furniture;
+		}
+
+		/// <summary>The laser pointer: the camera above and behind the cat's spot, looking down on the floor the laser moves on.</summary>
+		private static GameObject LaserPointer()
+		{
+			var pointer = Obj<ToyInteractionLaserPointer>("LaserPointer", null, false);
+			var camera = Obj("CameraPosition", pointer.transform).transform;
+			camera.localPosition = new Vector3(0, 8, -8);
+			camera.localRotation = Quaternion.Euler(45, 0, 0);
+			return pointer.Set("laserClampRadius", 3f).Set("cameraPos", camera).gameObject;
 		}
 
 		/// <summary>The rig's bone chain from its root to the neck's end, and a last bone below it when named.</summary>

@@ -196,9 +196,9 @@ public class CollectionPanel : Panel
 
                 int result = 0;
 
-                if (priorityX < priorityY)
+                if (priorityX > priorityY)
                     result = -1;
-                else if (priorityY < priorityX)
+                else if (priorityY > priorityX)
                     result = 1;
 
                 return result;

@@ -119,8 +119,10 @@ public class KittySpawner : MonoBehaviour
             {
                 if (cleanWaitTimePassed >= cleanWaitTimeRequired)
                 {
-                    // Once the idle window is over, the next visit time is chosen here.
+                    // Once the idle window is over, the next visit time is chosen and the due visit is shown,
+                    // which freezes that new time while the panel is open.
                     ChooseRandomVisitTime();
+                    PanelManager.Instance.ShowPanel(typeof(VisitingPanel), false);
 
                     cleanWaitTimePassed = 0;
                 }

@@ -1497,8 +1497,7 @@ public class PlayerKitties : MonoBehaviour
     /// <summary>
     /// Returns how many catalogue cats of this rarity are still unfound. Common, Hero and
     /// KittyAdventures always give 0. Except compares the catalogue entries with the owned
-    /// instances using default equality, so the result depends on how CustomKittyAttributes defines
-    /// equality.
+    /// instances by catId.
     /// </summary>
     public int GetFindableCount(KittyController.Rarity rarity)
     {
@@ -1524,7 +1523,7 @@ public class PlayerKitties : MonoBehaviour
             }
         }
 
-        List<CustomKittyAttributes> remainingCats = KittyManager.Instance.GetAttributesFromRarity(rarity).Except(found).ToList();
+        List<CustomKittyAttributes> remainingCats = KittyManager.Instance.GetAttributesFromRarity(rarity).Except(found, new CustomKittyAttributesComparer()).ToList();
         return remainingCats.Count;
     }
 

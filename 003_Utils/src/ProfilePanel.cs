@@ -269,8 +269,8 @@ public class ProfilePanel : Panel
                     return;
                 }
 
-                // Coins are spent before the room check, so a full room leaves them spent with
-                // only a log line.
+                // Coins are spent before the room check; a full room gives them back when its
+                // message is dismissed.
                 if (PlayerCurrency.Instance.SpendCoins(placeCatCost, PlayerCurrency.SpendTypes.PlaceCat))
                 {
                     //If there is space in the room
@@ -317,22 +317,21 @@ public class ProfilePanel : Panel
                     else
                     {
                         MKLog.Log("No Room!", "red");
+                        MessagePanel mp = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached, new string[] { });
+
+                        if (mp != null)
+                        {
+                            mp.SetMessageDelegate(delegate ()
+                            {
+                                // Gives back the placeCatCost spent above when the message is dismissed.
+                                PlayerCurrency.Instance.AddCoins(placeCatCost, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
+                            });
+                        }
                     }
                 }
                 else
                 {
                     MKLog.Log("cant afford.", "red");
-                    MessagePanel mp = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached, new string[] { });
-
-                    if (mp != null)
-                    {
-                        mp.SetMessageDelegate(delegate ()
-                        {
-                            // Gives back placeCatCost when the message is dismissed, although in
-                            // this branch the spend failed.
-                            PlayerCurrency.Instance.AddCoins(placeCatCost, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
-                        });
-                    }
                 }
 
 

@@ -21,7 +21,11 @@ public class ToyInteractionLaserPointer : ToyInteraction
         base.Configure(attributes);
         TorvaRa.MKLog.Log("CONFIGURING LASER POINTER", null);
 
-        var kittyGo = KittyGenerator.Instance.LoadKitty(attributes, true);
+        // A common cat is built from its parts; any other cat has its own rig (as in the house), played here without
+        // the scripts that act in the house.
+        var kittyGo = attributes.rarity == KittyController.Rarity.Common ? KittyGenerator.Instance.LoadKitty(attributes, true) : KittyGenerator.Instance.LoadKittyRig(attributes);
+        Destroy(kittyGo.GetComponent<KittyController>());
+        Destroy(kittyGo.GetComponent<DragKitty>());
         kittyGo.transform.position = kittySpawnPoint.position;
         kittyNavMeshAgent = kittyGo.GetComponent<NavMeshAgent>();
         kittyNavMeshAgent.angularSpeed = 500f;

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Component, Behaviour, MonoBehaviour, ScriptableObject and TextAsset: no registry serves Unity.
 using System;
 using System.Collections;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -92,7 +93,9 @@ namespace UnityEngine
 		/// <summary>Builds the object, lets fill set its data, then calls Awake and OnEnable.</summary>
 		internal static ScriptableObject Create(Type type, Action<ScriptableObject> fill)
 		{
-			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			// As the engine, a class with only constructors that take arguments is built without calling one.
+			var so = (ScriptableObject)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+				? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
 			SerializedFields.FillNulls(so);
 			fill?.Invoke(so);
 			EngineHost.Send(so, "Awake");
