@@ -106,7 +106,7 @@ namespace Start
 				onScreen = new Component[] { panel };
 			Component target = pick == null ? (onScreen.Length == 1 ? onScreen[0] : null)
 				: int.TryParse(pick, out int i) ? onScreen.ElementAtOrDefault(i)
-				: onScreen.FirstOrDefault(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text.Contains(pick)));
+				: onScreen.FirstOrDefault(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text?.Contains(pick) == true));
 			if (target == null)
 			{
 				Say(onScreen.Length == 0 ? "no " + typeName + " on screen" : "which " + typeName + "?");

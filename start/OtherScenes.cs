@@ -9,15 +9,23 @@ namespace Start
 {
 	public static class OtherScenes
 	{
-		/// <summary>"ToyHome": a toy room per room of the house (its toys are prefabs of Home), the camera, a floor to point at, the exit panel.</summary>
+		/// <summary>
+		/// "ToyHome": a toy room per room of the house (its toys are prefabs of Home), with the toy's spot a little back from the
+		/// middle of the floor to point at; the camera, the exit panel.
+		/// </summary>
 		public static void ToyHome()
 		{
 			var toys = Obj<ToyInteractionManager>("ToyInteractionManager");
 			var floor = Obj<BoxCollider>("Floor", toys.transform);
 			floor.gameObject.layer = LayerMask.NameToLayer(Utils.LayerMasks.Floor);
 			floor.size = new Vector3(20, 0.1f, 20);
-			toys.Set("toyRooms", HomeHouse.RoomFiles().Select(Path.GetFileNameWithoutExtension).Select(room => Obj<ToyRoom>(room, toys.transform)
-				.Set("roomId", room).Set("groundCollider", floor)).ToList());
+			toys.Set("toyRooms", HomeHouse.RoomFiles().Select(Path.GetFileNameWithoutExtension).Select(room =>
+			{
+				var toyRoom = Obj<ToyRoom>(room, toys.transform);
+				var spot = Obj("SpawnPoint", toyRoom.transform).transform;
+				spot.localPosition = new Vector3(0, 0, -2);
+				return toyRoom.Set("roomId", room).Set("groundCollider", floor).Set("interactionSpawnPoint", spot);
+			}).ToList());
 			Obj<Camera>("MainCamera").tag = "MainCamera";
 			Obj<KittyGenerator>("KittyGenerator");
 			Obj<ToyUIPanel>("ToyUIPanel", Obj<PanelManager>("PanelManager", Obj<Canvas>("Canvas").transform).transform);

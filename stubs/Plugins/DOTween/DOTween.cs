@@ -92,6 +92,12 @@ namespace DG.Tweening
 				{
 					continue;
 				}
+				// Safe mode: a tween whose target was destroyed (as by a scene load) is killed without its callbacks.
+				if (t.target is UnityEngine.Object target && target == null)
+				{
+					t.Kill();
+					continue;
+				}
 				t.Goto(t.position + (t.isIndependentUpdate ? unscaledDeltaTime : deltaTime));
 				if (t.loops >= 0 && t.position >= t.FullDuration)
 				{
