@@ -36,6 +36,7 @@ public class CatJobsTests : CatTest
 	public void J21_TheFirstCatIsChosenAndAdoptedIntoTheLivingRoom()
 	{
 		Boot();
+		// The tutorial's group (J32) prepares this moment in its turn; here it is prepared as the group does.
 		Resources.Load<StoryMoment>("StoryMoments/IntroInheritedMansion").PrepareMoment();
 		Frames(3);
 		Type("Continue");
@@ -140,7 +141,7 @@ public class CatJobsTests : CatTest
 		Type("HatMenu.OnHat");
 		Assert.Equal("HAT0001", Saved(PlayerKitties.Instance.JudeIdentifier).hatId);
 		Assert.Contains("{\"identifier\":\"HAT0001\",\"unlocked\":false,\"ownedCount\":0", MKPlayerPrefs.GetString(HatManager.prefsKey, ""));
-		Assert.True(HouseController.Instance.FindCatInRooms(PlayerKitties.Instance.JudeIdentifier).GetComponentsInChildren<KittyHat>().Single().HatId == "HAT0001");
+		Assert.Equal("HAT0001", HouseController.Instance.FindCatInRooms(PlayerKitties.Instance.JudeIdentifier).GetComponentsInChildren<KittyHat>().Single().HatId);
 	}
 
 	[Fact]
