@@ -1,5 +1,6 @@
 // The prefabs that Home's code and data load by path, built once and kept with the assets.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
@@ -22,6 +23,8 @@ namespace Start
 			badge.gameObject.AddComponent<Canvas>();
 			badge.gameObject.AddComponent<Animator>();
 			Register("Prefabs/KittyLevel", badge.gameObject);
+			// The cat menu over a cat closes through its animator.
+			Prefab(typeof(CatMenu)).AddComponent<Animator>();
 			Register("Prefabs/Cats/Body", Cat("Body", typeof(KittyController)));
 			Register("Prefabs/Cats/Head", Bones(Obj("Head", null, false), "Head_M"));
 			foreach (string hero in new[] { "Jude", "Boots", "Custard", "Taco" })
@@ -30,6 +33,7 @@ namespace Start
 			Register("Prefabs/FurnitureCelebrationCollider", Collider<FurnitureCelebrationCollider>());
 			Register("Prefabs/KittyCelebration", Obj<KittyCelebration>("KittyCelebration", null, false).gameObject);
 			Register("Prefabs/TreeParticles", Obj<ParticleSystem>("TreeParticles", null, false).gameObject);
+			Register("Prefabs/TreatParticles", Obj<ParticleSystem>("TreatParticles", null, false).gameObject);
 			Register("Prefabs/Containers/XPDoublerContainer", Obj<SpecialsContainerPanel>("XPDoublerContainer", null, false).gameObject);
 			Register("Prefabs/Furniture", Furniture());
 			// The material furniture data names: the shader whose name the code swaps for a see-through one while placing.
@@ -49,17 +53,24 @@ namespace Start
 			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
 			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform);
 			Register("Prefabs/TutorialHand", hand.gameObject);
-			Register("Prefabs/Toys/LaserPointer", Obj<ToyInteractionLaserPointer>("LaserPointer", null, false).Set("laserClampRadius", 3f).gameObject);
+			Register("Prefabs/Toys/LaserPointer", LaserPointer());
 			Register("Panels/ExplorationPanel", Obj<ExplorationPanel>("ExplorationPanel", null, false).gameObject);
 		}
 
-		/// <summary>The prefabs that the scene's data names: each cat's rig and each treat's objects.</summary>
+		/// <summary>
+		/// The prefabs that the scene's data names: each cat's rig and each treat's objects, with the points where a cat
+		/// walks up to a treat and leaves it.
+		/// </summary>
 		public static void RegisterNamed(KittyManager cats, TreatsManager treats)
 		{
 			foreach (string rig in cats.Kitties.Select(k => k.RigId).Where(r => !string.IsNullOrEmpty(r) && Resources.Load<GameObject>("Prefabs/Cats/" + r) == null))
 				Register("Prefabs/Cats/" + rig, Cat(rig, typeof(KittyController)));
+			var points = Obj("TreatTransitionPoints", treats.transform, false);
+			Obj("Treat_Entry", points.transform).transform.localPosition = new Vector3(0, 0, 0.5f);
+			Obj("Treat_Exit", points.transform).transform.localPosition = new Vector3(0, 0, -0.5f);
+			treats.Set("treatsTransitionPoints", points);
 			foreach (string item in treats.TreatObjects.SelectMany(t => t.items ?? new string[0]).Where(i => Resources.Load<GameObject>("Prefabs/Treats/" + i) == null))
-				Register("Prefabs/Treats/" + item, Obj<KittyTreat>(item, null, false).gameObject);
+				Register("Prefabs/Treats/" + item, Obj<KittyTreat>(item, null, false).Set("transitionPointSource", points).gameObject);
 		}
 
 		/// <summary>Registers a prefab built inactive, its unset references filled with blanks.</summary>
@@ -72,7 +83,8 @@ namespace Start
 
 		/// <summary>
 		/// A cat's body: bones up to the neck where KittyGenerator grafts the head, the controller and the parts the code looks up
-		/// (agent, animator, drag, hats, a camera node that follows it, with the collider on the Kitty layer to tap and drag).
+		/// (agent, animator, drag, one hat of each of Resources/Hats, a camera node that follows it, with the collider on the Kitty
+		/// layer to tap and drag).
 		/// </summary>
 		private static GameObject Cat(string name, Type controller)
 		{
@@ -82,14 +94,17 @@ namespace Start
 			Add(cat, controller).Set("kittyLevel", Resources.Load<KittyLevel>("Prefabs/KittyLevel"));
 			cat.AddComponent<DragKitty>();
 			cat.layer = LayerMask.NameToLayer(Utils.LayerMasks.Kitty);
-			Obj<KittyHats>("Hats", cat.transform);
-			// The node's collider is what a tap or drag on the cat touches (DragKitty puts its own there).
+			var hats = Obj<KittyHats>("Hats", cat.transform).transform;
+			hats.GetComponent<KittyHats>().Set("hats", Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "Hats"), "*.json")
+				.Select(file => Resources.Load<ShopHatItem>("Hats/" + Path.GetFileNameWithoutExtension(file)).ItemId)
+				.Select(id => Obj<KittyHat>(id, hats, false).Set("hatId", id)).ToList());
 			var node = Obj<KittyNodePosition>("KittyNode", cat.transform).Set("followTarget", cat.transform);
 			var camera = node.gameObject.AddComponent<CameraNode>();
 			EngineHost.Fill(camera, Resources.Load<TextAsset>("Home/Cameras/Kitty").text);
 			camera.cameraType = CameraNode.CameraNodeTypes.Kitty;
-			node.gameObject.layer = cat.layer;
+			// The cat's one collider, on its camera node (DragKitty makes it a sphere), where the camera's kitty taps look.
 			node.gameObject.AddComponent<BoxCollider>();
+			node.gameObject.layer = cat.layer;
 			Obj<CustomKittyRenderers>("Renderers", cat.transform);
 			return cat;
 		}
@@ -139,6 +154,16 @@ namespace Start
 				box.size = new Vector3(2, 1, 2);
 			}
 			return furniture;
+		}
+
+		/// <summary>The laser pointer: the camera above and behind the cat's spot, looking down on the floor the laser moves on.</summary>
+		private static GameObject LaserPointer()
+		{
+			var pointer = Obj<ToyInteractionLaserPointer>("LaserPointer", null, false);
+			var camera = Obj("CameraPosition", pointer.transform).transform;
+			camera.localPosition = new Vector3(0, 8, -8);
+			camera.localRotation = Quaternion.Euler(45, 0, 0);
+			return pointer.Set("laserClampRadius", 3f).Set("cameraPos", camera).gameObject;
 		}
 
 		/// <summary>The rig's bone chain from its root to the neck's end, and a last bone below it when named.</summary>
