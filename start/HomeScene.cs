@@ -44,8 +44,10 @@ namespace Start
 			HomePrefabs.RegisterNamed(UnityEngine.Object.FindObjectOfType<KittyManager>(), UnityEngine.Object.FindObjectOfType<TreatsManager>());
 			HomeExploration.Build(canvas.GetComponentInChildren<MapPanel>(true), UnityEngine.Object.FindObjectOfType<LocationManager>(),
 				canvas.GetComponentInChildren<InventoryCatCollectionPanel>(true));
+			HomeEvents.Build(UnityEngine.Object.FindObjectOfType<SpecialEventManager>(), canvas);
 			FillBlanks(roots);
 			HomeExploration.AfterBlanks(roots);
+			HomeEvents.AfterBlanks(roots);
 		}
 
 		/// <summary>A canvas with the debug menu that many managers add their entries to.</summary>

@@ -337,7 +337,8 @@ public class CandyStoreItemsContainer : InventoryShopPanelCategoryContainer
 
     /// <summary>
     /// Order matters: purchasable unowned cats open the offer panel, owned cats are viewed,
-    /// gift-box cats show dialogue, others are bought with candy.
+    /// gift-box cats show dialogue, others are bought with candy (under Christmas through a step of
+    /// the gift-box bar).
     /// </summary>
     public override void MainButtonPressed()
     {
@@ -367,7 +368,7 @@ public class CandyStoreItemsContainer : InventoryShopPanelCategoryContainer
                         text = Translation.Get("Panels/CandyStorePanel/FindYeti")
                     });
                 }
-                else
+                else if (!FillGiftBoxStep())
                 {
                     ProcessKittyItem(kitty);
                 }
@@ -388,23 +389,35 @@ public class CandyStoreItemsContainer : InventoryShopPanelCategoryContainer
                 return;
             }
 
-            ProcessFurnitureItem(furniture);
+            if (!FillGiftBoxStep())
+            {
+                ProcessFurnitureItem(furniture);
+            }
             return;
         }
         if (selectedRewardItem is ShopHatItem)
         {
             ShopHatItem hat = selectedRewardItem as ShopHatItem;
-            ProcessHatItem(hat);
+            if (!FillGiftBoxStep())
+            {
+                ProcessHatItem(hat);
+            }
             return;
         }
-        // Reached only when the selection is none of the three item types.
-        if (specialEvent.EventCategory == SpecialEventManager.EventCategory.Christmas)
+    }
+
+    /// <summary>
+    /// Under Christmas a candy purchase first fills a step of the gift-box bar, and
+    /// IncrementGiftBoxProgress then processes the selected item.
+    /// </summary>
+    private bool FillGiftBoxStep()
+    {
+        if (specialEvent.EventCategory != SpecialEventManager.EventCategory.Christmas || !SpecialEventManager.CanShowGiftBoxProgressBar)
         {
-            if (SpecialEventManager.CanShowGiftBoxProgressBar)
-            {
-                HouseController.Instance.StartCoroutine(IncrementGiftBoxProgress(0.5f));
-            }
+            return false;
         }
+        HouseController.Instance.StartCoroutine(IncrementGiftBoxProgress(0.5f));
+        return true;
     }
 
     private IEnumerator IncrementGiftBoxProgress(float animDelay = 0.5f)

@@ -1777,13 +1777,14 @@ public class KittyAdventuresManager : BetterSingleton<KittyAdventuresManager>
     }
 
     /// <summary>
-    /// Needs more than one row. Rank is the index plus 1, so the top score is rank 1. If the player
-    /// is not found, FindIndex gives -1 and the result is 0. Without data the result is -1.
+    /// Rank is the index plus 1, so the top score is rank 1, and a player alone on the board is
+    /// rank 1. If the player is not found, FindIndex gives -1 and the result is 0. Without data the
+    /// result is -1.
     /// </summary>
     public int GetCurrentLeaderboardRank(bool queryServer = false)
     {
         List<MKLeaderboardRow> leaderboard = GetCachedLeaderboard(queryServer);
-        if (leaderboard != null && leaderboard.Count > 1)
+        if (leaderboard != null && leaderboard.Count > 0)
         {
             int rank = leaderboard.FindIndex(x => x.user.userId == MKUserID.CurrentUser.userId);
             return rank + 1;

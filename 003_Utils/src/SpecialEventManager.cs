@@ -757,9 +757,8 @@ public class SpecialEventManager : BetterSingleton<SpecialEventManager>
             }
         }
 
-        // In the generate path kittyItem is always null, so this check also returns. As written,
-        // only a given KittyItem reaches the unlock panel.
-        if (kittyItem == null || (generateNewKitty == true && kittyAttributes == null))
+        // A cat that failed to generate gives nothing.
+        if (generateNewKitty == true && kittyAttributes == null)
         {
             Debug.Log("not cats to give");
             return;
@@ -1169,7 +1168,7 @@ public class SpecialEventManager : BetterSingleton<SpecialEventManager>
     private void SetLastFailedServerCheckSpecialEventDates()
     {
         failedServerCheckSpecialEventDatesAttempts += 1;
-        lastFailedServerCheckSpecialEventDates = DateTime.Now;
+        lastFailedServerCheckSpecialEventDates = Utils.Date.GetServerTime();
     }
 
     private DateTime? GetServerDateTime(string key)
@@ -1199,8 +1198,7 @@ public class SpecialEventManager : BetterSingleton<SpecialEventManager>
 
     private TimeSpan TimeSinceLastFailedServerCheckSpecialEventDates()
     {
-        // The failure time is stored from DateTime.Now but compared against server time. If the
-        // two clocks differ, the 10-second window shifts by that difference.
+        // The failure time is stored as server time, the clock it is compared against.
         return Utils.Date.GetServerTime() - lastFailedServerCheckSpecialEventDates;
     }
 

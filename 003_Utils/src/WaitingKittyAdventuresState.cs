@@ -252,9 +252,11 @@ public class WaitingKittyAdventuresState : KittyAdventuresState
             return;
         }
 
-        // wait for introduction process have been flagged as complete
+        // Until the event is flagged introduced, its introduction is tried again each tick: the
+        // manager introduces it only once the Kitty Adventures introduction group is done.
         if (EventIntroduced == false)
         {
+            IntroduceEvent();
             return;
         }
 

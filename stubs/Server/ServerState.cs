@@ -13,19 +13,27 @@ namespace MinoLioServer
 {
 	public class ServerState
 	{
-		public int nextId = 1;
-		/// <summary>userId → profile.</summary>
-		public Dictionary<string, UserRecord> users = new Dictionary<string, UserRecord>();
+		public int nextId = 2;
+		/// <summary>userId → profile; another player, on the Kitty Adventures board, from the start.</summary>
+		public Dictionary<string, UserRecord> users = new Dictionary<string, UserRecord> { { "whiskers", new UserRecord { name = "Whiskers" } } };
 		/// <summary>"type:id" of a linked identifier → userId.</summary>
 		public Dictionary<string, string> identifiers = new Dictionary<string, string>();
 		public Dictionary<string, UserDataRecord> userData = new Dictionary<string, UserDataRecord>();
 		public List<FileRecord> files = new List<FileRecord>();
 		public List<GiftRecord> gifts = new List<GiftRecord>();
-		public List<LeaderboardRecord> leaderboards = new List<LeaderboardRecord>();
+		public List<LeaderboardRecord> leaderboards = new List<LeaderboardRecord>
+		{
+			new LeaderboardRecord { id = 1, name = "KittyAdventure", joined = { "whiskers" }, scores = { { "whiskers", 3 } } },
+		};
 		public List<TeamRecord> teams = new List<TeamRecord>();
 		public List<DonationRequestRecord> donationRequests = new List<DonationRequestRecord>();
 		public List<DonatedItemRecord> donatedItems = new List<DonatedItemRecord>();
-		public List<MKEvent> events = new List<MKEvent>();
+		/// <summary>From the start, a Kitty Adventures event on leaderboard 1 that runs a week from the state's making.</summary>
+		public List<MKEvent> events = new List<MKEvent>
+		{
+			new MKEvent { id = 1, name = "KittyAdventure", start = MinoLioStandInServer.UtcNow().AddHours( -1 ), end = MinoLioStandInServer.UtcNow().AddDays( 7 ),
+				leaderboardId = 1, data = new Dictionary<string, object> { { "AdventureItem", "Socks" } } },
+		};
 		public ConfigRecord config = new ConfigRecord { version = 1, values = { { "trustworthyWindowMs", "86400000" } } };
 		/// <summary>Upper-case code → content.</summary>
 		public Dictionary<string, ContentCodeRecord> contentCodes = new Dictionary<string, ContentCodeRecord>();
