@@ -70,7 +70,8 @@ public class CatRulesTests : CatTest
 		PlayerDataManager.Instance.DailyRewards = new PlayerDataDailyRewards { TotalDays = 42, weekOneRewards = Week("LE001"), weekTwoRewards = Week("LE005"),
 			weekThreeRewards = Week(""), weekFourRewards = Week(""), weekFiveRewards = Week(""), weekSixRewards = Week("") };
 		Tab(KittyController.Rarity.LimitedEdition);
-		Assert.Equal(new[] { "Kola", "Marmalade" }, UnityEngine.Object.FindObjectsOfType<CollectionCell>().OrderBy(cell => cell.Index).Select(cell => cell.Attributes.Name));
+		// The events' cats, given by no daily reward, come after them.
+		Assert.Equal(new[] { "Kola", "Marmalade" }, UnityEngine.Object.FindObjectsOfType<CollectionCell>().OrderBy(cell => cell.Index).Select(cell => cell.Attributes.Name).Take(2));
 	}
 
 	[Fact]
