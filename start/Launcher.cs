@@ -229,18 +229,14 @@ namespace Start
 				Say(collider == null ? "nothing named '" + name + "' to touch" : name + " is not in view");
 				return false;
 			}
-			at = p;
-			touched = Touched(camera, p);
-			// Where something stands before its middle (a cat before a room), the player taps a part of it in view.
+			// The player taps a part of it in view with no cat on that line (a cat before a room, or behind a suitcase, takes the tap).
 			Bounds b = collider.bounds;
 			var parts = named.GetComponentsInChildren<Collider>().Select(c => c.gameObject).ToList();
-			for (int i = 0; i < 27 && !parts.Contains(touched); i++)
-			{
-				Vector3 q = camera.WorldToScreenPoint(b.center + Vector3.Scale(b.extents, new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1) * 0.8f));
-				GameObject there = q.z > 0 && q.x >= 0 && q.y >= 0 && q.x <= Screen.width && q.y <= Screen.height ? Touched(camera, q) : null;
-				if (parts.Contains(there))
-					(at, touched) = (q, there);
-			}
+			var points = Enumerable.Range(0, 27).Select(i => camera.WorldToScreenPoint(b.center + Vector3.Scale(b.extents, new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1) * 0.8f)))
+				.Prepend(p).Where(q => q.z > 0 && q.x >= 0 && q.y >= 0 && q.x <= Screen.width && q.y <= Screen.height && parts.Contains(Touched(camera, q))).ToList();
+			at = points.Where(q => !Physics.RaycastAll(camera.ScreenPointToRay(q), Mathf.Infinity, ~0)
+				.Any(hit => hit.collider.GetComponentInParent<KittyController>() is KittyController cat && cat != named.GetComponentInParent<KittyController>())).Concat(points).DefaultIfEmpty(p).First();
+			touched = Touched(camera, at);
 			return true;
 		}
 
