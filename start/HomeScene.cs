@@ -49,6 +49,7 @@ namespace Start
 			FillBlanks(roots);
 			HomeExploration.AfterBlanks(roots);
 			HomeEvents.AfterBlanks(roots);
+			HomeQuests.AfterBlanks(roots);
 		}
 
 		/// <summary>A canvas with the debug menu that many managers add their entries to.</summary>

@@ -129,8 +129,7 @@ public class FurnitureGiveawayQuestFactory : KittyQuestFactory
                 return;
             }
 
-            // Only checks that at least one is owned, yet NumberRequired are removed on confirm.
-            if (ItemManager.Instance.GetItemOwnedCount(itemProperties) <= 0)
+            if (ItemManager.Instance.GetItemOwnedCount(itemProperties) < NumberRequired)
             {
                 MessagePanel mp = MessagePanel.ShowMessage(MessagePanel.MessageType.TitleAndMessage, new string[] { Translation.Get("Panels/Common/Term/OhNo!"), Translation.Get(GetDeficitMessageTerm(GetType().Name)) });
             }

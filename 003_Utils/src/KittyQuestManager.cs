@@ -24,7 +24,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
     [SerializeField]
     private bool verbose;
 
-    private QuestSystem quests;
+    private SlotQuestSystem quests;
     private ObservablePrefInt totalQuestsCompleted;
     private ObservablePrefBool postFtuQuestsEnabled;
     private ObservablePrefDateTime[] nextQuestTimes;
@@ -33,7 +33,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
     /// </summary>
     private Dictionary<long, KittyQuest> pendingQuests = new Dictionary<long, KittyQuest>();
 
-    public QuestSystem Quests
+    public SlotQuestSystem Quests
     {
         get
         {
@@ -68,7 +68,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
         base.Awake();
 
         // Loaded in Start, once the managers that loaded quests look up exist.
-        quests = new QuestSystem(new JsonQuestStorage(QUESTS_PREFS_KEY), -1, false);
+        quests = new SlotQuestSystem(this);
         quests.onQuestStarted += (id, quest) => quests.SaveQuestData();
         quests.onQuestEnded += (id, quest, wasComplete) => quests.SaveQuestData();
 
@@ -192,7 +192,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
 
     public bool AnyQuestsReadyToClaim()
     {
-        foreach (var quest in Quests)
+        foreach (var quest in (QuestSystem)Quests)
         {
             if (quest.Value.IsComplete)
                 return true;
@@ -202,7 +202,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
 
     public T GetFirstActiveQuestOfType<T>()
     {
-        foreach (var quest in Quests)
+        foreach (var quest in (QuestSystem)Quests)
         {
             if (quest.Value is T)
                 return (T)quest.Value;
@@ -213,7 +213,7 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
     public List<T> GetAllActiveQuestsOfType<T>()
     {
         var result = new List<T>();
-        foreach (var quest in Quests)
+        foreach (var quest in (QuestSystem)Quests)
         {
             if (quest.Value is T)
                 result.Add((T)quest.Value);
@@ -269,13 +269,40 @@ public class KittyQuestManager : Singleton<KittyQuestManager>
         if (Quests.GetQuest(slotId) != null)
             return slotId;
 
-        foreach (var quest in Quests)
+        foreach (var quest in (QuestSystem)Quests)
         {
             KittyQuest kittyQuest = quest.Value as KittyQuest;
             if (kittyQuest != null && kittyQuest.QuestSlotID == slotId)
                 return quest.Key;
         }
         return -1;
+    }
+
+    /// <summary>
+    /// The quest system, listing each empty slot as (slot, null) once post-FTU quests are enabled,
+    /// as QuestPopupPanel expects for the slot's next-quest timer.
+    /// </summary>
+    public class SlotQuestSystem : QuestSystem
+    {
+        private KittyQuestManager manager;
+
+        public SlotQuestSystem(KittyQuestManager manager) : base(new JsonQuestStorage(QUESTS_PREFS_KEY), -1, false)
+        {
+            this.manager = manager;
+        }
+
+        public new IEnumerator<KeyValuePair<long, IQuest>> GetEnumerator()
+        {
+            var listed = new List<KeyValuePair<long, IQuest>>();
+            foreach (var quest in (QuestSystem)this)
+                listed.Add(quest);
+            for (long slot = 0; manager.PostFtuQuestsEnabled && slot < SLOT_COUNT; slot++)
+            {
+                if (manager.FindQuestIdInSlot(slot) == -1)
+                    listed.Add(new KeyValuePair<long, IQuest>(slot, null));
+            }
+            return listed.GetEnumerator();
+        }
     }
 
     /// <summary>

@@ -70,21 +70,14 @@ public class LevelUnlocksPanel : Panel
         }
     }
 
-    PlayerLevel.LevelData? nextLevelData = null;
     /// <summary>
-    /// Computed on first access and reused after that. It is never reset, and it stays null when
-    /// DataForLevel returns null.
+    /// Entry i of the level table is level i + 1; null when DataForLevel has no entry.
     /// </summary>
     public PlayerLevel.LevelData? NextLevelData
     {
         get
         {
-            if (nextLevelData == null)
-            {
-                nextLevelData = PlayerLevel.Instance.DataForLevel(NextLevel);
-            }
-
-            return nextLevelData;
+            return PlayerLevel.Instance.DataForLevel(NextLevel - 1);
         }
     }
 

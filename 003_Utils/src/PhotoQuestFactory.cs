@@ -80,10 +80,8 @@ public class PhotoQuestFactory : KittyQuestFactory
         [JsonProperty]
         private bool requiresSleeping;
 
-        /// <summary>
-        /// Not marked for JSON, so the trait is kept only where Unity serialization applies.
-        /// </summary>
         [SerializeField]
+        [JsonProperty]
         private string personalityTrait;
 
         /// <summary>

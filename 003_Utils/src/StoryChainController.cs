@@ -203,10 +203,9 @@ public class StoryChainController : Singleton<StoryChainController>
     {
         if (StoryChainActive && id == QUEST_ID)
         {
-            // The final link finishes the chain even when its quest ends without completion.
             // Earlier links only log here, and the next stage starts through
             // TryStartNextStoryChain.
-            if (wasComplete || IsLastLinkActive)
+            if (wasComplete)
             {
                 if (IsLastLinkActive)
                 {
@@ -261,6 +260,7 @@ public class StoryChainController : Singleton<StoryChainController>
             if (verbose)
                 MKLog.Log("Started next story in chain.");
 
+            TriggerMessage(null);
             progress.SaveToPrefs();
             return true;
         }
@@ -324,6 +324,8 @@ public class StoryChainController : Singleton<StoryChainController>
             Debug.LogError("Failed to start quest for story chain.");
             storyChain = null;
         }
+        else
+            TriggerMessage(null);
 
         return success;
     }

@@ -63,7 +63,7 @@ public class StoryOverviewPanel : Panel
             // The current step counts as complete only when quest 1 is done; earlier steps are
             // always complete.
             if (i == StoryChainController.Instance.CurrentStage)
-                itemComplete = KittyQuestManager.Instance.Quests.GetQuest(1L).IsComplete;
+                itemComplete = KittyQuestManager.Instance.Quests.GetQuest(1L)?.IsComplete == true;
             else
                 itemComplete = StoryChainController.Instance.CurrentStage > i;
 
