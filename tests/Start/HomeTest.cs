@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MinoLioServer;
 using Start;
 using Tests.Networking;
@@ -42,14 +43,74 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 	protected static List<string> Seen => Launcher.Seen;
 
 	/// <summary>
-	/// Runs the start to the house's GameState with no panel open, through the consent and the tutorial on a new device;
-	/// prefs set before it are what the device held.
+	/// The tutorial as a new player types it (dialogues are continued as --auto does): each line once the screen has
+	/// told what it waits for since the line before.
+	/// </summary>
+	public static readonly (string waitFor, string line)[] Tutorial =
+	{
+		("panel shown: ChooseCatPanel", "ChooseCatCell[Boots].OnAdopt"),
+		("panel shown: AdoptedKittyPanel", "AdoptedKittyPanel.OnClose"),
+		("house state: FurniturePlacementState", "FurniturePurchasePopup.OnConfirmPurchase"),
+		("panel hidden: DialoguePanel", "HUDPanel.ConfirmFurniturePressed"),
+		("panel hidden: DialoguePanel", "HUDPanel.ShowTreatsPanel"),
+		("panel shown: InventoryPanel", "InventoryTreatsCell[Cookie].OnCellSelected"),
+		("panel shown: SelectCatPanel", "tap Boots(Clone)"),
+		("panel shown: DailyRewardsPanel", "DailyRewardsPanel.OnCollect"),
+		("panel shown: UnlockSpecialPanel", "UnlockSpecialPanel.OnAddToHouse"),
+		("panel shown: RoomSelectorPanel", "tap R01"),
+		("house state: FurniturePlacementState", "HUDPanel.ConfirmFurniturePressed"),
+		("panel shown: NotificationsPanel", "NotificationsPanel.OnOkPressed"),
+		("panel shown: VisitingPanel", "VisitingPanel.OnGo"),
+		("camera: Kitty R01", "AlertPopup.OnSelect"),
+		("panel shown: ProfilePanel", "ProfilePanel.OnAddToCollection"),
+	};
+
+	/// <summary>The tutorial's lines typed in turn, from the start on a new device to its last dialogue.</summary>
+	public static void PlayTutorial()
+	{
+		int from = 0;
+		foreach (var (waitFor, line) in Tutorial)
+		{
+			Assert.True(Until(() => Seen.IndexOf(waitFor, from) >= 0), "waiting for " + waitFor + ": " + string.Join("\n", Seen.Skip(from)));
+			from = Seen.Count;
+			Type(line);
+		}
+	}
+
+	/// <summary>The data folder of a device that played the tutorial to its last dialogue, kept for the later boots.</summary>
+	private static string tutorialDevice;
+
+	/// <summary>
+	/// Runs the start to the house's GameState past the tutorial with no panel open. The first boot of the run plays the
+	/// tutorial on a new device and keeps the device's data at its last dialogue; later boots start from a copy of it,
+	/// as that player coming back, and see the last dialogue. A cat visit due on the way is closed.
 	/// </summary>
 	protected static void Boot()
 	{
+		if (tutorialDevice != null)
+		{
+			EngineHost.DataPath = Path.Combine(EngineHost.DataPath, "device");
+			Directory.CreateDirectory(EngineHost.DataPath);
+			File.Copy(Path.Combine(tutorialDevice, "PlayerPrefs.json"), Path.Combine(EngineHost.DataPath, "PlayerPrefs.json"));
+		}
 		Launcher.Boot();
-		Assert.True(Until(() => Seen.Contains("house state: GameState") && MKPlayerPrefs.HasKey("Completed_Moment_Groups_WelcomeFTU")
-			&& PanelManager.Instance.GetActivePanel() == null, 30f));
+		if (tutorialDevice == null)
+		{
+			PlayTutorial();
+			Assert.True(Until(() => MKPlayerPrefs.GetBool("Completed_Moments_IntroCatVisit")));
+			MKPlayerPrefs.Save();
+			tutorialDevice = Directory.CreateDirectory(EngineHost.DataPath + "-tutorial").FullName;
+			File.Copy(Path.Combine(EngineHost.DataPath, "PlayerPrefs.json"), Path.Combine(tutorialDevice, "PlayerPrefs.json"));
+			Assert.True(Until(() => MKPlayerPrefs.HasKey("Completed_Moment_Groups_WelcomeFTU")));
+			Type("InventoryCatCollectionPanel.Hide");
+		}
+		Assert.True(Until(() =>
+		{
+			if (PanelManager.Instance?.GetActivePanel() is VisitingPanel)
+				Type("VisitingPanel.Hide");
+			return Seen.Contains("house state: GameState") && MKPlayerPrefs.HasKey("Completed_Moment_Groups_WelcomeFTU")
+				&& PanelManager.Instance.GetActivePanel() == null && KittySpawner.Instance.SpawnTimeSpan() > TimeSpan.Zero;
+		}, 30f));
 	}
 
 	/// <summary>A line typed as the player types it, then a few frames.</summary>
