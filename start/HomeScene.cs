@@ -45,8 +45,10 @@ namespace Start
 			HomeExploration.Build(canvas.GetComponentInChildren<MapPanel>(true), UnityEngine.Object.FindObjectOfType<LocationManager>(),
 				canvas.GetComponentInChildren<InventoryCatCollectionPanel>(true));
 			HomeRewards.Build(canvas);
+			HomeEvents.Build(UnityEngine.Object.FindObjectOfType<SpecialEventManager>(), canvas);
 			FillBlanks(roots);
 			HomeExploration.AfterBlanks(roots);
+			HomeEvents.AfterBlanks(roots);
 		}
 
 		/// <summary>A canvas with the debug menu that many managers add their entries to.</summary>

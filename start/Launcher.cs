@@ -203,8 +203,16 @@ namespace Start
 			Action lift = kind == "pan" ? () => TouchKit.Raise<TKPanRecognizer>(r => r.EndPan())
 				: kind == "pinch" ? () => TouchKit.Raise<TKPinchRecognizer>(r => r.EndPinch()) : () => TouchKit.Raise<TKRotationRecognizer>(r => r.EndRotate());
 			for (int step = 0; step < 5; step++)
-				gesture.Enqueue(move);
-			gesture.Enqueue(lift);
+				gesture.Enqueue(() =>
+				{
+					EngineHost.Touch(at);
+					move();
+				});
+			gesture.Enqueue(() =>
+			{
+				lift();
+				EngineHost.Touch(null);
+			});
 		}
 
 		/// <summary>Where the main camera sees the named object's collider, and the object a ray from there first touches.</summary>
@@ -212,7 +220,8 @@ namespace Start
 		{
 			at = default;
 			touched = null;
-			Collider collider = GameObject.Find(name)?.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled);
+			GameObject named = GameObject.Find(name);
+			Collider collider = named?.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled);
 			Camera camera = Camera.main;
 			Vector3 p = collider != null && camera != null ? camera.WorldToScreenPoint(collider.bounds.center) : new Vector3(-1, -1, -1);
 			if (p.z <= 0 || p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height)
@@ -221,8 +230,23 @@ namespace Start
 				return false;
 			}
 			at = p;
-			touched = Physics.Raycast(camera.ScreenPointToRay(p), out RaycastHit hit, Mathf.Infinity, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))) ? hit.collider.gameObject : null;
+			touched = Touched(camera, p);
+			// Where something stands before its middle (a cat before a room), the player taps a part of it in view.
+			Bounds b = collider.bounds;
+			var parts = named.GetComponentsInChildren<Collider>().Select(c => c.gameObject).ToList();
+			for (int i = 0; i < 27 && !parts.Contains(touched); i++)
+			{
+				Vector3 q = camera.WorldToScreenPoint(b.center + Vector3.Scale(b.extents, new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1) * 0.8f));
+				GameObject there = q.z > 0 && q.x >= 0 && q.y >= 0 && q.x <= Screen.width && q.y <= Screen.height ? Touched(camera, q) : null;
+				if (parts.Contains(there))
+					(at, touched) = (q, there);
+			}
 			return true;
+		}
+
+		private static GameObject Touched(Camera camera, Vector3 at)
+		{
+			return Physics.Raycast(camera.ScreenPointToRay(at), out RaycastHit hit, Mathf.Infinity, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))) ? hit.collider.gameObject : null;
 		}
 
 		/// <summary>
