@@ -111,7 +111,7 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
 
         private DialogueComponent[] questIntroductionDialogue;
         private DialogueComponent[] questCompleteDialogue;
-        private bool runFTU;
+        [JsonProperty] private bool runFTU;
 
         [JsonIgnore]
         public override float Progress
@@ -253,6 +253,11 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
         private void RunFTU()
         {
             if (!runFTU) { return; }
+
+            if (trigger == FTUQuestTrigger.GiveCatTreat)
+            {
+                PanelManager.Instance.GetPanel<HUDPanel>().HighlightTreat(true);
+            }
         }
 
         private void ClearFTU()

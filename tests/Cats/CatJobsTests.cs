@@ -60,6 +60,9 @@ public class CatJobsTests : CatTest
 		Assert.False(Saved(cat.catId).owned);
 		Type("back");
 		Type("HUDPanel.ShowInventoryCatCollectionPanel");
+		// The cell of this cat (the tutorial's visitor is kept in the collection too).
+		int cell = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<InventoryCatCollectionCell>(), c => c.Get<CustomKittyAttributes>("kitty").catId == cat.catId);
+		Type("InventoryCatCollectionCell[" + cell + "].OnCellSelected");
 		Type("InventoryCatCollectionPanel.MainButtonPressed");
 		Frames(20);
 		Type("tap R01");
@@ -103,6 +106,7 @@ public class CatJobsTests : CatTest
 	public void J24_ATreatBoughtWithCoinsIsGivenToACatAndEaten()
 	{
 		BootWithCoins(100);
+		int cookies = PlayerTreats.Instance.GetTreat("Cookie").amount;
 		Type("HUDPanel.ShowStorePanel");
 		Type("StoreTreats");
 		Type("StoreTreatsCell[Cookie].OnBuy");
@@ -114,10 +118,11 @@ public class CatJobsTests : CatTest
 		Frames(20);
 		Type("tap R01");
 		Assert.Contains("panel shown: SelectCatPanel", Seen);
-		Type("TreatsMenu.OnTreat");
+		// Jude's menu (the first cat of the house; the tutorial's Boots is beside it).
+		Type("TreatsMenu[0].OnTreat");
 		KittyController jude = HouseController.Instance.FindCatInRooms(PlayerKitties.Instance.JudeIdentifier).GetComponent<KittyController>();
 		Assert.True(Until(() => jude.CurrentAction != KittyController.CurrentActions.RunningTreatAnim));
-		Assert.Contains("{\"name\":\"Cookie\",\"amount\":0}", MKPlayerPrefs.GetString("PlayerTreats_Collection", ""));
+		Assert.Contains("{\"name\":\"Cookie\",\"amount\":" + cookies + "}", MKPlayerPrefs.GetString("PlayerTreats_Collection", ""));
 		CustomKittyAttributes saved = Saved(jude.Attributes.catId);
 		Assert.Equal(("Cookie", 2f), (saved.treatId, saved.xpMultiplier));
 	}
@@ -138,7 +143,8 @@ public class CatJobsTests : CatTest
 		Type("InventoryPanel.MainButtonPressed");
 		Frames(20);
 		Type("tap R01");
-		Type("HatMenu.OnHat");
+		// Jude's menu (the first cat of the house; the tutorial's Boots is beside it).
+		Type("HatMenu[0].OnHat");
 		Assert.Equal("HAT0001", Saved(PlayerKitties.Instance.JudeIdentifier).hatId);
 		Assert.Contains("{\"identifier\":\"HAT0001\",\"unlocked\":false,\"ownedCount\":0", MKPlayerPrefs.GetString(HatManager.prefsKey, ""));
 		Assert.Equal("HAT0001", HouseController.Instance.FindCatInRooms(PlayerKitties.Instance.JudeIdentifier).GetComponentsInChildren<KittyHat>().Single().HatId);

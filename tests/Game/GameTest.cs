@@ -14,6 +14,8 @@ namespace Game
 		protected GameTest()
 		{
 			MKUserData.DeleteAll(true);
+			// As in a new process: no quest of an earlier test (the tutorial's unclaimed one) still hears the FTU triggers.
+			typeof(FtuTriggerQuestFactory.FtuTriggerQuest).GetField("onQuestTriggerFired", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		}
 
 		/// <summary>

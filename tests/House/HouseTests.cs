@@ -36,6 +36,18 @@ public class HouseTests : HomeTest
 		Type("FurniturePurchasePopup.OnConfirmPurchase");
 	}
 
+	/// <summary>The tutorial's furniture (the bed and the armchair) taken from the living room to the inventory, as edit mode does.</summary>
+	static void ClearLivingRoom()
+	{
+		foreach (FurnitureItem item in Room("R01").RoomFurniture.LoadedItems.ToList())
+		{
+			ItemManager.Instance.SetItemPlaced(item.Data, false);
+			Room("R01").RoomFurniture.RemoveItemFromRoom(item, false);
+			UnityEngine.Object.Destroy(item.gameObject);
+		}
+		Frames(3);
+	}
+
 	/// <summary>Experience up to that level, as rewards give it, and the level-up panel closed (the camera then shows the room it unlocks).</summary>
 	static void LevelTo(int level)
 	{
@@ -80,11 +92,11 @@ public class HouseTests : HomeTest
 		Frames(20);
 		Assert.Equal(CameraNode.CameraNodeTypes.Kitty, Camera.CurrentCamType);
 		Assert.Equal("Jude(Clone)", Camera.CurrentKittyCamKitty.name);
-		// A tap off the cat goes back to its room, a tap in the room back to the house.
+		// A tap off the cat goes back to its room, a tap off the room's cats (the tutorial's Boots is in it too) back to the house.
 		Type("tap R03");
 		Frames(20);
 		Assert.Equal(CameraNode.CameraNodeTypes.Room, Camera.CurrentCamType);
-		Type("tap R01");
+		Type("tap R03");
 		Frames(20);
 		Assert.Equal(CameraNode.CameraNodeTypes.Pan, Camera.CurrentCamType);
 		Assert.Null(HouseController.Instance.CurrentRoom);
@@ -95,7 +107,8 @@ public class HouseTests : HomeTest
 	public void FurnitureBoughtFromTheHouseViewCostsCoinsAndIsSavedInTheRoom()
 	{
 		Boot();
-		int coins = Coins;
+		int coins = Coins, owned = ItemManager.Instance.GetItemOwnedCount(CatBed), placed = ItemManager.Instance.GetItemPlacedCount(CatBed);
+		int items = Room("R01").RoomFurniture.LoadedItems.Count;
 		Type("HUDPanel.ShowStorePanel");
 		Type("StoreFurnitureCell[150].OnCellSelected");
 		Type("StorePanel.MainButtonPressed");
@@ -112,9 +125,9 @@ public class HouseTests : HomeTest
 		Type("HUDPanel.ConfirmFurniturePressed");
 		Frames(20);
 		Assert.Equal(ItemPlacement.EditModes.None, ItemPlacement.Instance.CurrentEditMode);
-		Assert.Equal((1, 1), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
+		Assert.Equal((owned + 1, placed + 1), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
 		Assert.Contains("\"itemId\":\"00002\"", MKPlayerPrefs.GetString("Furniture_In_Room_R01", ""));
-		Assert.Single(Room("R01").RoomFurniture.LoadedItems);
+		Assert.Equal(items + 1, Room("R01").RoomFurniture.LoadedItems.Count);
 		Assert.DoesNotContain("Exception:", Log);
 	}
 
@@ -136,6 +149,7 @@ public class HouseTests : HomeTest
 	public void RearrangedFurnitureIsMovedTurnedAndSavedWithItsOwnConfirm()
 	{
 		Boot();
+		ClearLivingRoom();
 		BuyCatBed();
 		Type("HUDPanel.ConfirmFurniturePressed");
 		Frames(20);
@@ -162,9 +176,11 @@ public class HouseTests : HomeTest
 		Boot();
 		HouseController.Instance.SetRenovatedRoom("FY01");
 		Type("RevealPanel.Hide");
+		ClearLivingRoom();
 		BuyCatBed();
 		Type("HUDPanel.ConfirmFurniturePressed");
 		Frames(20);
+		int owned = ItemManager.Instance.GetItemOwnedCount(CatBed);
 		int coins = Coins;
 		Type("HUDPanel.EditFurniture");
 		Type("tap Furniture(Clone)");
@@ -183,17 +199,20 @@ public class HouseTests : HomeTest
 		Type("tap Furniture(Clone)");
 		Type("FurniturePlacementCanvas.ReturnToInventoryPressed");
 		Frames(10);
-		Assert.Equal((1, 0), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
+		Assert.Equal((owned, 0), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
 		Assert.Empty(Room("FY01").RoomFurniture.LoadedItems);
 
 		Type("HUDPanel.ShowInventoryPanel");
-		Type("InventoryFurnitureCell.OnCellSelected");
+		// The furniture tab (the tutorial's treat left the treats tab open) and the bed's cell (the tutorial's furniture is there too).
+		Type("InventoryFurniture");
+		int cell = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<InventoryFurnitureCell>(), c => c.Get<ShopItem>("item") == CatBed);
+		Type("InventoryFurnitureCell[" + cell + "].OnCellSelected");
 		Type("InventoryPanel.MainButtonPressed");
 		Frames(20);
 		Type("FurniturePurchasePopup.OnConfirmPurchase");
 		Type("HUDPanel.ConfirmFurniturePressed");
 		Frames(20);
-		Assert.Equal((1, 1), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
+		Assert.Equal((owned, 1), (ItemManager.Instance.GetItemOwnedCount(CatBed), ItemManager.Instance.GetItemPlacedCount(CatBed)));
 		Assert.Single(Room("FY01").RoomFurniture.LoadedItems);
 		Assert.True(Coins >= coins);
 		Assert.DoesNotContain("Exception:", Log);

@@ -13,9 +13,9 @@ using Xunit;
 namespace Tests;
 
 /// <summary>
-/// The base of the job tests: the start run in-process against the stand-in server to the house's GameState (on a new
-/// device, through the consent and the tutorial as --auto taps them), then lines typed as the player types them. What
-/// the engine logs is kept in Log.
+/// The base of the job tests: the start run in-process against the stand-in server to the house's GameState past the
+/// tutorial (typed once per test run, later boots from that device's saved prefs), then lines typed as the player types
+/// them. What the engine logs is kept in Log.
 /// </summary>
 public abstract class HomeTest : NetworkingTest, IDisposable
 {
@@ -57,7 +57,7 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 		("panel shown: SelectCatPanel", "tap Boots(Clone)"),
 		("panel shown: DailyRewardsPanel", "DailyRewardsPanel.OnCollect"),
 		("panel shown: UnlockSpecialPanel", "UnlockSpecialPanel.OnAddToHouse"),
-		("panel shown: RoomSelectorPanel", "tap R01"),
+		("panel hidden: DailyRewardsPanel", "tap R01"),
 		("house state: FurniturePlacementState", "HUDPanel.ConfirmFurniturePressed"),
 		("panel shown: NotificationsPanel", "NotificationsPanel.OnOkPressed"),
 		("panel shown: VisitingPanel", "VisitingPanel.OnGo"),
@@ -92,6 +92,10 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 			EngineHost.DataPath = Path.Combine(EngineHost.DataPath, "device");
 			Directory.CreateDirectory(EngineHost.DataPath);
 			File.Copy(Path.Combine(tutorialDevice, "PlayerPrefs.json"), Path.Combine(EngineHost.DataPath, "PlayerPrefs.json"));
+			// A new process of that player reads its tracked keys and pending changes again.
+			var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			typeof(TorvaRa.Networking.UserData.MKUserData).GetField("initialized", statics).SetValue(null, false);
+			typeof(TorvaRa.Networking.UserData.MKUserData).GetMethod("Initialize", statics).Invoke(null, null);
 		}
 		Launcher.Boot();
 		if (tutorialDevice == null)
@@ -110,7 +114,7 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 				Type("VisitingPanel.Hide");
 			return Seen.Contains("house state: GameState") && MKPlayerPrefs.HasKey("Completed_Moment_Groups_WelcomeFTU")
 				&& PanelManager.Instance.GetActivePanel() == null && KittySpawner.Instance.SpawnTimeSpan() > TimeSpan.Zero;
-		}, 30f));
+		}, 30f), string.Join("\n", Seen.Where(line => !line.StartsWith("randomKittyTime")).TakeLast(30)));
 	}
 
 	/// <summary>A line typed as the player types it, then a few frames.</summary>

@@ -18,9 +18,11 @@ public class StartTests : NetworkingTest
 {
 	public StartTests(ServerFixture fixture) : base(fixture) { }
 
-	static void RunToGameStateSignedIn()
+	static void RunToGameStateSignedIn(bool newPlayer)
 	{
 		Launcher.Boot();
+		if (newPlayer)
+			HomeTest.PlayTutorial();
 		Assert.True(EngineHost.RunUntil(() =>
 		{
 			Launcher.AfterFrame(true);
@@ -34,12 +36,13 @@ public class StartTests : NetworkingTest
 	[Fact]
 	public void StartsToTheHouseGameStateWithAUserCreatedOnceAndAsksConsentOnce()
 	{
-		// A new device: no user in this process, none on the server for this device.
+		// A new device: no prefs and no user in this process, none on the server for this device.
+		TorvaRa.Networking.UserData.MKUserData.DeleteAll(true);
 		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
 		string deviceKey = MinoLioStandInServer.Key(UserDataSyncServiceIdType.DevicePlatform, SystemInfo.deviceUniqueIdentifier);
 		Server.Edit(s => s.identifiers.Remove(deviceKey));
 		EngineHost.FixedStep = 0.05f;
-		RunToGameStateSignedIn();
+		RunToGameStateSignedIn(true);
 		string[] milestones = { "scene: Splash", "buttons: Accept, Decline, Support", "tap Accept", "Loading: 100%", "tap Play", "house state: LoadingState",
 			"scene: Home", "house state: MinoLioInitializeState", "house state: PassiveRewardsState", "house state: DailyRewardsState",
 			"house state: SpecialOfferState", "house state: ProcessPendingRewardsState", "house state: IAPSpecialsState", "house state: GameState" };
@@ -52,7 +55,7 @@ public class StartTests : NetworkingTest
 
 		EngineHost.Reset();
 		typeof(MKUserID).GetProperty("CurrentUser").SetValue(null, null);
-		RunToGameStateSignedIn();
+		RunToGameStateSignedIn(false);
 		Assert.DoesNotContain("tap Accept", Launcher.Seen);
 		Assert.Contains("tap Play", Launcher.Seen);
 		Assert.Equal(userId, MKUserID.CurrentUser.userId);
