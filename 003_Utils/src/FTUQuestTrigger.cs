@@ -91,8 +91,8 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
     }
 
     /// <summary>
-    /// Completes once the global trigger event fires with this quest's trigger; only the trigger
-    /// and completion flag are saved.
+    /// Completes once the global trigger event fires with this quest's trigger; only the trigger,
+    /// completion flag and whether it runs its FTU part are saved.
     /// </summary>
     [Serializable]
     public class FtuTriggerQuest : KittyQuest
