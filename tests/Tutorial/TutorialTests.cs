@@ -38,6 +38,7 @@ public class TutorialTests : HomeTest
 		Assert.True(HouseController.Instance.FtuStateMachine.IsState(typeof(FTUIntroduceHatsState)));
 		Assert.Equal("IntroduceHats", MKPlayerPrefs.GetString("Story_Moment_Current_AnyTime_Group", ""));
 		Assert.True(Until(() => Seen.Contains("dialogueText: Cats exploring can find hats! Send a cat to explore.")));
+		Assert.DoesNotContain("Exception:", Log);
 	}
 
 	[Fact]
