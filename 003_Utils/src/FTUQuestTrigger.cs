@@ -91,8 +91,8 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
     }
 
     /// <summary>
-    /// Completes once the global trigger event fires with this quest's trigger; only the trigger
-    /// and completion flag are saved.
+    /// Completes once the global trigger event fires with this quest's trigger; only the trigger,
+    /// completion flag and whether it runs its FTU part are saved.
     /// </summary>
     [Serializable]
     public class FtuTriggerQuest : KittyQuest
@@ -111,7 +111,7 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
 
         private DialogueComponent[] questIntroductionDialogue;
         private DialogueComponent[] questCompleteDialogue;
-        private bool runFTU;
+        [JsonProperty] private bool runFTU;
 
         [JsonIgnore]
         public override float Progress
@@ -253,6 +253,11 @@ public class FtuTriggerQuestFactory : KittyQuestFactory
         private void RunFTU()
         {
             if (!runFTU) { return; }
+
+            if (trigger == FTUQuestTrigger.GiveCatTreat)
+            {
+                PanelManager.Instance.GetPanel<HUDPanel>().HighlightTreat(true);
+            }
         }
 
         private void ClearFTU()

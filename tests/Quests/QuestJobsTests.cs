@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Start;
 using Tests.Networking;
 using TorvaRa;
 using UnityEngine;
@@ -23,6 +24,19 @@ public class QuestJobsTests : CatTest
 	internal static KittyQuest BootWithQuest(string factory, long slot)
 	{
 		Boot();
+		// The tutorial's first quest, done, claimed from the quest bar as the player claims it, and its slot's wait over.
+		foreach (var ftu in KittyQuestManager.Instance.Quests)
+		{
+			if (ftu.Value is FtuTriggerQuestFactory.FtuTriggerQuest)
+			{
+				Details(ftu.Key);
+				Type("QuestDetailsPopup.OnActionButton");
+				Assert.True(Until(() => KittyQuestManager.Instance.Quests.GetQuest(ftu.Key) == null));
+				foreach (var next in KittyQuestManager.Instance.Get<ObservablePrefDateTime[]>("nextQuestTimes"))
+					next.Value = DateTime.Now;
+				break;
+			}
+		}
 		KittyQuestManager.Instance.PostFtuQuestsEnabled = true;
 		Assert.True(Until(() => KittyQuestManager.Instance.Quests.CurrentActive == 2));
 		return StartQuest(factory, slot);
