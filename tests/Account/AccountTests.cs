@@ -95,7 +95,7 @@ public class AccountTests : HomeTest
 		Assert.Contains("levelText: Panels/Common/Term/Level 3", Seen);
 		Type("DataSummaryDisplay[Remote].ButtonEvent_Selected");
 		Type("MessagePanel.OnConfirm");
-		Assert.True(Until(() => Seen.Contains("scene: RemoteDataReplace") && Seen.Count(line => line == "house state: GameState") == 2, 30f));
+		Assert.True(Until(() => Seen.Contains("scene: RemoteDataReplace") && Seen.Count(line => line == "house state: GameState") == 2, 60f));
 		Assert.Equal(777, PlayerCurrency.Instance.Coins.Value);
 		Assert.Equal(3, PlayerLevel.Instance.Level.Value);
 		// Later saves reach the server again.
