@@ -42,6 +42,9 @@ namespace Start
 			var hudButtons = new List<KittyButton> { Button("Shop", hud.transform, hud.ShowStorePanel), Button("MyStuff", hud.transform, panels.GetComponentInChildren<MyStuffPanel>(true).Show),
 				Button("Map", hud.transform, hud.ShowMapPanel), Button("Treats", hud.transform, hud.ShowTreatsPanel) };
 			hud.Set("buttons", hudButtons).Set("mainButtons", hudButtons.ToList());
+			// Their highlights are off until a tutorial asks for one.
+			hudButtons.ForEach(button => button.Set("highlight", Obj<UnityEngine.UI.Image>("highlight", button.transform, false)));
+			hud.Set("slidingDrawer", Obj<Animator>("slidingDrawer", hud.transform).gameObject.AddComponent<SlidingDrawer>());
 
 			var map = panels.GetComponentInChildren<MapPanel>(true);
 			map.Set("mapManager", Obj<MapManager>("MapManager", map.transform));

@@ -49,9 +49,10 @@ namespace Start
 			storage.Set("description", Obj<DescriptionPanel>("Description", storage.transform, false));
 			Register("Prefabs/StorageCell", storage.gameObject);
 			Register("Prefabs/FurnitureEditPopup", Obj<FurnitureEditPopup>("FurnitureEditPopup", null, false).gameObject);
+			// The hand points at a button the player taps through it.
 			var hand = Obj<TutorialHand>("TutorialHand", null, false);
-			Obj<UnityEngine.UI.Image>("Paw", hand.transform);
-			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform);
+			Obj<UnityEngine.UI.Image>("Paw", hand.transform).raycastTarget = false;
+			Obj<TMPro.TextMeshProUGUI>("Info", hand.transform).raycastTarget = false;
 			Register("Prefabs/TutorialHand", hand.gameObject);
 			Register("Prefabs/Toys/LaserPointer", LaserPointer());
 			Register("Panels/ExplorationPanel", Obj<ExplorationPanel>("ExplorationPanel", null, false).gameObject);

@@ -70,7 +70,7 @@ public class StoryMomentStorage : StoryMoment
     {
         MapManager.Instance.returnToHouseDelegate -= OnReturnToMap;
 
-        StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this);
+        StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
         base.TriggerComplete();
     }
 

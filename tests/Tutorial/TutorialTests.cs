@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -16,7 +17,7 @@ public class TutorialTests : HomeTest
 	public TutorialTests(ServerFixture fixture) : base(fixture) { }
 
 	[Fact]
-	public void J32_TheFirstRunPassesWelcomeFTUsMomentsThenTheHatsIntroductionStartsWhenItsFtuStateAllows()
+	public void J32_TheFirstRunPassesWelcomeFTUsMomentsThenTheFeatureIntroductionsWaitOnKittyAdventures()
 	{
 		Boot();
 		// The first run (HomeTest.Tutorial, typed once per test run) went through each moment of the group in its turn.
@@ -27,17 +28,108 @@ public class TutorialTests : HomeTest
 		Assert.True(KittyQuestManager.Instance.PostFtuQuestsEnabled);
 		Assert.True(MKPlayerPrefs.GetBool("Notifications_Info_Shown"));
 
-		// Below level 10 the FTU states wait on Kitty Adventures; with it, Mystery Island and the lucky spin done, hats come next.
+		// Below level 10 the FTU states wait on Kitty Adventures, the first of the feature introductions.
 		Frames(10);
 		Assert.True(HouseController.Instance.FtuStateMachine.IsState(typeof(FTUKittyAdventuresState)));
 		Assert.Equal("", MKPlayerPrefs.GetString("Story_Moment_Current_AnyTime_Group", ""));
+		Assert.DoesNotContain("Exception:", Log);
+	}
+
+	/// <summary>Frames until the screen has shown that line since the index given.</summary>
+	static void Shows(string line, int from = 0) => Assert.True(Until(() => Seen.IndexOf(line, from) >= 0, 20f), "waiting for " + line + "\n" + string.Join("\n", Seen.Where(l => !l.StartsWith("randomK")).TakeLast(12)));
+
+	/// <summary>A world tap typed again, as a player taps again while the camera still moves, till it has done what it should.</summary>
+	static void TapUntil(string tap, Func<bool> done)
+	{
+		for (int i = 0; i < 5 && !done(); i++)
+		{
+			Type(tap);
+			Until(done, 2f);
+		}
+		Assert.True(done(), tap);
+	}
+
+	[Fact]
+	public void AfterKittyAdventuresARenovatedTerracedGardenIntroducesMysteryIslandThenTheLuckySpinThenHats()
+	{
+		Boot();
 		MKPlayerPrefs.SetBool("Completed_Moment_Groups_KittyAdventures", true);
-		MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
-		MKPlayerPrefs.SetBool("Completed_Moments_LuckySpin", true);
-		Assert.True(Until(() => Seen.Contains("panel shown: MapPanel")));
+		// Levels 2 to 6 from the debug menu: level 4 opens the terraced garden, level 6 has its own moment.
+		for (int level = 2; level <= 6; level++)
+		{
+			Type("SettingsPanel.OnDebugPressed");
+			Type("Level Up");
+			Shows("playerLevel: " + level);
+			Type("back");
+		}
+		Shows("dialogueText: Level 6! New rooms and places to explore are waiting.");
+		Type("tap FY02");
+		Type("RenovatePanel.RenovateButtomPressed");
+		Type("RenovateInfo[Rooms/FY02/Name].Rush");
+		Type("back");
+		// The tutorial's visitor, kept in the collection, moves into the garden: a cat free to explore. Back to the house view.
+		Type("HUDPanel.ShowInventoryCatCollectionPanel");
+		Type("InventoryCatCollectionPanel.MainButtonPressed");
+		Frames(30);
+		Type("tap FY02");
+		Type("type input Marble");
+		Type("NamePanel.OnConfirm");
+		TapUntil("tap FY02", () => MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan);
+
+		// Mystery Island: the map, the island, Marble sent with a free lure and rushed with the gems the moment gives.
+		Shows("dialogueText: Tap the map to take a look.");
+		Type("Continue");
+		Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<TutorialHand>() != null));
+		Type("HUDPanel.ShowMapPanel");
+		Type("MapPanel.OnMysteryIsland");
+		Shows("dialogueText: Pick a lure and send a cat exploring.");
+		Type("Continue");
+		Assert.True(Until(() => Seen.Any(line => line.StartsWith("buttons: Zone, Shell Shore,"))));
+		foreach (string line in new[] { "Shell Shore", "MapZoomedView.VisitButtonPressed", "CatSelectCell[Marble].OnSelectPressed", "CatSelectionPanel.OnSelectPressed", "LuresPanel.OnExplore" })
+			Type(line);
+		Shows("dialogueText: Your cat is off exploring!");
+		Type("Continue");
+		Type("MapKittyIcon[1].OnRush");
+		Shows("panel shown: ExplorationPanel");
+		Type("ExplorationPanel.OnDone");
+		Type("CardRevealPanel.OnReveal");
+		Shows("dialogueText: Let us see what it brought back.");
+		Type("CardRevealPanel.OnReveal");
+		Shows("dialogueText: Give a card to a cat to level it up.");
+		Type("Continue");
+		Type("InventoryCatCollectionPanel.OnAssignAll");
+		Shows("dialogueText: Your cat levelled up!");
+		Type("Continue");
+		Type("CatLevelUpPanel.OnDone");
+		Shows("dialogueText: Open it from My Stuff any time.");
+		int storage = Seen.Count;
+		Type("Continue");
+		Shows("panel shown: MapPanel", storage);
+		Type("MapPanel.CloseMap");
+		Assert.True(Until(() => StoryMomentManager.Instance.HasCompletedMysteryIsland));
+
+		// The lucky spin's moment on a tap in a room: a spin that nearly wins a cat, a second that wins one.
+		TapUntil("tap R01", () => Seen.Contains("dialogueText: The lucky spin! Spin it for free prizes."));
+		for (int spin = 0; spin < 2; spin++)
+		{
+			int from = Seen.Count;
+			Type("Continue");
+			Type("LuckySpinPanel.OnSpin");
+			Assert.True(Until(() => Panel<LuckySpinPanel>().Get<LuckySpinManager.LuckySpinReward?>("collectedReward") != null));
+			Type("LuckySpinPanel.OnCollectRewards");
+			Shows(spin == 0 ? "dialogueText: Tap Spin." : "panel shown: UnlockSpecialPanel", from);
+		}
+		Type("UnlockSpecialPanel.OnAddToCollection");
+		Shows("dialogueText: Come back later for another spin.");
+		int hats = Seen.Count;
+		Type("Continue");
+		Assert.True(Until(() => StoryMomentManager.Instance.HasCompletedLuckySpin));
+
+		// The house offers the day's wheel now that its moment is done; once it is closed, hats, the last of the introductions.
+		Shows("panel shown: LuckySpinPanel", hats);
+		Type("back");
+		Shows("dialogueText: Cats exploring can find hats! Send a cat to explore.", hats);
 		Assert.True(HouseController.Instance.FtuStateMachine.IsState(typeof(FTUIntroduceHatsState)));
-		Assert.Equal("IntroduceHats", MKPlayerPrefs.GetString("Story_Moment_Current_AnyTime_Group", ""));
-		Assert.True(Until(() => Seen.Contains("dialogueText: Cats exploring can find hats! Send a cat to explore.")));
 		Assert.DoesNotContain("Exception:", Log);
 	}
 
