@@ -154,9 +154,9 @@ public class StoryMomentHatsFound : StoryMoment
             KillHand();
 
             InventoryPanel inventoryPanel = panel as InventoryPanel;
-            // Locks to the furniture tab and blocks closing so the player must carry on with the
-            // hat flow.
-            inventoryPanel.LockDown( 0, true, 0, -99, true, true, false);
+            // Locks to the hats tab and blocks closing so the player must carry on with the hat
+            // flow.
+            inventoryPanel.LockDown( 1, true, 0, -99, true, true, false);
             inventoryPanel.LockClose();
             // Expects at least two dialogue components: index 0 here, index 1 once the hat is
             // given.

@@ -50,7 +50,7 @@ public class TutorialTests : HomeTest
 	}
 
 	[Fact]
-	public void AfterKittyAdventuresARenovatedTerracedGardenIntroducesMysteryIslandThenTheLuckySpinThenHats()
+	public void AfterKittyAdventuresARenovatedTerracedGardenIntroducesMysteryIslandThenTheLuckySpinThenHatsThenTheTutorialIsComplete()
 	{
 		Boot();
 		MKPlayerPrefs.SetBool("Completed_Moment_Groups_KittyAdventures", true);
@@ -130,6 +130,28 @@ public class TutorialTests : HomeTest
 		Type("back");
 		Shows("dialogueText: Cats exploring can find hats! Send a cat to explore.", hats);
 		Assert.True(HouseController.Instance.FtuStateMachine.IsState(typeof(FTUIntroduceHatsState)));
+		// Hats: Jude sent to Waverly Park and rushed; the hat it finds goes on it from the inventory's hats tab.
+		Type("Continue");
+		foreach (string line in new[] { "MapZoomedView.VisitButtonPressed", "CatSelectCell[Jude].OnSelectPressed", "CatSelectionPanel.OnSelectPressed", "LuresPanel.OnExplore" })
+			Type(line);
+		Shows("dialogueText: Rush the exploration to see what your cat finds.", hats);
+		Shows("panel hidden: LuresPanel", hats);
+		foreach (string line in new[] { "Continue", "MapKittyIcon[1].OnRush", "ExplorationPanel.OnDone", "Continue", "UnlockSpecialPanel.OnAddShopItem" })
+			Type(line);
+		Shows("dialogueText: Tap your cat to try the hat on.", hats);
+		foreach (string line in new[] { "Continue", "InventoryHatCell[0].OnCellSelected", "InventoryPanel.MainButtonPressed", "tap R01" })
+			Type(line);
+		TapUntil("tap Jude(Clone)", () => Seen.IndexOf("dialogueText: Looking good!", hats) >= 0);
+		Type("Continue");
+		// With every introduction done, the running event introduces itself; once it is seen, the tutorial is complete.
+		Shows("panel shown: SplashPanel", hats);
+		Type("SplashPanel.OnClose");
+		Shows("dialogueText: It's Christmas! Cats exploring will find candy canes. Spend them in the candy store.", hats);
+		Type("Continue");
+		Shows("panel shown: EventCatPanel", hats);
+		Type("back");
+		Assert.True(Until(() => HouseController.Instance.FtuStateMachine.IsState(typeof(FTUCompletedState))));
+		Assert.Equal("HAT0001", PlayerKitties.Instance.Jude.hatId);
 		Assert.DoesNotContain("Exception:", Log);
 	}
 
