@@ -115,6 +115,9 @@ public abstract class HomeTest : NetworkingTest, IDisposable
 			return Seen.Contains("house state: GameState") && MKPlayerPrefs.HasKey("Completed_Moment_Groups_WelcomeFTU")
 				&& PanelManager.Instance.GetActivePanel() == null && KittySpawner.Instance.SpawnTimeSpan() > TimeSpan.Zero;
 		}, 30f), string.Join("\n", Seen.Where(line => !line.StartsWith("randomKittyTime")).TakeLast(30)));
+		// The next visit (a minute apart by the wall clock) ten minutes off, so that none comes between a test's lines; a
+		// test that wants one brings it due.
+		KittySpawner.Instance.SetSpawnTimeExplicitly(DateTime.Now.AddMinutes(10));
 	}
 
 	/// <summary>A line typed as the player types it, then a few frames.</summary>
