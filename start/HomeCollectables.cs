@@ -22,11 +22,7 @@ namespace Start
 			var edit = panels.GetComponentInChildren<EditPhotoPanel>(true);
 			edit.gameObject.AddComponent<UndoManager>();
 			// Its hide plays out before the panel lets go of its stickers: OnDone tells which were used in between.
-			var states = new RuntimeAnimatorController();
-			states.State("Hidden", 0f);
-			states.State("Shown", 0f, null, "Show");
-			states.State("Hide", 0.3f, null, "Hide").With(ScriptableObject.CreateInstance<PanelHideListener>());
-			edit.Set("panelAnimator", edit.gameObject.AddComponent<Animator>()).GetComponent<Animator>().runtimeAnimatorController = states;
+			HideThatPlaysOut(edit);
 			var bin = Obj<UnityEngine.UI.Image>("trashArea", edit.transform, false);
 			bin.gameObject.AddComponent<Collider2D>();
 			edit.Set("stickerItemPrefab", Resources.Load<StickerDraggableItem>("Prefabs/Sticker")).Set("trashArea", bin);

@@ -64,12 +64,7 @@ namespace Start
 			cards.Set("panelAnimator", cards.gameObject.AddComponent<Animator>()).GetComponent<Animator>().runtimeAnimatorController = reveal;
 
 			// The lures panel's hide plays out before it zooms the map back in: OnExplore counts the cat sent at its location in between.
-			var lures = panels.GetComponentInChildren<LuresPanel>(true);
-			var luresStates = new RuntimeAnimatorController();
-			luresStates.State("Hidden", 0f);
-			luresStates.State("Shown", 0f, null, "Show");
-			luresStates.State("Hide", 0.3f, null, "Hide").With(ScriptableObject.CreateInstance<PanelHideListener>());
-			lures.Set("panelAnimator", lures.gameObject.AddComponent<Animator>()).GetComponent<Animator>().runtimeAnimatorController = luresStates;
+			HideThatPlaysOut(panels.GetComponentInChildren<LuresPanel>(true));
 
 			var dialogue = panels.GetComponentInChildren<DialoguePanel>(true);
 			Button("Continue", dialogue.transform, dialogue.CloseDialogue);
