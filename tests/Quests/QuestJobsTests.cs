@@ -92,6 +92,10 @@ public class QuestJobsTests : CatTest
 	{
 		BootWithCoins(100);
 		CustomKittyAttributes cat = VisitAndOpenProfile();
+		// A name of its own: the generated ones can repeat the tutorial visitor's.
+		Type("ProfilePanel.OnInfoSelected");
+		Type("type input Giveaway");
+		Type("NamePanel.OnConfirm");
 		Type("ProfilePanel.OnAddToCollection");
 		KittyQuestManager.Instance.PostFtuQuestsEnabled = true;
 		StartQuest("KittyGiveaway", 1);
