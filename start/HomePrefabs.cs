@@ -140,6 +140,9 @@ namespace Start
 		private static GameObject Furniture()
 		{
 			var item = Obj<FurnitureItem>("Furniture", null, false).Set("walkUpTrigger", "WalkUp").Set("dropTrigger", "Drop").Set("sleepingTrigger", "Sleep");
+			// A cat held over it makes it swell by a tenth and back, once a second.
+			item.Set("pulseConfig", ScriptableObject.CreateInstance<PulseProfile>().Set("pulsePeriod", 1f).Set("pulseScale", 0.1f)
+				.Set("pulseCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0))));
 			var furniture = item.gameObject;
 			furniture.AddComponent<Animator>();
 			furniture.AddComponent<NavMeshObstacle>();

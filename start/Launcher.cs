@@ -55,7 +55,22 @@ namespace Start
 		/// or "swipe right" swipes; "pan X Y", "pinch SCALE" and "rotate DEGREES" move the camera with fingers; any
 		/// other line taps the UI object of that name.
 		/// </summary>
-		public static void Command(string line)
+		public static void Command(string line) => Logged(() => Run(line));
+
+		/// <summary>A handler run as the engine runs a button's or an animation event's: what it throws is logged and the frame goes on.</summary>
+		private static void Logged(Action handler)
+		{
+			try
+			{
+				handler();
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e is TargetInvocationException invoked ? invoked.InnerException : e);
+			}
+		}
+
+		private static void Run(string line)
 		{
 			string[] words = line.Split(' ', 3);
 			if (words[0] == "back")
@@ -156,11 +171,15 @@ namespace Start
 			});
 		}
 
-		/// <summary>Drags the named thing onto another over a few frames, through the drag handlers of the first.</summary>
+		/// <summary>
+		/// Drags the named thing onto another over a few frames: a finger on the first's own collider, through its drag
+		/// handlers, released over the second's.
+		/// </summary>
 		private static void Drag(string from, string to)
 		{
-			if (!ScreenPoint(from, out Vector2 a, out GameObject dragged) || !ScreenPoint(to, out Vector2 b, out _))
+			if (!ScreenPoint(from, out Vector2 a, out _) || !ScreenPoint(to, out Vector2 b, out _))
 				return;
+			GameObject dragged = GameObject.Find(from).GetComponentsInChildren<Collider>().First(c => c.enabled).gameObject;
 			Say("drag " + from + " onto " + to);
 			var pointer = new PointerEventData(EventSystem.current) { position = a };
 			EngineHost.Touch(a);
@@ -253,7 +272,7 @@ namespace Start
 		public static void AfterFrame(bool auto)
 		{
 			if (gesture.Count > 0)
-				gesture.Dequeue()();
+				Logged(gesture.Dequeue());
 			Show(ref scene, SceneManager.GetActiveScene().name, "scene: ");
 			if (PanelManager.Instance != panels && (panels = PanelManager.Instance) != null)
 			{

@@ -179,7 +179,7 @@ public class DialoguePanel : Panel
 
     private bool DialogueAlreadyLoaded(DialogueComponent[] dialogue)
     {
-        return CompareDialogueArrays(dialogueComponents, dialogue);
+        return showing && CompareDialogueArrays(dialogueComponents, dialogue);
     }
     
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using TorvaRa;
 using UnityEngine;
 using UnityEngine.UI;
@@ -162,9 +163,9 @@ public class GiftBoxRevealPanel : Panel
 
         if (giftBox.HasHats)
         {
-            // Shows the first owned hat as a preview; the hat actually granted on claim is random
-            // and may differ.
-            rewardCell = InstantiateCell( new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), HatManager.Instance.AllOwnedHats()[0], true));
+            // Shows the first owned hat as a preview, or a random one when none is owned; the hat
+            // actually granted on claim is random and may differ.
+            rewardCell = InstantiateCell( new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), HatManager.Instance.AllOwnedHats().FirstOrDefault() ?? HatManager.Instance.GetRandomHat(), true));
         }
     }
 

@@ -645,7 +645,9 @@ public abstract class KittyQuest : IQuest
 
     protected void DataChanged(bool requiresSave = true)
     {
-        Singleton<KittyQuestManager>.Instance.OnQuestDataChanged(requiresSave);
+        // A quest left from a scene that has gone (a level observer during a remote data replace) has no manager.
+        if (Singleton<KittyQuestManager>.Instance != null)
+            Singleton<KittyQuestManager>.Instance.OnQuestDataChanged(requiresSave);
     }
 
     /// <summary>

@@ -377,7 +377,7 @@ public class TreatsManager: MonoBehaviour
         treatIdx = UnityEngine.Random.Range(0, treatObject.Value.items.Length);
 
         // if there arent enough treats, show the store panel and return
-        if (t.amount <= currentRoom.RoomInfoPanel.CheckForBuffs()) 
+        if (t.amount < currentRoom.RoomInfoPanel.CheckForBuffs()) 
             Singleton<PanelManager>.Instance.GetPanel<ShopTreatsPanel>().Show();
         else {
             foreach (KittyController k in kitties) {

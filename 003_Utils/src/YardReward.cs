@@ -79,11 +79,11 @@ public class YardReward : MonoBehaviour
                 break;
             case YardRewardType.Hardware:
                 List<MaterialItem> items = HardwareManager.Instance.AllHardware;
-                // A hardware reward is one random item; amount keeps its previous value, 0 on
-                // first use, so the label shows 0.
+                // A hardware reward is one random item.
                 hardwareItem = items[Random.Range(0, items.Count)];
+                amount = 1;
                 reward.SetSprite(ManagedSprite.GetParameterWrapper(hardwareItem));
-                yardReward = new HardwareReward(new PlayerReward(PlayerReward.Reward.Hardware, 1, "Reward_Yard"), hardwareItem);
+                yardReward = new HardwareReward(new PlayerReward(PlayerReward.Reward.Hardware, amount, "Reward_Yard"), hardwareItem);
                 break;
         }
 

@@ -22,12 +22,23 @@ namespace MinoLioServer
 		{
 			On<MKRequestBody>( "connect", ( caller, body ) => true );
 
-			// Events running now or starting within the look-ahead; local-time events by the local clock.
-			On<MKRequestActiveEvents>( "events", ( caller, body ) => State.events.Where( e =>
+			// Events running now or starting within the look-ahead; local-time events by the local clock. The game's server
+			// runs a Kitty Adventures event every week: once the last has ended, the next starts, on a board of its own.
+			On<MKRequestActiveEvents>( "events", ( caller, body ) =>
 			{
-				var now = e.isLocalTime ? DateTime.Now : DateTime.UtcNow;
-				return e.end > now && e.start <= now.AddHours( Math.Max( 0, body.lookAheadHours ) );
-			} ).ToList() );
+				for ( var last = State.events.LastOrDefault( e => e.name == "KittyAdventure" ); last != null && last.end <= DateTime.UtcNow; )
+				{
+					var board = new LeaderboardRecord { id = State.NewId(), name = last.name, joined = { "whiskers" }, scores = { { "whiskers", 3 } } };
+					State.leaderboards.Add( board );
+					State.events.Add( last = new MKEvent { id = State.NewId(), name = last.name, start = last.end, end = last.end.AddDays( 7 ),
+						leaderboardId = board.id, data = last.data } );
+				}
+				return State.events.Where( e =>
+				{
+					var now = e.isLocalTime ? DateTime.Now : DateTime.UtcNow;
+					return e.end > now && e.start <= now.AddHours( Math.Max( 0, body.lookAheadHours ) );
+				} ).ToList();
+			} );
 
 			// An up-to-date client gets the bare version back; any other the values as a JSON string.
 			On<MKRequestConfig>( "config", ( caller, body ) =>

@@ -32,13 +32,17 @@ public class AccountTests : HomeTest
 	public void ConsentGivenOnTheSplashIsWithdrawnAndGivenAgainInTheSettings()
 	{
 		Boot();
+		string user = SignedIn();
 		Assert.True(MKPlayerPrefs.GetBool("PlayerManager_GDPR"));
 		Type("HUDPanel.ShowSettingsPanel");
-		Type("SettingsPanel.OnGDPRToggle");
+		Launcher.Command("SettingsPanel.OnGDPRToggle");
 		Assert.False(MKPlayerPrefs.GetBool("PlayerManager_GDPR", true));
 		Assert.True(Panel<SettingsPanel>().Get<UnityEngine.UI.Image>("gdprOff").gameObject.activeSelf);
+		// Given again while the withdrawal's save is under way: sent to the server once that save completes.
 		Type("SettingsPanel.OnGDPRToggle");
 		Assert.True(MKPlayerPrefs.GetBool("PlayerManager_GDPR"));
+		Assert.True(Until(() => MKUserData.CurrentState == MKUserData.State.Idle
+			&& Server.State.userData[user].data.integers.GetValueOrDefault("PlayerManager_GDPR") == 1));
 	}
 
 	[Fact]
@@ -95,7 +99,8 @@ public class AccountTests : HomeTest
 		Assert.Contains("levelText: Panels/Common/Term/Level 3", Seen);
 		Type("DataSummaryDisplay[Remote].ButtonEvent_Selected");
 		Type("MessagePanel.OnConfirm");
-		Assert.True(Until(() => Seen.Contains("scene: RemoteDataReplace") && Seen.Count(line => line == "house state: GameState") == 2, 60f));
+		Assert.True(Until(() => Seen.Contains("scene: RemoteDataReplace") && Seen.Count(line => line == "house state: GameState") == 2, 60f),
+			string.Join("\n", Seen.TakeLast(20)) + "\n" + Log.Substring(Math.Max(0, Log.Length - 6000)));
 		Assert.Equal(777, PlayerCurrency.Instance.Coins.Value);
 		Assert.Equal(3, PlayerLevel.Instance.Level.Value);
 		// Later saves reach the server again.
@@ -234,6 +239,12 @@ public class AccountTests : HomeTest
 			Type("Level Up");
 			Assert.True(Until(() => PanelManager.Instance.IsPanelActive<LevelUpPanel>()), "level " + level);
 			Type("back");
+			// Level 6's moment offers Tipple.
+			if (level == 6)
+			{
+				Assert.True(Until(() => PanelManager.Instance.IsPanelActive<SpecialCatPanel>()));
+				Type("back");
+			}
 		}
 		Assert.Equal(7, PlayerLevel.Instance.Level.Value);
 		Assert.Contains("panel shown: RateUsPanel", Seen);

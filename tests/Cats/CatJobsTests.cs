@@ -96,7 +96,14 @@ public class CatJobsTests : CatTest
 		int xp = PlayerLevel.Instance.XP.Value, coins = PlayerCurrency.Instance.Coins.Value;
 		Type("tap R01");
 		Frames(20);
+		// The armchair free and Jude on its own (cats go to furniture by themselves).
+		var jude = GameObject.Find("Jude(Clone)").GetComponent<KittyController>();
+		var armchair = GameObject.Find("Furniture(Clone)").GetComponent<FurnitureItem>();
+		Assert.True(Until(() => armchair.IsAvailableForDrop && jude.CurrentProp == null && jude.CurrentAction != KittyController.CurrentActions.WalkingToTreat, 30f),
+			jude.CurrentAction + " " + jude.CurrentProp + " " + armchair.IsAvailableForDrop + "\n" + string.Join("\n", Seen.TakeLast(15)));
 		Type("drag Jude(Clone) onto Furniture(Clone)");
+		// The dragged cat, dropped by the player, is the one that plays on that furniture.
+		Assert.True(Until(() => jude.InteractionCausedByPlayerDrop && jude.CurrentProp == armchair), string.Join("\n", Seen.TakeLast(15)));
 		Assert.True(Until(() => PlayerLevel.Instance.XP.Value > xp));
 		Assert.Equal(PlayerLevel.Instance.XP.Value, MKPlayerPrefs.GetInt("PlayerManager_XP", 0));
 		Assert.True(MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0) > coins);
@@ -111,6 +118,9 @@ public class CatJobsTests : CatTest
 		Type("StoreTreats");
 		Type("StoreTreatsCell[Cookie].OnBuy");
 		Assert.Equal(90, MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0));
+		// Each of the store's treats has its price.
+		Type("StoreTreatsCell[Catnip].OnBuy");
+		Assert.Equal(80, MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0));
 		Type("back");
 		Type("HUDPanel.ShowTreatsPanel");
 		Type("InventoryTreatsCell[Cookie].OnCellSelected");

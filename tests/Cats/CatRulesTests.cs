@@ -8,7 +8,10 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>The rules and error paths the cat jobs rest on: hurried visits, failed placing, the album's counts and order, names.</summary>
+/// <summary>
+/// The rules and error paths the cat jobs rest on: hurried visits, failed placing, the album's counts and order, names,
+/// a treat for each cat of a room.
+/// </summary>
 public class CatRulesTests : CatTest
 {
 	public CatRulesTests(ServerFixture fixture) : base(fixture) { }
@@ -91,5 +94,20 @@ public class CatRulesTests : CatTest
 		string generated = Panel<NamePanel>().Get<TMPro.TMP_InputField>("input").text;
 		Assert.True(generated.Length > 0 && generated.Length <= PlayerDataManager.Instance.NameManager.CharacterLimit && ProfanityFilter.Check(generated), generated);
 		Assert.Equal("Whiskerina Fluffington T", Saved(PlayerKitties.Instance.JudeIdentifier).Name);
+	}
+
+	[Fact]
+	public void ATreatForEveryCatOfARoomIsGivenWhenThereAreJustEnough()
+	{
+		Boot();
+		// One cookie for the living room's one cat without a treat (the tutorial gave Boots one).
+		PlayerTreats.Instance.GetTreat("Cookie").amount = 1;
+		Assert.Equal(1, HouseController.Instance.CurrentRoom == null ? UnityEngine.Object.FindObjectOfType<RoomInfoPanel>().CheckForBuffs() : -1);
+		Type("RoomInfoPanel.EnterRoom");
+		Assert.True(Until(() => Panel<InventoryPanel>().isActiveAndEnabled));
+		Type("InventoryTreatsCell[Cookie].OnCellSelected");
+		Assert.DoesNotContain("panel shown: ShopTreatsPanel", Seen);
+		Assert.Equal(0, PlayerTreats.Instance.GetTreat("Cookie").amount);
+		Assert.Equal("Cookie", Saved(PlayerKitties.Instance.JudeIdentifier).treatId);
 	}
 }

@@ -16,7 +16,7 @@ namespace Tests;
 /// Kitty Adventures from the start's Home (J38): at level 10 the adventure running on the server is introduced, its
 /// board shown, ribbons buy a cat, challenge items found exploring score on the server; an adventure is introduced
 /// once its introduction is done though it was waiting before, and at its end a player alone on its board is first,
-/// gets the first tier's gift box and moves up a league. The leaderboard profile (J39): a clean name reaches the
+/// gets the first tier's gift box (a hat previewed though none is owned) and moves up a league. The leaderboard profile (J39): a clean name reaches the
 /// server, the picture is saved.
 /// </summary>
 public class KittyAdventuresTests : HomeTest
@@ -54,7 +54,12 @@ public class KittyAdventuresTests : HomeTest
 			Assert.True(Until(() => Panel<LevelUpPanel>().isActiveAndEnabled));
 			if (closeLast || PlayerLevel.Instance.Level.Value < 10)
 				Type("back");
-			// At level 7 the rating is asked for.
+			// At level 6 Tipple is offered, at level 7 the rating is asked for.
+			if (PlayerLevel.Instance.Level.Value == 6)
+			{
+				Assert.True(Until(() => Panel<SpecialCatPanel>().isActiveAndEnabled));
+				Type("back");
+			}
 			if (Panel<RateUsPanel>().isActiveAndEnabled)
 				Type("RateUsPanel.OnLaterPressed");
 		}
@@ -121,7 +126,6 @@ public class KittyAdventuresTests : HomeTest
 		Assert.True(Until(() => Panel<KittyAdventuresInfoPanel>().isActiveAndEnabled));
 		Type("back");
 		Type("back");
-		HatManager.Instance.IncreaseHatOwned(HatManager.Instance.HatItems[0]);
 		int found = Explore<ChallengeItemReward>();
 		Assert.True(Until(() => Score(board) == found && KittyAdventuresManager.Instance.ChallengeFirstScoreSubmitted));
 

@@ -80,6 +80,8 @@ public class SpecialEventTests : HomeTest
 		coins = PlayerCurrency.Instance.Coins.Value;
 		Server.ClockSkewMs = (long)(christmas.EndDate - DateTime.UtcNow).TotalMilliseconds + 86400000;
 		Assert.True(Until(() => Panel<EventEndedPanel>().isActiveAndEnabled, 20f));
+		// A cell for each of the four prizes, each with its (blank) art.
+		Assert.Equal(4, Panel<EventEndedPanel>().Get<List<EventEndedItemsCell>>("specialEventRewardCells").Count);
 		Type("EventEndedPanel.OnGo");
 		Assert.True(Until(() => Panel<EventEndedPanel>().Get<bool>("finishedReveal")));
 		Frames(60);

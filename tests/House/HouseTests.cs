@@ -356,12 +356,16 @@ public class HouseTests : HomeTest
 		Type("PassiveRewards.OnDismiss");
 		var trees = UnityEngine.Object.FindObjectsOfType<TreeReward>().Where(tree => tree.IsAnimating).ToList();
 		Assert.Equal(PlayerDataManager.Instance.YardRewards.TotalYardRewards, trees.Count);
-		foreach (TreeReward tree in trees)
+		// Coins from the first tree, a material from the second; each shows the count it gives.
+		for (int i = 0; i < trees.Count; i++)
 		{
-			int owned = Coins + Gems + Materials;
-			Type("tap " + tree.name);
-			Assert.True(tree.HasAddedReward);
+			PlayerDataManager.Instance.YardRewards.YardHardwareChance = i % 2;
+			PlayerDataManager.Instance.YardRewards.YardCoinChance = 1 - i % 2;
+			int owned = Coins + Gems + Materials, from = Seen.Count;
+			Type("tap " + trees[i].name);
+			Assert.True(trees[i].HasAddedReward);
 			Assert.True(Coins + Gems + Materials > owned);
+			Assert.Contains("count: " + (Coins + Gems + Materials - owned), Seen.Skip(from));
 		}
 		Assert.True((DateTime.Now - DataController.Instance.lastTreeTrewardsCollectedDate.Value).TotalMinutes < 1);
 		Assert.DoesNotContain("Exception:", Log);

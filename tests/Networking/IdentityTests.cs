@@ -34,8 +34,8 @@ public class IdentityTests : NetworkingTest
 		Assert.Equal(created, Server.State.identifiers[DeviceKey]);
 		Assert.Equal(created, PlayerPrefs.GetString("MinoLio_UserID"));
 
-		// A new install on this device: recovered by the device id.
-		EngineHost.DataPath = Path.Combine(EngineHost.DataPath, "reinstall");
+		// A new install on this device, its prefs gone: recovered by the device id.
+		PlayerPrefs.DeleteAll();
 		Assert.True(Initialize(MKUserID.InitMode.RecoverOnly));
 		Assert.Equal(created, MKUserID.CurrentUser.userId);
 

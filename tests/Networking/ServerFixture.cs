@@ -47,6 +47,8 @@ public abstract class NetworkingTest
 		Server.ClockSkewMs = 0;
 		EngineHost.Reset();
 		EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "torvara-tests", Path.GetRandomFileName());
+		// A new device, as a new process on that data folder reads its id.
+		MKUserID.DeviceIdentifier.id = SystemInfo.deviceUniqueIdentifier;
 		PointAt(Server.Url);
 		SetSetting("compression", MinoLioSettings.CompressionMode.CompressAll);
 		SetSetting("sendAttempts", 1);

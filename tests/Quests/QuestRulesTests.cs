@@ -8,7 +8,7 @@ namespace Tests;
 
 /// <summary>
 /// The rules the quest, story chain and level jobs rest on: an emptied quest slot waits in the quest bar without
-/// closing the open details; a giveaway of several pieces takes them all; a quest keeps its conditions through a
+/// closing the open details; a quest to reach the next level waits for it; a giveaway of several pieces takes them all; a quest keeps its conditions through a
 /// reload; a story chain pays only for a completed final link, and its overview opens with its slot empty.
 /// </summary>
 public class QuestRulesTests : HomeTest
@@ -32,6 +32,17 @@ public class QuestRulesTests : HomeTest
 		Frames(60);
 		Assert.True(details != null && details.gameObject.activeInHierarchy);
 		Assert.Equal(2, Panel<QuestPopupPanel>().QuestPopupCells.Count);
+	}
+
+	[Fact]
+	public void AQuestToReachTheNextLevelIsCompleteOnlyOnceThePlayerReachesIt()
+	{
+		KittyQuest quest = QuestJobsTests.BootWithQuest("LevelUp", 0);
+		Assert.False(quest.IsComplete);
+		PlayerLevel.Instance.AddXP(PlayerLevel.Instance.PointsForNextLevel, PlayerLevel.XPSources.QuestReward, true);
+		Assert.True(Until(() => PanelManager.Instance.IsPanelActive<LevelUpPanel>()));
+		Type("back");
+		Assert.True(quest.IsComplete);
 	}
 
 	[Fact]

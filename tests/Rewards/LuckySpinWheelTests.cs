@@ -11,7 +11,7 @@ namespace Tests;
 
 /// <summary>
 /// J34: the lucky spin from the drawer: a spin, the wheel stopping on a segment, its reward collected; the spins of the day
-/// counted. Once its tutorial is done, the house offers the wheel a day after the last offer, after the panel delay.
+/// counted; the wheel ready again once a cat it gave is taken. Once its tutorial is done, the house offers the wheel a day after the last offer, after the panel delay.
 /// </summary>
 public class LuckySpinWheelTests : HomeTest
 {
@@ -39,6 +39,25 @@ public class LuckySpinWheelTests : HomeTest
 		Assert.Contains("panel shown: ShopCurrencyPanel", Seen);
 		Assert.Equal(1, MKPlayerPrefs.GetInt("LuckySpinManager_SpinCount"));
 		Assert.DoesNotContain("Exception:", Log);
+	}
+
+	[Fact]
+	public void AfterACatWonOnTheWheelIsTakenTheWheelIsReadyAgain()
+	{
+		Boot();
+		LuckySpinManager.Instance.Set("wheelSegments", new List<LuckySpinManager.LuckySpinReward> { new() { type = LuckySpinManager.LuckySpinRewardType.Cat, amount = 1 } });
+		int cats = PlayerKitties.Instance.CatCollection.Count();
+		Type("SlidingDrawer.OnLuckySpin");
+		Type("LuckySpinPanel.OnSpin");
+		var wheel = Panel<LuckySpinPanel>();
+		Assert.True(Until(() => wheel.Get<BaseReward>("baseCollectedReward") != null));
+		Type("LuckySpinPanel.OnCollectRewards");
+		// The cat's panel covers the wheel until the cat is taken.
+		Assert.True(Until(() => Seen.Contains("panel shown: UnlockSpecialPanel")));
+		Assert.False(wheel.gameObject.activeSelf);
+		Type("UnlockSpecialPanel.OnAddToCollection");
+		Assert.Equal(cats + 1, PlayerKitties.Instance.CatCollection.Count());
+		Assert.True(Until(() => wheel.Get<object>("spinState").ToString() == "Ready" && wheel.Get<KittyButton>("closeButton").Interactable));
 	}
 
 	[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests;
 
 /// <summary>
-/// J35: at the start the billing service answers unpaid, so a purchase ends in the failure message. Paid in the test, each
+/// J35: at the start the billing service answers unpaid, so a purchase ends in the failure message, each time, Tipple's offer at level six's too. Paid in the test, each
 /// kind of product is granted (a product new to the store on its first purchase), and a restore gives back only what is
 /// kept, not the coin packs again.
 /// </summary>
@@ -28,6 +28,27 @@ public class PurchaseTests : HomeTest
 		Assert.Contains("panel shown: LoadingPurchasePanel", Seen);
 		Assert.Contains("panel hidden: LoadingPurchasePanel", Seen);
 		Assert.Equal(coins, PlayerCurrency.Instance.Coins.Value);
+		// Refused again once the message is closed: it shows again.
+		Assert.True(Until(() => !Panel<DialoguePanel>().isActiveAndEnabled));
+		int from = Seen.Count;
+		Type("pileOfCoinsButton");
+		Assert.True(Until(() => Seen.Skip(from).Contains("panel shown: DialoguePanel")));
+	}
+
+	[Fact]
+	public void AtLevelSixTipplesOfferShowsAndItsPurchaseIsRefused()
+	{
+		Boot();
+		while (PlayerLevel.Instance.Level.Value < 6)
+		{
+			PlayerLevel.Instance.AddXP(PlayerLevel.Instance.PointsForNextLevel - PlayerLevel.Instance.XP.Value, PlayerLevel.XPSources.XPReward);
+			Assert.True(Until(() => Panel<LevelUpPanel>().isActiveAndEnabled));
+			Type("back");
+		}
+		Assert.True(Until(() => Panel<SpecialCatPanel>().isActiveAndEnabled && Seen.Contains("kittyName: Tipple")));
+		Type("SpecialCatPanel.OnBuy");
+		Assert.True(Until(() => Seen.Contains("dialogueText: IAP/Common/Term/UnknownError")));
+		Assert.False(PlayerKitties.Instance.ContainsKittyId(PlayerKitties.Instance.TippleIdentifier));
 	}
 
 	[Fact]

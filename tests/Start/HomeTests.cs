@@ -105,6 +105,9 @@ public class HomeTests : HomeTest
 		// The locked entrance hall shows what unlocks it.
 		Type("tap FY01");
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<RenovateInfo>(), info => info.lockedInfo.gameObject.activeSelf);
+		// A handler that throws (a gift box's rewards closed with none given) is logged as the engine logs it, and the start goes on.
+		Type("GiftBoxRewardsPanel.OnDone");
+		Assert.Contains("Exception: System.NullReferenceException", Log);
 		// With no panel open the back key asks whether to quit, and quitting ends the start.
 		Type("back");
 		Assert.Contains("panel shown: CloseAppPanel", Seen);

@@ -63,6 +63,9 @@ public class TutorialTests : HomeTest
 			Type("back");
 		}
 		Shows("dialogueText: Level 6! New rooms and places to explore are waiting.");
+		// Then Tipple's offer, closed.
+		Shows("panel shown: SpecialCatPanel");
+		Type("back");
 		Type("tap FY02");
 		Type("RenovatePanel.RenovateButtomPressed");
 		Type("RenovateInfo[Rooms/FY02/Name].Rush");

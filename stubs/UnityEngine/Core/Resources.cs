@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// Assets by path: those given to EngineHost.RegisterResource, else files under Resources/ next to the program:
 	/// path.json fills a ScriptableObject, path.txt, .json or .bytes makes a TextAsset. Loaded assets are kept.
 	/// In an asset's JSON, a string where a field holds an engine object is that asset's Resources path, and
-	/// "m_Script" names the asset's class when a reference asks for a base class.
+	/// "m_Script" names the asset's class when a reference asks for a base class. A sprite no file holds is blank.
 	/// </summary>
 	public static partial class Resources
 	{
@@ -47,6 +47,13 @@ namespace UnityEngine
 				asset = new TextAsset(File.ReadAllText(file + ext));
 				asset.name = Path.GetFileName(path);
 				return loaded[(path, typeof(TextAsset))] = asset;
+			}
+			// Missing art is a blank placeholder: a sprite asked for by a path that names one is a blank sprite.
+			if (type == typeof(Sprite) && !path.EndsWith("/"))
+			{
+				asset = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+				asset.name = Path.GetFileName(path);
+				return loaded[(path, type)] = asset;
 			}
 			return null;
 		}

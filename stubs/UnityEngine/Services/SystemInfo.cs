@@ -2,17 +2,26 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace UnityEngine
 {
-	/// <summary>This machine as the device; there is no graphics device.</summary>
+	/// <summary>The data folder as the device; there is no graphics device.</summary>
 	public static partial class SystemInfo
 	{
-		/// <summary>A hash of the machine's id (/etc/machine-id, else its name), so it stays the same across runs.</summary>
-		public static string deviceUniqueIdentifier { get; } = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(
-			File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName))).ToLowerInvariant();
+		/// <summary>A device is its data folder: an id made for the folder on first use and kept in it (DeviceId), so it stays across runs.</summary>
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				string file = Path.Combine(EngineHost.DataPath, "DeviceId");
+				if (!File.Exists(file))
+				{
+					Directory.CreateDirectory(EngineHost.DataPath);
+					File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+				}
+				return File.ReadAllText(file).Trim();
+			}
+		}
 
 		public static string deviceModel => RuntimeInformation.OSDescription;
 		public static string processorType => RuntimeInformation.ProcessArchitecture + " x" + Environment.ProcessorCount;

@@ -47,14 +47,32 @@ namespace TorvaRa
 
 		/// <summary>
 		/// Writes the prefs to disk. With syncToServer the changes are also sent, when a user is signed in,
-		/// a conflict resolver is set and no server operation is under way.
+		/// a conflict resolver is set and no server operation is under way; one asked for while a server save
+		/// is under way is sent when that save completes.
 		/// </summary>
 		public static void Save(bool syncToServer = false)
 		{
 			if (syncToServer && MKUserID.CurrentUser != null && MKUserData.conflictResolver != null && MKUserData.CurrentState == MKUserData.State.Idle)
 				MKUserData.SaveToServer();
 			else
+			{
+				if (syncToServer && MKUserData.CurrentState == MKUserData.State.Saving && !serverSaveAsked)
+				{
+					serverSaveAsked = true;
+					MKUserData.onServerSaveComplete += SaveAskedDuringSave;
+				}
 				MKUserData.Save();
+			}
+		}
+
+		static bool serverSaveAsked;
+
+		static void SaveAskedDuringSave(bool success)
+		{
+			MKUserData.onServerSaveComplete -= SaveAskedDuringSave;
+			serverSaveAsked = false;
+			if (success)
+				Save(true);
 		}
 	}
 }

@@ -22,6 +22,8 @@ namespace TorvaRa
 
 		private Action onHideComplete;
 
+		public PanelShowType ShowType { get { return panelShowType; } }
+
 		protected virtual void Awake()
 		{
 			if (panelAnimator == null)

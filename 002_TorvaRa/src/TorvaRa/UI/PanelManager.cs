@@ -123,20 +123,36 @@ namespace TorvaRa
 			return activePanels.Exists(p => p is T);
 		}
 
+		/// <summary>
+		/// A fullscreen panel covers the panels shown before it: they are disabled until it hides.
+		/// </summary>
 		public void PanelDidShow(Panel panel)
 		{
 			activePanels.Remove(panel);
 			activePanels.Add(panel);
+			if (panel.ShowType == Panel.PanelShowType.Fullscreen)
+				foreach (Panel covered in activePanels)
+					if (covered != panel)
+						covered.gameObject.SetActive(false);
 			if (onPanelShown != null)
 				onPanelShown(panel);
 		}
 
 		/// <summary>
-		/// Only the first call for a shown panel raises onPanelHidden.
+		/// Only the first call for a shown panel raises onPanelHidden. A fullscreen panel's hide enables the panels it
+		/// covered, down to the next fullscreen one.
 		/// </summary>
 		public void PanelDidHide(Panel panel)
 		{
-			if (activePanels.Remove(panel) && onPanelHidden != null)
+			if (!activePanels.Remove(panel))
+				return;
+			for (int i = activePanels.Count - 1; i >= 0 && panel.ShowType == Panel.PanelShowType.Fullscreen; i--)
+			{
+				activePanels[i].gameObject.SetActive(true);
+				if (activePanels[i].ShowType == Panel.PanelShowType.Fullscreen)
+					break;
+			}
+			if (onPanelHidden != null)
 				onPanelHidden(panel);
 		}
 
