@@ -109,7 +109,7 @@ public class LuckySpinManager : MonoBehaviour
                 {
                     case LuckySpinRewardType.Gift:
                     case LuckySpinRewardType.Furniture:
-                        List<ShopItem> items = ItemManager.Instance.AllPurchasableItems();
+                        List<ShopItem> items = ItemManager.Instance.AllPurchasableItems(false, true);
                         reward.identifier = items.Count > 0 ? items.SelectRandom().ItemId : string.Empty;
                         break;
                     case LuckySpinRewardType.Hardware:

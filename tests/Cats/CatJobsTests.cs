@@ -96,14 +96,21 @@ public class CatJobsTests : CatTest
 		int xp = PlayerLevel.Instance.XP.Value, coins = PlayerCurrency.Instance.Coins.Value;
 		Type("tap R01");
 		Frames(20);
-		// The armchair free and Jude on its own (cats go to furniture by themselves).
+		// Jude dragged onto the armchair, again if the drop missed, as a player would. Should the other cat keep it (a cat the
+		// house view hid while it played stays on it), the player first drags that one off. The dragged cat, dropped by the
+		// player, is the one that plays on it.
 		var jude = GameObject.Find("Jude(Clone)").GetComponent<KittyController>();
 		var armchair = GameObject.Find("Furniture(Clone)").GetComponent<FurnitureItem>();
-		Assert.True(Until(() => armchair.IsAvailableForDrop && jude.CurrentProp == null && jude.CurrentAction != KittyController.CurrentActions.WalkingToTreat, 30f),
-			jude.CurrentAction + " " + jude.CurrentProp + " " + armchair.IsAvailableForDrop + "\n" + string.Join("\n", Seen.TakeLast(15)));
-		Type("drag Jude(Clone) onto Furniture(Clone)");
-		// The dragged cat, dropped by the player, is the one that plays on that furniture.
-		Assert.True(Until(() => jude.InteractionCausedByPlayerDrop && jude.CurrentProp == armchair), string.Join("\n", Seen.TakeLast(15)));
+		Func<bool> played = () => jude.InteractionCausedByPlayerDrop && jude.CurrentProp == armchair;
+		for (int drag = 0; drag < 3 && !played(); drag++)
+		{
+			if (!Until(() => armchair.IsAvailableForDrop || jude.CurrentProp == armchair, 10f))
+				Type("drag Boots(Clone) onto R01");
+			Until(() => armchair.IsAvailableForDrop || jude.CurrentProp == armchair);
+			Type("drag Jude(Clone) onto Furniture(Clone)");
+			Until(played, 5f);
+		}
+		Assert.True(played(), string.Join("\n", Seen.Where(line => !line.StartsWith("randomK")).TakeLast(15)));
 		Assert.True(Until(() => PlayerLevel.Instance.XP.Value > xp));
 		Assert.Equal(PlayerLevel.Instance.XP.Value, MKPlayerPrefs.GetInt("PlayerManager_XP", 0));
 		Assert.True(MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0) > coins);

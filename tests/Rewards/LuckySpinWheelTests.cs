@@ -11,7 +11,7 @@ namespace Tests;
 
 /// <summary>
 /// J34: the lucky spin from the drawer: a spin, the wheel stopping on a segment, its reward collected; the spins of the day
-/// counted; the wheel ready again once a cat it gave is taken. Once its tutorial is done, the house offers the wheel a day after the last offer, after the panel delay.
+/// counted; the wheel ready again once the furniture it gave is kept. Once its tutorial is done, the house offers the wheel a day after the last offer, after the panel delay.
 /// </summary>
 public class LuckySpinWheelTests : HomeTest
 {
@@ -42,21 +42,22 @@ public class LuckySpinWheelTests : HomeTest
 	}
 
 	[Fact]
-	public void AfterACatWonOnTheWheelIsTakenTheWheelIsReadyAgain()
+	public void AfterFurnitureWonOnTheWheelIsKeptTheWheelIsReadyAgain()
 	{
 		Boot();
-		LuckySpinManager.Instance.Set("wheelSegments", new List<LuckySpinManager.LuckySpinReward> { new() { type = LuckySpinManager.LuckySpinRewardType.Cat, amount = 1 } });
-		int cats = PlayerKitties.Instance.CatCollection.Count();
+		LuckySpinManager.Instance.Set("wheelSegments", new List<LuckySpinManager.LuckySpinReward> { new() { type = LuckySpinManager.LuckySpinRewardType.Furniture, amount = 1 } });
+		int owned = ItemManager.Instance.ShopItems.Sum(item => ItemManager.Instance.GetItemOwnedCount(item));
 		Type("SlidingDrawer.OnLuckySpin");
 		Type("LuckySpinPanel.OnSpin");
 		var wheel = Panel<LuckySpinPanel>();
 		Assert.True(Until(() => wheel.Get<BaseReward>("baseCollectedReward") != null));
 		Type("LuckySpinPanel.OnCollectRewards");
-		// The cat's panel covers the wheel until the cat is taken.
+		// The furniture's panel covers the wheel until the furniture is kept; the wheel then offers furniture again, though the
+		// player owns every piece of their level.
 		Assert.True(Until(() => Seen.Contains("panel shown: UnlockSpecialPanel")));
 		Assert.False(wheel.gameObject.activeSelf);
-		Type("UnlockSpecialPanel.OnAddToCollection");
-		Assert.Equal(cats + 1, PlayerKitties.Instance.CatCollection.Count());
+		Type("UnlockSpecialPanel.OnAddShopItem");
+		Assert.Equal(owned + 1, ItemManager.Instance.ShopItems.Sum(item => ItemManager.Instance.GetItemOwnedCount(item)));
 		Assert.True(Until(() => wheel.Get<object>("spinState").ToString() == "Ready" && wheel.Get<KittyButton>("closeButton").Interactable));
 	}
 
