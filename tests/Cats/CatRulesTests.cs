@@ -102,7 +102,7 @@ public class CatRulesTests : CatTest
 		Boot();
 		// One cookie for the living room's one cat without a treat (the tutorial gave Boots one).
 		PlayerTreats.Instance.GetTreat("Cookie").amount = 1;
-		Assert.Equal(1, HouseController.Instance.CurrentRoom == null ? UnityEngine.Object.FindObjectOfType<RoomInfoPanel>().CheckForBuffs() : -1);
+		Assert.Equal(1, UnityEngine.Object.FindObjectOfType<RoomInfoPanel>().CheckForBuffs());
 		Type("RoomInfoPanel.EnterRoom");
 		Assert.True(Until(() => Panel<InventoryPanel>().isActiveAndEnabled));
 		Type("InventoryTreatsCell[Cookie].OnCellSelected");

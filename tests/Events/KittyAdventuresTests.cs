@@ -14,10 +14,10 @@ namespace Tests;
 
 /// <summary>
 /// Kitty Adventures from the start's Home (J38): at level 10 the adventure running on the server is introduced, its
-/// board shown, ribbons buy a cat, challenge items found exploring score on the server; an adventure is introduced
-/// once its introduction is done though it was waiting before, and at its end a player alone on its board is first,
-/// gets the first tier's gift box (a hat previewed though none is owned) and moves up a league. The leaderboard profile (J39): a clean name reaches the
-/// server, the picture is saved.
+/// board shown, ribbons buy a cat, challenge items found exploring score on the server; an adventure is introduced once
+/// its introduction is done though it was waiting before, and at its end a player alone on its board is first, gets the
+/// first tier's gift box (a hat previewed though none is owned) and moves up a league. The leaderboard profile (J39): a
+/// clean name reaches the server, the picture is saved.
 /// </summary>
 public class KittyAdventuresTests : HomeTest
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using MinoLioServer;
 using TorvaRa.Networking.UserIdentification;
 using UnityEngine;

@@ -10,8 +10,9 @@ using Xunit;
 namespace Tests;
 
 /// <summary>
-/// J34: the lucky spin from the drawer: a spin, the wheel stopping on a segment, its reward collected; the spins of the day
-/// counted; the wheel ready again once the furniture it gave is kept. Once its tutorial is done, the house offers the wheel a day after the last offer, after the panel delay.
+/// J34: the lucky spin from the drawer: a spin, the wheel stopping on a segment, its reward collected; the spins of the
+/// day counted; the wheel ready again once the furniture it gave is kept. Once its tutorial is done, the house offers
+/// the wheel a day after the last offer, after the panel delay.
 /// </summary>
 public class LuckySpinWheelTests : HomeTest
 {

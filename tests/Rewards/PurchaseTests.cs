@@ -9,9 +9,9 @@ using Xunit;
 namespace Tests;
 
 /// <summary>
-/// J35: at the start the billing service answers unpaid, so a purchase ends in the failure message, each time, Tipple's offer at level six's too. Paid in the test, each
-/// kind of product is granted (a product new to the store on its first purchase), and a restore gives back only what is
-/// kept, not the coin packs again.
+/// J35: at the start the billing service answers unpaid, so a purchase ends in the failure message, each time, Tipple's
+/// offer at level six's too. Paid in the test, each kind of product is granted (a product new to the store on its first
+/// purchase), and a restore gives back only what is kept, not the coin packs again.
 /// </summary>
 public class PurchaseTests : HomeTest
 {

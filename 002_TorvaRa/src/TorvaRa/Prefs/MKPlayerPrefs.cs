@@ -13,6 +13,9 @@ namespace TorvaRa
 	/// </summary>
 	public static class MKPlayerPrefs
 	{
+		/// <summary>Set while a server save asked for during another waits for that one to complete.</summary>
+		private static bool serverSaveAsked;
+
 		/// <summary>
 		/// Loads the stored keys and pending changes before the first read.
 		/// </summary>
@@ -65,9 +68,7 @@ namespace TorvaRa
 			}
 		}
 
-		static bool serverSaveAsked;
-
-		static void SaveAskedDuringSave(bool success)
+		private static void SaveAskedDuringSave(bool success)
 		{
 			MKUserData.onServerSaveComplete -= SaveAskedDuringSave;
 			serverSaveAsked = false;
