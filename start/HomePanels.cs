@@ -44,6 +44,8 @@ namespace Start
 			hud.Set("buttons", hudButtons).Set("mainButtons", hudButtons.ToList());
 			// Their highlights are off until a tutorial asks for one.
 			hudButtons.ForEach(button => button.Set("highlight", Obj<UnityEngine.UI.Image>("highlight", button.transform, false)));
+			// The chest overlay is hidden until the HUD's ChestHudGroup toggles it.
+			hud.Set("chestHud", Obj<ChestHud>("chestHud", hud.transform, false));
 			hud.Set("slidingDrawer", Obj<Animator>("slidingDrawer", hud.transform).gameObject.AddComponent<SlidingDrawer>());
 
 			var map = panels.GetComponentInChildren<MapPanel>(true);

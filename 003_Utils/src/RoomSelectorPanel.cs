@@ -272,10 +272,9 @@ public class RoomSelectorPanel : Panel
 			panel.SetMessageDelegate(() => { 
             });
 		}
-        // OnCancel hides the panel, and OnHide resets messageOnce, so setting it afterwards leaves
-        // it true after the hide.
-        OnCancel();
+        // Set before OnCancel, whose hide runs OnHide, which resets it for the next selection.
         messageOnce = true;
+        OnCancel();
     }
 
     public void LockClose(bool lockClose = true)

@@ -75,9 +75,25 @@ public class CatJobsTests : CatTest
 		Type("CatMenu.OnInfoSelected");
 		Assert.Contains("panel shown: ProfilePanel", Seen);
 		Type("back");
+
+		// The full living room refuses the tutorial's visitor; the move after the refusal still places Jude where picked.
+		Type("HUDPanel.ShowInventoryCatCollectionPanel");
+		cell = Array.FindIndex(UnityEngine.Object.FindObjectsOfType<InventoryCatCollectionCell>(), c => !c.Get<CustomKittyAttributes>("kitty").placed);
+		Type("InventoryCatCollectionCell[" + cell + "].OnCellSelected");
+		Type("InventoryCatCollectionPanel.MainButtonPressed");
+		Frames(20);
+		int refused = Seen.Count;
+		Type("tap R01");
+		Assert.Contains("panel hidden: RoomSelectorPanel", Seen.Skip(refused));
 		OpenCatMenu("Jude");
 		Type("CatMenu.OnSwapSelected");
 		Assert.Contains("panel shown: CharacterMessagePanel", Seen);
+		Type("CharacterMessagePanel.OnConfirm");
+		Frames(20);
+		Type("tap R01");
+		CustomKittyAttributes jude = Saved(PlayerKitties.Instance.JudeIdentifier);
+		Assert.True(jude.placed && jude.roomNumber == "R01");
+		Assert.NotNull(HouseController.Instance.GetRoom("R01").RoomKitties.KittiesInRoom.SingleOrDefault(kitty => kitty.Attributes.catId == jude.catId));
 	}
 
 	[Fact]

@@ -26,6 +26,9 @@ public class MysteryIslandTests : HomeTest
 		CustomKittyAttributes jude = PlayerKitties.Instance.Jude;
 		PlayerLevel.Instance.Level.Value = 5;
 		Type("HUDPanel.ShowMapPanel");
+		// Before level 6 no chest slot is on screen, the HUD's overlay's nor the map's.
+		Type("ChestCell[0].OnSelect");
+		Assert.Contains("no ChestCell on screen", Seen);
 		Type("MapPanel.OnMysteryIsland");
 		ExplorationTests.ChooseJudeFor("Shell Shore");
 		Type("LuresPanel.OnExplore");
@@ -86,6 +89,12 @@ public class MysteryIslandTests : HomeTest
 		Assert.True(Until(() => KittyChestsManager.Instance.FoundChests[0].foundState == KittyChestsManager.ChestFoundStates.Locate));
 		Assert.Equal(0, KittyChestsManager.Instance.FoundIndex.Value);
 		Assert.True(KittyChestsManager.Instance.GatherDate.Value > DateTime.Now.AddHours(23));
+
+		// Once Mystery Island is introduced the HUD's chest group shows; a tap on it opens the chest overlay in its place.
+		MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
+		Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ChestHudGroup>() != null));
+		Type("ChestHudGroup.OnSelect");
+		Assert.True(Panel<HUDPanel>().ChestHud.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectOfType<ChestHudGroup>() == null);
 	}
 
 	[Fact]
