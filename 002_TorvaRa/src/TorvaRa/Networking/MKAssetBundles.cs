@@ -171,7 +171,7 @@ namespace TorvaRa.Networking
                     CompleteInitialization();
                 });
             }
-            else { CompleteInitialization(); }
+            else if (currentState != State.Initializing) { CompleteInitialization(); }
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace TorvaRa.Networking
 
         public static bool HasLatestVersionCached(string name)
         {
-            if (manifest != null && manifest.Data.Contains(name))
+            if (manifest != null && manifest.Data != null && manifest.Data.Contains(name))
             {
                 return HasLatestVersionCached(manifest.Data[name]);
             }
