@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TorvaRa.Networking.Teams;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -264,12 +265,12 @@ namespace TorvaRa.Networking
         }
 
         /// <summary>
-        /// The float is sent as the text from float.ToString(), tagged Float, and goes through the
+        /// The float is sent as the text from float.ToString(CultureInfo.InvariantCulture), tagged Float, and goes through the
         /// same single-value path as the int overload.
         /// </summary>
         public static void SetTeamValue(string key, float value)
         {
-            SetTeamValue(key, value.ToString(), UserData.ValueTypes.Float);
+            SetTeamValue(key, value.ToString(CultureInfo.InvariantCulture), UserData.ValueTypes.Float);
         }
 
         /// <summary>
