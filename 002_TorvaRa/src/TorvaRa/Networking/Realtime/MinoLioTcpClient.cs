@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using TorvaRa.Networking;
 using TorvaRa.Networking.UserIdentification;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System;
 using System.IO;
 using System.Text;
@@ -19,7 +20,34 @@ namespace TorvaRa.Networking.Realtime {
         Dictionary<Type, RealtimeMessageDelegate> messageHandlers;
         JsonSerializerSettings jsonSettings = new JsonSerializerSettings {
             TypeNameHandling = TypeNameHandling.All,
+            SerializationBinder = new MessageTypeBinder (),
         };
+
+        private class MessageTypeBinder : DefaultSerializationBinder {
+            public override Type BindToType (string assemblyName, string typeName) {
+                Type type = base.BindToType (assemblyName, typeName);
+                if (!IsAllowedType (type))
+                    throw new JsonSerializationException ("Type not allowed in realtime messages: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowedType (Type type) {
+                if (type.IsArray)
+                    return IsAllowedType (type.GetElementType ());
+                if (type.IsPrimitive || type == typeof (string))
+                    return true;
+                if (type.IsGenericType) {
+                    Type definition = type.GetGenericTypeDefinition ();
+                    if (definition.Namespace != "System.Collections.Generic" && definition.Assembly != typeof (RealtimeMessage).Assembly)
+                        return false;
+                    foreach (Type argument in type.GetGenericArguments ())
+                        if (!IsAllowedType (argument))
+                            return false;
+                    return true;
+                }
+                return type.Assembly == typeof (RealtimeMessage).Assembly;
+            }
+        }
 
         TcpClient tcpClient;
         byte[] buffer;
@@ -134,24 +162,26 @@ namespace TorvaRa.Networking.Realtime {
         }
 
         public bool SendRawMessage (string message, bool flushOnSend = true) {
-            if (!Connected)
-                return false;
+            lock (padlock) {
+                if (!Connected || closed || streamWriter == null)
+                    return false;
 
-            if (rateLimiter.HasTokens ()) {
-                if (!message.EndsWith ("\r\n")) {
-                    message += "\r\n";
+                if (rateLimiter.HasTokens ()) {
+                    if (!message.EndsWith ("\r\n")) {
+                        message += "\r\n";
+                    }
+
+                    rateLimiter.ConsumeTokens (1);
+                    streamWriter.Write (message);
+                    if (flushOnSend)
+                        streamWriter.Flush ();
+
+                    return true;
+                } else {
+                    messageQueue.Enqueue (message);
                 }
-
-                rateLimiter.ConsumeTokens (1);
-                streamWriter.Write (message);
-                if (flushOnSend)
-                    streamWriter.Flush ();
-
-                return true;
-            } else {
-                messageQueue.Enqueue (message);
+                return false;
             }
-            return false;
         }
 
         public void SendRawMessage (string[] messages) {
@@ -166,7 +196,10 @@ namespace TorvaRa.Networking.Realtime {
             }
             
             if (didSend) {
-                streamWriter.Flush ();
+                lock (padlock) {
+                    if (streamWriter != null && !closed)
+                        streamWriter.Flush ();
+                }
             }
         }
 
@@ -194,6 +227,10 @@ namespace TorvaRa.Networking.Realtime {
             lock (padlock) {
                 try {
                     int bytesRead = networkStream.EndRead (result);
+                    if (bytesRead == 0) {
+                        Close ();
+                        return;
+                    }
                     if (bytesRead > 0)
                         incomingMessages += Encoding.UTF8.GetString (buffer, 0, bytesRead);
         
