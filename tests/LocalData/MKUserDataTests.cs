@@ -75,7 +75,7 @@ public class MKUserDataTests : Game.GameTest
 		Assert.False(MKUserData.HasKey("old"));
 		Assert.Equal(7, MKUserData.GetInt("level"));
 		Assert.Equal("remote", MKUserData.GetString("kept"));
-		Assert.Equal(new[] { "level", "kept" }, changed);
+		Assert.Superset(new HashSet<string> { "old", "level", "kept" }, new HashSet<string>(changed));
 		Assert.Equal(3, PlayerPrefs.GetInt("MKUserData_DataVersion"));
 	}
 

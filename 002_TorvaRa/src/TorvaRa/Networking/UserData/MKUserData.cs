@@ -150,10 +150,10 @@ namespace TorvaRa.Networking.UserData
 			// saves, so the remote copy lands on disk at once.
 			remoteReplaceInProgress = true;
 
-			// Only integer keys are collected before DeleteAll; all three loops below add every
+			// Every local tracked key is collected before DeleteAll; all three loops below add every
 			// key written, without duplicates.
 			var changedKeys = new List<string>();
-			foreach (string key in remoteData.integers.Keys)
+			foreach (string key in trackedKeys.Keys)
 				changedKeys.Add(key);
 			// Clears every tracked key so that keys missing from remoteData end up deleted; it
 			// also queues those keys for server deletion.
