@@ -33,6 +33,7 @@ namespace TorvaRa.Networking.UserFiles {
 
         public void ClearCache() {
             Directory.Delete(cacheDir, true);
+            Directory.CreateDirectory(cacheDir);
             PlayerPrefs.DeleteKey(CACHE_TABLE_PREF);
             cacheTable = new Dictionary<string, long>();
         }
@@ -53,7 +54,7 @@ namespace TorvaRa.Networking.UserFiles {
             }
 
             foreach (string key in toRemove) {
-                cacheTable.Remove(key);
+                SetCacheValue(key, -1);
             }
         }
 
