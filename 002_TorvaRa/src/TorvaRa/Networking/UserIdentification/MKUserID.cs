@@ -217,7 +217,7 @@ namespace TorvaRa.Networking.UserIdentification {
           if (onComplete != null) {
             onComplete.Invoke(false);
           }
-        } else if (conflictingUser != null && conflictingUser.userId != CurrentUser.userId) {
+        } else if (conflictingUser != null && (CurrentUser == null || conflictingUser.userId != CurrentUser.userId)) {
           if (MinoLioLogSettings.Instance.UserID == LoggingMode.Verbose) {
             Debug.Log("[MKUser] AuthenticationCallback: Conflicting user found for this ID platform pair, reassigning device ID to existing user.");
           }
@@ -247,6 +247,13 @@ namespace TorvaRa.Networking.UserIdentification {
           }
           if (onComplete != null) {
             onComplete.Invoke(true);
+          }
+        } else if (CurrentUser == null) {
+          if (MinoLioLogSettings.Instance.UserID > LoggingMode.Off) {
+            Debug.LogError("[MKUser] No current user to assign the id to.");
+          }
+          if (onComplete != null) {
+            onComplete.Invoke(false);
           }
         } else {
           if (MinoLioLogSettings.Instance.UserID == LoggingMode.Verbose) {
