@@ -112,11 +112,11 @@ public class CandyStoreItemCell : InventoryShopPanelCell
 			{
                 priceText.text = string.Empty;
                 giftBoxCollection.gameObject.SetActive(true);
-                if (defaultSe.EventCategory == SpecialEventManager.EventCategory.Christmas)
+                if (defaultSe?.EventCategory == SpecialEventManager.EventCategory.Christmas)
                 {
                     candyImage.gameObject.SetActive(false);
 				}
-                if (defaultSe.EventCategory == SpecialEventManager.EventCategory.Easter)
+                if (defaultSe?.EventCategory == SpecialEventManager.EventCategory.Easter)
                 {
                     easterCandyImage.gameObject.SetActive(false);
 				}
@@ -141,13 +141,13 @@ public class CandyStoreItemCell : InventoryShopPanelCell
 				priceText.text = string.Empty;
 			}
 
-            if (defaultSe.EventCategory == SpecialEventManager.EventCategory.Christmas)
+            if (defaultSe?.EventCategory == SpecialEventManager.EventCategory.Christmas)
             {
                 // Under Christmas the candy marker shows ownership; under Easter the Easter candy
                 // marker does.
                 candyImage.gameObject.SetActive(PlayerKitties.Instance.ContainsKittyId(kitty.Attributes.catId));
 			} 
-            if (defaultSe.EventCategory == SpecialEventManager.EventCategory.Easter)
+            if (defaultSe?.EventCategory == SpecialEventManager.EventCategory.Easter)
             {
                 easterCandyImage.gameObject.SetActive(PlayerKitties.Instance.ContainsKittyId(kitty.Attributes.catId));
 			}
@@ -165,22 +165,22 @@ public class CandyStoreItemCell : InventoryShopPanelCell
 
 			if(shopItem is ShopFurnitureItem)
             {
-				if(defaultSe.EventCategory == SpecialEventManager.EventCategory.Christmas)
+				if(defaultSe?.EventCategory == SpecialEventManager.EventCategory.Christmas)
                 {
 					candyImage.gameObject.SetActive(ItemManager.Instance.GetItemOwned(shopItem));
 				} 
-				if(defaultSe.EventCategory == SpecialEventManager.EventCategory.Easter)
+				if(defaultSe?.EventCategory == SpecialEventManager.EventCategory.Easter)
                 {
 					easterCandyImage.gameObject.SetActive(ItemManager.Instance.GetItemOwned(shopItem));
 				}
 			}
             if(shopItem is ShopHatItem)
 			{
-				if(defaultSe.EventCategory == SpecialEventManager.EventCategory.Christmas)
+				if(defaultSe?.EventCategory == SpecialEventManager.EventCategory.Christmas)
                 {
 					candyImage.gameObject.SetActive(HatManager.Instance.IsHatUnlocked(shopItem as ShopHatItem));
 				} 
-				if(defaultSe.EventCategory == SpecialEventManager.EventCategory.Easter)
+				if(defaultSe?.EventCategory == SpecialEventManager.EventCategory.Easter)
                 {
 					easterCandyImage.gameObject.SetActive(HatManager.Instance.IsHatUnlocked(shopItem as ShopHatItem));
 				}
