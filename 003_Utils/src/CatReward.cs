@@ -111,7 +111,7 @@ public class CatReward : BaseReward
                     return;
                 }
 
-                TorvaRa.MKLog.Log("===-=-=-=-=-=-=-=-= Instantiating Special panel under: " + Parent.name);
+                TorvaRa.MKLog.Log("===-=-=-=-=-=-=-=-= Instantiating Special panel under: " + (Parent != null ? Parent.name : "null"));
                 UnlockSpecialPanel panel = GameObject.Instantiate<UnlockSpecialPanel>(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), Parent);
                 if (panel != null)
                 {
