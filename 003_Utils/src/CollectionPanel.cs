@@ -611,7 +611,8 @@ public class CollectionPanel : Panel
                     messagePanel.SetMessageDelegate(() => 
                     {
                         // The full place cost is refunded, matching the amount spent above.
-                        PlayerCurrency.Instance.AddCoins(placeCatCost, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
+                        if (cka.rarity != KittyController.Rarity.Special)
+                            PlayerCurrency.Instance.AddCoins(placeCatCost, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
                     });
                 }
             }
@@ -701,7 +702,8 @@ public class CollectionPanel : Panel
                         {
                             // This refunds half the cost, matching the half-price spend for
                             // re-placing a cat.
-                            PlayerCurrency.Instance.AddCoins(placeCatCost / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
+                            if (cka.rarity != KittyController.Rarity.Special)
+                                PlayerCurrency.Instance.AddCoins(placeCatCost / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
                         });
                     }
                 }
