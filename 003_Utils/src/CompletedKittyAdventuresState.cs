@@ -67,8 +67,16 @@ public class CompletedKittyAdventuresState : KittyAdventuresState
         // Present the reward
         if (rewardPresented == false)
         {
-            PresentReward();
-            return;
+            if (RewardClaimed == false)
+            {
+                if (BetterSingleton<KittyAdventuresManager>.Instance != null && BetterSingleton<KittyAdventuresManager>.Instance.ChallengeRewardAvailableForCollection)
+                {
+                    PresentReward();
+                    return;
+                }
+                Exit();
+                return;
+            }
         }
 
         // wait for reward to show before proceeding
