@@ -175,6 +175,7 @@ public class DragKitty : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
             FurnitureItem furnitureItem = hit.transform.GetComponentInParent<FurnitureItem>();
             if (furnitureItem == null)
             {
+                MasterCamera.Instance.PauseGestures = false;
                 StartCoroutine(DropIE(false));
                 return;
             }
