@@ -25,9 +25,9 @@ public class EasterEventBadge : MonoBehaviour
             specialEvent = SpecialEventManager.CurrentSpecialEvent;
         }
 
-        // Throws if there is still no current event. The nose wiggles at most every 10 seconds and
+        // Does nothing while there is still no current event. The nose wiggles at most every 10 seconds and
         // only during Easter.
-        if (canAnimate && timer >= 10f && specialEvent.EventCategory == SpecialEventManager.EventCategory.Easter)
+        if (canAnimate && timer >= 10f && specialEvent != null && specialEvent.EventCategory == SpecialEventManager.EventCategory.Easter)
         {
             AnimateNose();
         }
