@@ -31,8 +31,8 @@ public class EventBadge : MonoBehaviour
         {
             specialEvent = SpecialEventManager.CurrentSpecialEvent;
         }
-        // Throws if there is still no current event; the glow blinks only during Halloween.
-        if (canAnimate && specialEvent.EventCategory == SpecialEventManager.EventCategory.Halloween)
+        // Skipped while there is still no current event; the glow blinks only during Halloween.
+        if (canAnimate && specialEvent != null && specialEvent.EventCategory == SpecialEventManager.EventCategory.Halloween)
         {
             ToggleGlow();
         }
