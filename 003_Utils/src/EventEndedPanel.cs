@@ -77,6 +77,7 @@ public class EventEndedPanel : Panel
 
     private void PopulateSpecialEventRewards()
     {
+        Rewards.Clear();
         if (specialEvent == null) { return; }
         // Cells are ordered cats, then furniture, then hats. Every reward must be a
         // SpecialEventReward, as the loop below casts each one.
