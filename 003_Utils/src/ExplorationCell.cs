@@ -79,7 +79,7 @@ public class ExplorationCell : MonoBehaviour
             string[] acqConditions = acfq.GetConditionalStrings();
             foreach(string cond in acqConditions)
             {
-                if(cond == reward.ShopItem.ItemId)
+                if(reward.ShopItem != null && cond == reward.ShopItem.ItemId)
                 {
                     image.color = Singleton<StoryChainController>.Instance.StoryChainActive ? StoryChainColour : QuestColour;
                     return true;
