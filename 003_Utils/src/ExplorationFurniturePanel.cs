@@ -52,7 +52,11 @@ public class ExplorationFurniturePanel : Panel
     {
         base.OnHide();
         // Restores the flag that Show() turned off for the room selector.
-        Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>().RestoreQuestCellsOnClose = true;
+        var roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
+        if(roomSelectorPanel != null)
+        {
+            roomSelectorPanel.RestoreQuestCellsOnClose = true;
+        }
         ItemPlacement.Instance.LockFurnitureAdd = false;
         if(onComplete != null)
         {
