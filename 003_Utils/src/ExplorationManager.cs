@@ -940,6 +940,8 @@ public class ExplorationManager : MonoBehaviour
 			{
 				requiredFurnitureReward.Parent = Singleton<PanelManager>.Instance.ScalarParent;
 				requiredFurnitureReward.FoundExploring = true;
+				requiredFurnitureReward.GenerateUniqueIdentifier();
+				requiredFurnitureReward.SetPendingRewardInfo(requiredFurnitureReward.ShopItem.ItemId, 1);
 				foundFurniture.Add(requiredFurnitureReward);
 				furnitureFound.Value += 1;
 
