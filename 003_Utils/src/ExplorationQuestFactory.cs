@@ -333,6 +333,7 @@ public class ExplorationQuestFactory : KittyQuestFactory
         {            
             if (trackedCats != null && IsCatTracked(kitty.catId))
             {
+                trackedCats.Remove(kitty.catId);
                 completingCat = kitty.catId;
                 exploreCount++;
                 DataChanged();
