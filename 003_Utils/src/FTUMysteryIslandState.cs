@@ -5,6 +5,7 @@ using TorvaRa;
 public class FTUMysteryIslandState : State
 {
     private RoomManager ftuRoom;
+    private bool isIntroducingMysteryIsland;
 
 
     /// <summary>
@@ -21,16 +22,19 @@ public class FTUMysteryIslandState : State
         yield return new WaitForSecondsRealtime(delay);
         StoryMomentManager.Instance.TriggerGroup(StoryMomentManager.MomentGroupTriggers.MysteryIsland, true);
         StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.MI1_Introduction, true);
+        isIntroducingMysteryIsland = false;
     }
     void TryIntroducingMysteryIsland()
     {
-        if (StoryMomentManager.Instance.IsFreePlayMomentOrCompletedFTU() == true && // is in free play, or completed FTU story moment flow
+        if (!isIntroducingMysteryIsland && // a delayed introduction is not already pending
+            StoryMomentManager.Instance.IsFreePlayMomentOrCompletedFTU() == true && // is in free play, or completed FTU story moment flow
             PlayerLevel.Instance.LevelUpPanelShown && // reached level up
             IsStoryMomentAvailable && // story panel is triggered in a non disruptive way
             PlayerLevel.Instance.Level.Value >= PlayerDataManager.Instance.FTU.LevelToShowMysteryIslandStoryMoment && // compare the level to show mystery island
             !StoryMomentManager.Instance.ContinueCurrentGroup(true) && // Well we are free to do it!
             MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
+            isIntroducingMysteryIsland = true;
             HouseController.Instance.StartCoroutine(TriggerMysteryIslandGroup(0.50f));
         }
     }
