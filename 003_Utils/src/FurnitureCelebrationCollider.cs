@@ -36,6 +36,10 @@ public class FurnitureCelebrationCollider : MonoBehaviour
             }
         }
         furniture.Clear();
+        if (suitcase != null)
+        {
+            suitcase.SetTransparent(false);
+        }
         suitcase = null;
     }
 
@@ -69,9 +73,13 @@ public class FurnitureCelebrationCollider : MonoBehaviour
 
         if (GetSuitcaseCollider(otherObject) != null)
         {
-            // Clears whichever suitcase was last stored, whichever one is leaving.
-            suitcase.SetTransparent(false);
-            suitcase = null;
+            // Restores the leaving suitcase and clears the stored reference only if it is that one.
+            var leaving = otherObject.GetComponent<Suitcase>();
+            leaving.SetTransparent(false);
+            if (suitcase == leaving)
+            {
+                suitcase = null;
+            }
         }
     }
 
