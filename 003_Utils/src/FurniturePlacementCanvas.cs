@@ -255,8 +255,7 @@ public class FurniturePlacementCanvas : MonoBehaviour
 
         buttonParent.anchoredPosition = GetScreenCoordsFromObject(followObject, true) + offset;
 
-        // Only the settings panel's closing is detected here; the flags for the currency and store
-        // panels are never cleared in this method.
+        // Opening and closing of the settings, currency and store panels are detected here.
         if (Singleton<PanelManager>.Instance.GetActivePanel() == Singleton<PanelManager>.Instance.GetPanel<SettingsPanel>() && !settingsPanelActive)
         {
             settingsPanelActive = true;
@@ -275,6 +274,16 @@ public class FurniturePlacementCanvas : MonoBehaviour
         else if (Singleton<PanelManager>.Instance.GetActivePanel() != Singleton<PanelManager>.Instance.GetPanel<SettingsPanel>() && settingsPanelActive)
         {
             settingsPanelActive = false;
+            ChangeCanvasSortingOrder();
+        }
+        else if (Singleton<PanelManager>.Instance.GetActivePanel() != Singleton<PanelManager>.Instance.GetPanel<ShopCurrencyPanel>() && shopCurrencyPanelActive)
+        {
+            shopCurrencyPanelActive = false;
+            ChangeCanvasSortingOrder();
+        }
+        else if (Singleton<PanelManager>.Instance.GetActivePanel() != Singleton<PanelManager>.Instance.GetPanel<StorePanel>() && shopPanelActive)
+        {
+            shopPanelActive = false;
             ChangeCanvasSortingOrder();
         }
         
