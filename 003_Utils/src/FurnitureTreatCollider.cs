@@ -35,6 +35,10 @@ public class FurnitureTreatCollider : MonoBehaviour
             }
         }
         furniture.Clear();
+        if (suitcase != null)
+        {
+            suitcase.SetTransparent(false);
+        }
         suitcase = null;
     }
 
@@ -69,9 +73,13 @@ public class FurnitureTreatCollider : MonoBehaviour
 
         if (GetSuitcaseCollider(otherObject) != null)
         {
-            // Exit goes through the stored suitcase, not the one leaving, so the two must match.
-            suitcase.SetTransparent(false);
-            suitcase = null;
+            // Exit goes through the suitcase that is leaving; the stored reference is cleared only when it matches.
+            var leaving = otherObject.GetComponent<Suitcase>();
+            leaving.SetTransparent(false);
+            if (suitcase == leaving)
+            {
+                suitcase = null;
+            }
         }
     }
 
