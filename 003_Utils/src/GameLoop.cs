@@ -140,7 +140,7 @@ public class GameLoopPanel : Panel
         // null sprite.
         loopItemImage.SetSprite(GetGameloopImageSpriteWrapper("GameLoop/" + gameLoopItem.imageName));
         loopItemImage.preserveAspect = true;
-        loopItemText.text = gameLoopItem.description;
+        loopItemText.text = gameLoopItem.Description;
     }
 
     static void ClearLoopItem(ManagedImage loopItemImage, TextMeshProUGUI loopItemText)
