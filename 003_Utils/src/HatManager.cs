@@ -532,6 +532,15 @@ public class HatManager : MonoBehaviour
                 //hide the select bar
                 PanelManager.Instance.GetPanel<SelectCatPanel>().Hide();
 
+                ItemPlacement.Instance.LockFurnitureEditing = false;
+
+                RestoreAllCats(HouseController.Instance.CurrentRoom);
+
+                if (HouseController.Instance.StateMachine.IsState(typeof(CatSelectionState)))
+                {
+                    HouseController.Instance.StateMachine.GetCurrentState().Exit();
+                }
+
                 
 			});
 

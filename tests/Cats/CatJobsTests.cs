@@ -179,6 +179,9 @@ public class CatJobsTests : CatTest
 		// Jude's menu (the first cat of the house; the tutorial's Boots is beside it).
 		Type("HatMenu[0].OnHat");
 		Assert.Equal("HAT0001", Saved(PlayerKitties.Instance.JudeIdentifier).hatId);
+		// The house leaves the cat selection, and furniture can be edited again.
+		Assert.True(HouseController.Instance.StateMachine.IsState(typeof(GameState)));
+		Assert.False(ItemPlacement.Instance.LockFurnitureEditing);
 		Assert.Contains("{\"identifier\":\"HAT0001\",\"unlocked\":false,\"ownedCount\":0", MKPlayerPrefs.GetString(HatManager.prefsKey, ""));
 		Assert.Equal("HAT0001", HouseController.Instance.FindCatInRooms(PlayerKitties.Instance.JudeIdentifier).GetComponentsInChildren<KittyHat>().Single().HatId);
 	}
