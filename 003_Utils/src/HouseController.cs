@@ -1190,8 +1190,8 @@ public class HouseController : MonoBehaviour
             KittyItem coolKitty = KittyManager.Instance.GetKittyItem(attributes.catId);
             if (coolKitty != null)
             {
-                // The rig and AddCat receive the room parameter, not newRoom, so they get null
-                // whenever the caller passed no room.
+                // The rig receives the room parameter, not newRoom, so it gets null whenever the
+                // caller passed no room.
                 GameObject newKittyObject = coolKitty.AddKittyRig(room, false, attributes);
                 if (newKittyObject != null)
                     MasterCamera.Instance.StartCoroutine(SetCamNode(newKittyObject));
@@ -1204,7 +1204,7 @@ public class HouseController : MonoBehaviour
             GameObject kittyObject = KittyGenerator.Instance.LoadKitty(attributes, false);
             if (kittyObject != null)
             {
-                AddCat(kittyObject, room, attributes);
+                AddCat(kittyObject, newRoom, attributes);
                 if (kittyObject != null)
                     MasterCamera.Instance.StartCoroutine(SetCamNode(kittyObject));
                 return kittyObject;
