@@ -88,6 +88,11 @@ public class InventoryCatCollectionCell : InventoryShopPanelCell
         var purchasable = kittyItem != null && kittyItem.Purchasable;
 
         SetItemImageColour(IsCatUnavailable(kitty, purchasable));
+        if (spriteLoaded == true)
+        {
+            SpriteCleanUp();
+            spriteLoaded = false;
+        }
         SetItemImageAsTransparent();
         titleText.text = kitty.personalities;
         houseImage.gameObject.SetActive(kitty.owned && kitty.placed);
