@@ -60,6 +60,8 @@ public class InventoryCatCollectionPreviewCell : InventoryShopPanelPreviewCell
             this.xpPercentText.gameObject.SetActive(false);
         }
 
+        this.ShowGiveawayTimer(false);
+
         // The level progress bar belongs to the panel, not to this cell, so it is hidden through
         // the panel.
         var ip = Singleton<PanelManager>.Instance.GetPanel<InventoryCatCollectionPanel>();
