@@ -96,7 +96,7 @@ public class InventoryPanel : InventoryShopBasePanel
         }
 
         // Spawns 32 treat particles from the ad button.
-        ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(treat.name), null);
+        if (treat != null) ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(treat.name), null);
         Refresh();
     }
 }
