@@ -225,10 +225,11 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
                 i++;
                 continue;
             }
-            // Event cats the player does not own are hidden while an event runs. This skip does
-            // not advance i, so the cat after it takes the hidden cat's index.
+            // Event cats the player does not own are hidden while an event runs. This skip still
+            // advances i, so every cat keeps its position in the full list.
             if ((kitty.isSpecialEventCat && SpecialEventManager.CurrentSpecialEvent != null) && !PlayerKitties.Instance.ContainsKittyId(kitty.catId))
             {
+                i++;
                 continue;
             }
             GameObject go = GameObject.Instantiate(cellPrefab, cellParent);
@@ -275,7 +276,7 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
                         }
 
                         // Perform visual updates to reflect different selection
-                        cells[index - startIndex].Select(true);
+                        cell.Select(true);
                         // Cats on visiting quests hide the main button, since they cannot be acted
                         // on here.
                         this.InventoryCatCollectionPanel.MainButton.gameObject.SetActive(!PlayerKitties.Instance.KittiesOnVisitingQuests.Contains(kitty));
@@ -623,6 +624,10 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
 
         if (InventoryCatCollectionPanel.Type == InventoryCatCollectionPanel.CollectionType.AssignCard)
         {
+            if (InventoryCatCollectionPanel.SelectedKittyCard.HasValue == false)
+            {
+                return new List<CustomKittyAttributes>();
+            }
             cats = Singleton<KittyCardManager>.Instance.FilteredList(InventoryCatCollectionPanel.SelectedKittyCard.Value, cats);
         }
 
@@ -668,7 +673,17 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
 
         InventoryCatCollectionPanel.GetCounts(selectedRarity);
 
-        scrollViewPagination.CollectionCount = GetFilteredKitties (PlayerKitties.Instance.GetCollectionWithRarity(selectedRarity)).Count;
+        List<CustomKittyAttributes> countedKitties = GetFilteredKitties (PlayerKitties.Instance.GetCollectionWithRarity(selectedRarity));
+        if (KittyManager.Instance.HideStCatrick == true)
+        {
+            countedKitties = RemoveUnownedCat(countedKitties, PlayerKitties.Instance.StCatrickIdentifier);
+        }
+        int countedTotal = countedKitties.Count;
+        if (InventoryCatCollectionPanel.Type == InventoryCatCollectionPanel.CollectionType.Collection)
+        {
+            countedTotal += PlayerKitties.Instance.KittiesOnVisitingQuests.Where(k => k.rarity == selectedRarity).Count();
+        }
+        scrollViewPagination.CollectionCount = countedTotal;
         scrollViewPagination.UpdatePageProgress();
     }
 
