@@ -171,9 +171,8 @@ public class InventoryPanelFurnitureContainer : InventoryShopPanelCategoryContai
             return buttons;
         }
 
-        // Buttons are created only for sub-categories that are not ignored. Their order therefore
-        // differs from the list SubCategorySelected indexes once Any or WallItems come before a
-        // visible entry.
+        // Buttons are created only for sub-categories that are not ignored. Their order matches
+        // the filtered list SubCategorySelected indexes.
         foreach(ItemManager.FurnitureSubCategories subCategory in GetFurnitureSubCategories())
         {
             if(CanIgnoreFurnitureSubCategory(subCategory))
@@ -261,8 +260,8 @@ public class InventoryPanelFurnitureContainer : InventoryShopPanelCategoryContai
     {
         selectedItem = null;
         PanelManager.Instance.GetPanel<InventoryPanel>().PanelPreviewCell.MainButton.Interactable = selectedItem != null;
-        // tabIndex indexes the unfiltered sub-category list, not the list of shown buttons.
-        selectedSubCategory = GetFurnitureSubCategories()[tabIndex];
+        // tabIndex indexes the list of shown buttons, so ignored sub-categories are skipped.
+        selectedSubCategory = GetFurnitureSubCategories().Where(s => !CanIgnoreFurnitureSubCategory(s)).ToList()[tabIndex];
     }
 
     public override string GetMainButtonTitle()
