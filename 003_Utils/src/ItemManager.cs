@@ -796,8 +796,7 @@ public class ItemManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Any non-furniture item passes the findable test, but it is then cast to ShopFurnitureItem.
-    /// When ignoreStoryItems is true, that cast result is null for such items.
+    /// Any non-furniture item passes the findable and story tests.
     /// </summary>
     public List<ShopItem> AllFindableItems( bool locationCheck = true, bool ignoreFoundItems = true, bool ignoreStoryItems = true, bool ownedOnly = false, bool ignoreSpecialEventItems = false )
     {
@@ -814,7 +813,7 @@ public class ItemManager : MonoBehaviour
                 continue;
             }
 
-            if ( ignoreStoryItems && (item as ShopFurnitureItem).StoryQuestFindable )
+            if ( ignoreStoryItems && item is ShopFurnitureItem && (item as ShopFurnitureItem).StoryQuestFindable )
             {
                 continue;
             }
