@@ -410,10 +410,10 @@ public class ItemPlacement : MonoBehaviour
                     if (HouseController.Instance.CurrentRoom != null) {
                         if (!lockInteractionOnPlacement || StoryMomentManager.Instance.AllTutorialGroupsCompleted()) {
                             foreach (KittyController kitty in HouseController.Instance.CurrentRoom.RoomKitties.KittiesInRoom) {
-                                // A null kitty makes the whole method return here. Saving, guide
-                                // cleanup and the completion coroutine are then skipped.
+                                // A null kitty is skipped; the remaining kitties are still
+                                // considered.
                                 if (kitty == null) {
-                                    return;
+                                    continue;
                                 }
 
                                 if (kitty.Attributes.isVisiting) {
