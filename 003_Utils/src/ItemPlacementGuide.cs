@@ -499,7 +499,7 @@ public class ItemPlacementGuide : MonoBehaviour
                 Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().FurniturePurchasePopup.SetBuyButtonStatus(false);
                 ItemPlacement.Instance.FurnitureChanged();
             }
-            else if (itemPlacementMode == PlacementMode.Edit && collider.transform.parent.GetComponentInChildren<ItemPlacementGuide>().ItemPlacementMode == PlacementMode.Edit)
+            else if (itemPlacementMode == PlacementMode.Edit && collider.transform.parent.GetComponentInChildren<ItemPlacementGuide>() != null && collider.transform.parent.GetComponentInChildren<ItemPlacementGuide>().ItemPlacementMode == PlacementMode.Edit)
             {
                 collisionCount++;
                 Singleton<PanelManager>.Instance.GetPanel<HUDPanel>().FurniturePurchasePopup.SetBuyButtonStatus(false);
