@@ -81,8 +81,8 @@ public class KittyAdventuresButton : KittyButton
     /// </summary>
     private void UpdateTimerText()
     {
-        // Unlike IsChallengeQueued, this reads Instance without a null check.
-        if (!KittyAdventuresManager.Instance.IsMinoLioAvailable)
+        // Like IsChallengeQueued, a missing manager is treated as unavailable.
+        if (KittyAdventuresManager.Instance == null || !KittyAdventuresManager.Instance.IsMinoLioAvailable)
         {
             SetRemainingTimeText(OfflineText);
         }
