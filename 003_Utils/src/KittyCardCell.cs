@@ -76,6 +76,7 @@ public class KittyCardCell : MonoBehaviour
     /// </summary>
     public void ConfigureBlank(SelectionDelegate selectionDelegate = null)
     {
+        this.selectionDelegate = selectionDelegate;
         if (cardTitle != null)
         {
             cardTitle.text = Translation.Get("Panels/Common/Term/None");
