@@ -436,6 +436,10 @@ public class KittyController : MonoBehaviour
                 {
                     RunTreatAnim();
                 }
+                else if (currentAction == CurrentActions.WalkToCelebate)
+                {
+                    RunCelebrateAnim();
+                }
 
             }
         }
@@ -1405,7 +1409,7 @@ public class KittyController : MonoBehaviour
 
             //get any additional per kittylevel rewards.
             points = Singleton<CatLevelManager>.Instance.GetAdjustedBonus(attributes.level, points);
-            furnitureCoin += Singleton<CatLevelManager>.Instance.GetAdjustedBonus(attributes.level, furnitureCoin);
+            furnitureCoin = Singleton<CatLevelManager>.Instance.GetAdjustedBonus(attributes.level, furnitureCoin);
 
             InteractionRewards(points, furnitureCoin, 0, forceLevelUpXPNextInteraction);
 
@@ -1420,7 +1424,7 @@ public class KittyController : MonoBehaviour
                 furnitureCoin = AdjustedMultiplier(furnitureCoin, currentProp.Data.CoinMultiplier);
             }
             furnitureCoin = AdjustedKittyMultiplier(furnitureCoin, Multiplier.Coin);
-            furnitureCoin += Singleton<CatLevelManager>.Instance.GetAdjustedBonus(attributes.level, furnitureCoin);
+            furnitureCoin = Singleton<CatLevelManager>.Instance.GetAdjustedBonus(attributes.level, furnitureCoin);
 
             InteractionRewards(0, furnitureCoin, 0);
         }

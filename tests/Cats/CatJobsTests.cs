@@ -129,7 +129,8 @@ public class CatJobsTests : CatTest
 		Assert.True(played(), string.Join("\n", Seen.Where(line => !line.StartsWith("randomK")).TakeLast(15)));
 		Assert.True(Until(() => PlayerLevel.Instance.XP.Value > xp));
 		Assert.Equal(PlayerLevel.Instance.XP.Value, MKPlayerPrefs.GetInt("PlayerManager_XP", 0));
-		Assert.True(MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0) > coins);
+		// The armchair pays the base 5 coins, raised by Jude's level bonus (5 % at level 1, rounded), once.
+		Assert.Equal(coins + 5, MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0));
 	}
 
 	[Fact]
