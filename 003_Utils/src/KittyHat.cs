@@ -12,6 +12,19 @@ public class KittyHat : MonoBehaviour
 
     private bool scaleSet;
     private Vector3 expectedScale = Vector3.one;
+    private readonly List<GameObject> activeParticles = new List<GameObject>();
+
+    private void OnDisable()
+    {
+        foreach (GameObject p in activeParticles)
+        {
+            if (p != null)
+            {
+                Destroy(p);
+            }
+        }
+        activeParticles.Clear();
+    }
 
     public string HatId
     {
@@ -70,7 +83,9 @@ public class KittyHat : MonoBehaviour
         yield return new WaitForSecondsRealtime(0.5f);
 
         GameObject particle = Instantiate(HatManager.Instance.SpawnParticle, this.transform.position, this.transform.rotation, this.transform);
+        activeParticles.Add(particle);
         yield return new WaitForSecondsRealtime(1f);
+        activeParticles.Remove(particle);
         Destroy(particle);
     }
 }
