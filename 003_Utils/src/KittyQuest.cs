@@ -462,6 +462,7 @@ public abstract class KittyQuest : IQuest
         KittyQuestTier originalTier = tier;
 
         tier = originalFactory.GetTier(levelQuestAcquired);
+        tier.PrepareRewards();
 
         // Walks the factory tier's rewards; a saved reward at the same index keeps its hardware
         // item, so reloading does not reroll an item the player was already shown.
@@ -631,10 +632,14 @@ public abstract class KittyQuest : IQuest
         {
             DialoguePanel dPanel = Singleton<PanelManager>.Instance.GetPanel<DialoguePanel>();
             CharacterItem characterItem = CharacterManager.GetCharacter(questGiver.identifier);
-            // When the character cannot be found, onComplete is not called from here.
+            // When the character cannot be found, onComplete is called without a dialogue.
             if (characterItem != null)
             {
                 dPanel.ShowDialogue(characterItem.DialogueCharacter, tier.Reward.RewardDialogue, onComplete, false);
+            }
+            else
+            {
+                onComplete();
             }
         }
         else
@@ -715,7 +720,7 @@ public abstract class KittyQuest : IQuest
         List<QuestGiverItem> questGivers = new List<QuestGiverItem>();
         if (allowCharacters)
         {
-            // A null inventory makes this return null, which the foreach would not handle.
+            // A null inventory makes this return an empty list.
             List<CharacterItem> currCharacterItems = GetAvailableQuestCharacters();
             foreach(CharacterItem character in currCharacterItems)
             {
@@ -748,7 +753,7 @@ public abstract class KittyQuest : IQuest
     private static List<CharacterItem> GetAvailableQuestCharacters()
     {
         var locationInventory = LocationInventory.Instance.GetItems();
-        if (locationInventory == null) return null;
+        if (locationInventory == null) return new List<CharacterItem>();
         var charactersInAppLocations = new List<CharacterItem>();
         foreach (string location in locationInventory)
         {
@@ -777,11 +782,11 @@ public abstract class KittyQuest : IQuest
                 {
                     kitty = kittyItem.Attributes;
                 }
-                if (kitty != null)
-                {
-                    ReplaceRequirementStringTag("{character}", kitty.Name);
-                    ReplaceRequirementStringTag("{characterShort}", GetQuestGiverShortName(kitty.Name));
-                }
+            }
+            if (kitty != null)
+            {
+                ReplaceRequirementStringTag("{character}", kitty.Name);
+                ReplaceRequirementStringTag("{characterShort}", GetQuestGiverShortName(kitty.Name));
             }
 
             // attributes must be non-null when catNameUpdate is true.
