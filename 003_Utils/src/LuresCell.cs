@@ -84,11 +84,11 @@ public class LuresCell : MonoBehaviour
     {
         cost = 0;
         float rate = 1f;
-        // From the eighth cat on the rate goes negative, so those shares subtract from the total.
+        // From the eighth cat on the rate stays at zero, so those shares add nothing to the total.
         for (int i = 0; i < catCount; i++)
         {
             cost += Mathf.FloorToInt(PlayerDataManager.Instance.Lures.BaseCost * amount * rate);
-            rate -= DISCOUNT_PER_CAT;
+            rate = Mathf.Max(0f, rate - DISCOUNT_PER_CAT);
         }
 
         purchase.text = string.Format("<sprite name=\"Coin\">{0}", cost);
