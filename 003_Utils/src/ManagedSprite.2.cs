@@ -11,8 +11,8 @@ public abstract class ManagedSprite<T> where T : UnityEngine.Object
 
     public T Component { get { return this.spriteComponent; } }
     /// <summary>
-    /// Created lazily. The field is assigned before the delegates are wired, so the nested property
-    /// reads return it without recursing.
+    /// Created lazily. The delegates are wired on every read, so a deserialized instance is
+    /// hooked up as well.
     /// </summary>
     private ManagedSprite ManagedSpriteProperty
     {
@@ -21,9 +21,9 @@ public abstract class ManagedSprite<T> where T : UnityEngine.Object
             if (this.managedSprite == null)
             {
                 this.managedSprite = new ManagedSprite();
-                this.ManagedSpriteProperty.SetOnClearSpriteDelegate(ClearComponentSprite);
-                this.ManagedSpriteProperty.SetOnSpriteSetDelegate(SetComponentSprite);
             }
+            this.managedSprite.SetOnClearSpriteDelegate(ClearComponentSprite);
+            this.managedSprite.SetOnSpriteSetDelegate(SetComponentSprite);
             return this.managedSprite;
         }
     }
