@@ -25,9 +25,12 @@ public class MapFindableCell : MonoBehaviour
 
         if (!found)
         {
-            // The colour is never reset to white, so reusing a cell that was once unfound would
-            // keep it black.
+            // Unfound items are drawn black; found items are reset to white below.
             managedImage.color = UnityEngine.Color.black;
+        }
+        else
+        {
+            managedImage.color = UnityEngine.Color.white;
         }
     }
 
