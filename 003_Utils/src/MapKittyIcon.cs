@@ -152,7 +152,7 @@ public class MapKittyIcon : MonoBehaviour {
         }
 
         // The watch button is managed only after all tutorial groups are done.
-        if (StoryMomentManager.Instance.AllTutorialGroupsCompleted() && watchButton != null)
+        if (kitty != null && StoryMomentManager.Instance.AllTutorialGroupsCompleted() && watchButton != null)
         {
             CheckAdAvailability(TorvaRa.MKAdManager.AdsEnabled && TorvaRa.MKAdManager.AdAvailable());
         }
