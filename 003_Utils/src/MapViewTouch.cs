@@ -136,6 +136,15 @@ public class MapViewTouch : MonoBehaviour
         return new Vector3(Mathf.Clamp(targetPos.x, minX, maxX), Mathf.Clamp(targetPos.y, minY, maxY));
     }
 
+    private void OnDestroy()
+    {
+        if (tapRecognizer != null)
+        {
+            TouchKit.removeGestureRecognizer(tapRecognizer);
+            tapRecognizer = null;
+        }
+    }
+
     private void OnEnable()
     {
         lockGestures = false;
