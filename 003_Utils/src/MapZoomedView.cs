@@ -692,7 +692,7 @@ public class MapZoomedView : MonoBehaviour
         {
             // A hidden St. Catrick the player does not own is skipped here and also left out of
             // GetCatCount, so the cells and the title total stay in step.
-            if (KittyManager.Instance.HideStCatrick && CheckStCatrickAvailability(reward.KittyItem))
+            if (KittyManager.Instance.HideStCatrick && reward.KittyItem != null && CheckStCatrickAvailability(reward.KittyItem))
             {
                 continue;
             }
