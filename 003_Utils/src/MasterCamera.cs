@@ -1258,7 +1258,7 @@ public class MasterCamera : MonoBehaviour
 
             StoryMomentManager.Instance.TriggerMomentOnCurrentGroup( StoryMomentManager.MomentTriggers.EnterKittyCam );
 
-            if ( currentKittyCamKitty != null && this.CurrentCamType == CameraNode.CameraNodeTypes.Kitty && currentKittyCamKitty.IsShowingAlert() == false )
+            if ( currentKittyCamKitty != null && node.cameraType == CameraNode.CameraNodeTypes.Kitty && currentKittyCamKitty.IsShowingAlert() == false )
             {
                 // One-shot flag: it suppresses exactly one cat menu, then clears itself.
                 if ( ignoreNextShowCatMenu )
@@ -1315,6 +1315,7 @@ public class MasterCamera : MonoBehaviour
             camFollowObject.eulerAngles = new Vector3(0, node.initialRotation, 0);
         }
 
+        DOTween.Kill( hideWalls.transform );
         if( node.cameraType == CameraNode.CameraNodeTypes.Pan )
         {
             hideWalls.transform.DOLocalMove(new Vector3(mainCam.transform.localPosition.x, node.cameraHeight, node.cameraDistance), 0.5f);
@@ -1329,7 +1330,6 @@ public class MasterCamera : MonoBehaviour
 
         // Kills all earlier tweens on the cameras and follow object before the new 0.5 s tweens
         // are started below.
-        DOTween.Kill( hideWalls.transform );
         DOTween.Kill( photoCam );
         DOTween.Kill( worldSpaceUICam );
         DOTween.Kill( mainCam );
