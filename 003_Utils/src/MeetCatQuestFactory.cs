@@ -36,9 +36,9 @@ public class MeetCatQuestFactory : KittyQuestFactory
 
         public void Configure(PluralStringTerm questRequirements, params KittyQuestCondition[] conditions)
         {
-            // Upper bound is excluded and no minimum is applied, so a zero target gives NaN
-            // progress with no cats met.
-            NumberRequired = UnityEngine.Random.Range(tier.RequiredMin, tier.RequiredMax);
+            // Upper bound is excluded, as in the other factories, and the target is at least one,
+            // so progress is always defined.
+            NumberRequired = Mathf.Max(1, UnityEngine.Random.Range(tier.RequiredMin, tier.RequiredMax));
             catsMet = 0;
             GenerateRequirementTerm(questRequirements);
         }
