@@ -133,6 +133,7 @@ public class NamePanel : Panel
         if (confirmDelegate != null)
         {
             confirmDelegate(originalName);
+            confirmDelegate = null;
         }
 
         Hide();
