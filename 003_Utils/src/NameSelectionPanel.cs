@@ -49,6 +49,7 @@ public class NameSelectionPanel : Panel
     protected override void OnHide()
     {
         base.OnHide();
+        KillTutorialHand();
     }
 
     public override void OnBackPressed()
