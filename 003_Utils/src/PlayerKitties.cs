@@ -1251,10 +1251,10 @@ public class PlayerKitties : MonoBehaviour
         }
 
         // The first cat seen for each catId is kept and later copies are dropped, and null entries
-        // are dropped too. collectionCount is not lowered here, so a later SaveCats sees fewer
-        // cats than expected and skips the save until the count is reset by a save with
-        // ignoreClear.
+        // are dropped too. collectionCount is lowered to the new size so a later SaveCats is not
+        // refused.
         CatCollection = dupesRemoved;
+        collectionCount = dupesRemoved.Count;
     }
 
     /// <summary>
