@@ -20,7 +20,7 @@ public class ProcessPendingRewardsState : State
         get
         {
             return this.house.PendingManager == null || 
-                (this.house.PendingManager.PendingItems != null && this.house.PendingManager.PendingItems.Count == 0);
+                this.house.PendingManager.PendingItems == null || this.house.PendingManager.PendingItems.Count == 0;
         }
     }
 
