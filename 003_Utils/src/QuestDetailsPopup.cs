@@ -221,9 +221,18 @@ public class QuestDetailsPopup : MonoBehaviour
         }
 
         // Configure rewards
+        if (rewards != null)
+        {
+            ClearRewards();
+        }
         PopulateRewards();
 
         canDestroyTexture = new bool[findButtons.Length];
+
+        shopItem = null;
+        cat = null;
+        location = null;
+        hardware = null;
 
         // Clear old buttons
         for(int i = 0; i < findButtons.Length; i++)
