@@ -147,6 +147,7 @@ public class ResultCell : MonoBehaviour
             // "n0" adds group separators and no decimals, so 12500 is shown as "12,500" in an
             // English culture.
             amount.text = string.Format("{0}", reward.GetReward().amount.ToString("n0"));
+            amount.gameObject.SetActive(true);
         }
         if (titleText != null)
         {
