@@ -172,7 +172,7 @@ public class RoomFurniture : MonoBehaviour
             itemId = furnitureItem.Data.ItemId,
             x = Mathf.RoundToInt(furnitureItem.transform.localPosition.x),
             y = Mathf.RoundToInt(furnitureItem.transform.localPosition.z),
-            rotation = (int)furnitureItem.transform.eulerAngles.y
+            rotation = Mathf.RoundToInt(furnitureItem.transform.eulerAngles.y)
         };
         return attribute;
     }
