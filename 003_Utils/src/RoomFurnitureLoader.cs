@@ -36,7 +36,7 @@ public class RoomFurnitureLoader : MonoBehaviour
     // Spawns a furniture item from its shop data
     public FurnitureItem CreateFurnitureItem(ShopFurnitureItem furnitureData, Transform parent, Vector3 pos, Vector3 eulerAngle, bool useLocalPos = false, int placed = 0)
     {
-        if (furnitureData.FurniturePrefab != null)
+        if (furnitureData != null && furnitureData.FurniturePrefab != null)
         {
             var go = Instantiate(furnitureData.FurniturePrefab.gameObject);
             var renderers = go.GetComponentsInChildren<Renderer>();
