@@ -30,9 +30,9 @@ public class RoomInfoPanel : Panel
 		int count = UpdateTreatCount();
 
 		// Treat button is disabled only when the room has no cats and none need a treat.
-		if(room.RoomKitties.KittiesInRoom.Count == 0 && count  == 0 && TreatButton != null )
+		if(TreatButton != null )
 		{
-			TreatButton.Interactable = false;
+			TreatButton.Interactable = !(room.RoomKitties.KittiesInRoom.Count == 0 && count  == 0);
 		}
 
 		if(randomHatsButton != null)
