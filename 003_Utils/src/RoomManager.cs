@@ -284,8 +284,10 @@ public class RoomManager : MonoBehaviour
             }
         }
 
-        revealPopupPrefab.gameObject.SetActive(true);
-        RoomInfoPanel.gameObject.GetComponent<Canvas>().enabled = false;
+        if(revealPopupPrefab != null)
+            revealPopupPrefab.gameObject.SetActive(show);
+        if(RoomInfoPanel != null)
+            RoomInfoPanel.gameObject.GetComponent<Canvas>().enabled = !show;
     }
 
     public void UpdateBadgeVisibility()
