@@ -72,7 +72,7 @@ public class RoomSelectionManager : MonoBehaviour
 			}
 		}
 
-		// A new recognizer is added every time this runs.
+		// A new recognizer replaces the previous one every time this runs.
 		ConfigureTap();
 	}
 
@@ -121,6 +121,11 @@ public class RoomSelectionManager : MonoBehaviour
 
 	private void ConfigureTap()
 	{
+		if(tapRecognizer != null)
+		{
+			TouchKit.removeGestureRecognizer(tapRecognizer);
+		}
+
 		tapRecognizer = new TKTapRecognizer();
 		tapRecognizer.gestureRecognizedEvent += delegate(TKTapRecognizer r) {
 			// Taps are ignored while the main camera is still animating, so a room isn't chosen
@@ -132,7 +137,7 @@ public class RoomSelectionManager : MonoBehaviour
 
 			if(!PanelManager.Instance.GetPanel<RoomSelectorPanel>().ConfirmButtonInput)
 			{
-				CheckRoomSelection(tapRecognizer.touchLocation());
+				CheckRoomSelection(r.touchLocation());
 			}
 		};
 		TouchKit.addGestureRecognizer(tapRecognizer);
