@@ -111,9 +111,16 @@ public class ScrollStepper : MonoBehaviour {
 				columns = Mathf.CeilToInt(itemCount / (float)rows);
 				break;
 
-			// Flexible grids keep the row and column counts from the last refresh.
+			// Flexible grids derive the fitted count along the start axis from the content size.
 			case GridLayoutGroup.Constraint.Flexible:
 			default:
+				if (layoutGroup.startAxis == GridLayoutGroup.Axis.Horizontal) {
+					columns = Mathf.Max(1, Mathf.FloorToInt((scrollRect.content.rect.width - layoutGroup.padding.horizontal + layoutGroup.spacing.x + 0.001f) / (layoutGroup.cellSize.x + layoutGroup.spacing.x)));
+					rows = Mathf.CeilToInt(itemCount / (float)columns);
+				} else {
+					rows = Mathf.Max(1, Mathf.FloorToInt((scrollRect.content.rect.height - layoutGroup.padding.vertical + layoutGroup.spacing.y + 0.001f) / (layoutGroup.cellSize.y + layoutGroup.spacing.y)));
+					columns = Mathf.CeilToInt(itemCount / (float)rows);
+				}
 				break;
 		}
 	}

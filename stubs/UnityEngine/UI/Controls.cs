@@ -51,11 +51,13 @@ namespace UnityEngine.UI
 	public partial class GridLayoutGroup : LayoutGroup
 	{
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+		public enum Axis { Horizontal, Vertical }
 
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 		public Vector2 spacing { get; set; }
 		public Constraint constraint { get; set; }
 		public int constraintCount { get; set; } = 2;
+		public Axis startAxis { get; set; }
 	}
 
 	public partial class LayoutElement : UIBehaviour
