@@ -29,7 +29,10 @@ public class ScrollableList<T, U> : MonoBehaviour where T : Object
             Destroy(child.gameObject);
         }
         // All children are destroyed, even ones not made by FillItems.
-        cells.Clear();
+        if (cells != null)
+        {
+            cells.Clear();
+        }
     }
 
     protected void FillItems(
