@@ -76,7 +76,7 @@ public class ShopTreatsPanel : Panel
         {
             Destroy(child.gameObject);
         }
-        cells.Clear();
+        cells?.Clear();
     }
 
     private void FillItems()
