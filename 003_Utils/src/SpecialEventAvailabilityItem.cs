@@ -251,14 +251,14 @@ public class SpecialEventAvailabilityItem : AvailabilityItem
     }
 
     /// <summary>
-    /// Here Before runs up to the event end. After is checked as StartDateOnly from the event end.
+    /// Here Before runs up to the event start. After is checked as StartDateOnly from the event end.
     /// </summary>
     private bool EvalulateEndOnly(DateTime dateTime)
     {
         switch (eventSuffix)
         {
             case Suffix.Before:
-                return AvailabilityItem.IsAvailableAt(type, DateTime.MinValue, specialEventSelector.OneTimeSpecialEvent.EndDate, dateTime);
+                return AvailabilityItem.IsAvailableAt(type, DateTime.MinValue, specialEventSelector.OneTimeSpecialEvent.StartDate, dateTime);
             case Suffix.During:
                 return AvailabilityItem.IsAvailableAt(type, specialEventSelector.OneTimeSpecialEvent.StartDate, specialEventSelector.OneTimeSpecialEvent.EndDate, dateTime);
             case Suffix.After:
