@@ -104,6 +104,7 @@ public class StorePanelHatsContainer : InventoryShopPanelCategoryContainer
         } else {
             previewCell.ConfigureCellForHatItem(selectedItem);
         }
+        previewCell.MainButton.Interactable = selectedItem != null;
 
         var frameBorderMaterialPath = "Materials/PanelColours/PanelOrange";
         storePanel.FrameBG.gameObject.GetComponent<Image>().material = Resources.Load<Material>(frameBorderMaterialPath);
