@@ -245,13 +245,14 @@ public class StoryChainController : Singleton<StoryChainController>
             if (verbose)
                 MKLog.Log("Attempting to start next stage of story chain.", "green");
 
-            // The stage is incremented before the start attempt and stays incremented in memory
-            // even when the start fails.
+            // The stage is incremented before the start attempt and rolled back when the start
+            // fails.
             progress.storyStageProgress++;
             bool success = storyChain.StartStoryStage(progress.storyStageProgress);
 
             if (!success)
             {
+                progress.storyStageProgress--;
                 if (verbose)
                     MKLog.LogError("Failed to start next stage of story chain.");
                 return false;
