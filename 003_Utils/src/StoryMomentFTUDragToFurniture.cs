@@ -84,7 +84,7 @@ public class StoryMomentFTUDragToFurniture : StoryMoment
         {
             furniture = activeRoom.GetFurnitureWithId(targetFurnitureId);
 
-            if (forceFurnitureAnimToUsePropCycleB)
+            if (forceFurnitureAnimToUsePropCycleB && furniture != null)
             {
                 furniture.ForceToUseAnimationB = true;
             }
@@ -104,13 +104,13 @@ public class StoryMomentFTUDragToFurniture : StoryMoment
             CustomKittyAttributes tempCat;
             string targetCatId = catId;
 
-            // These keys run in order, so each may replace the id set by the one before; if no cat
-            // matches, tempCat is null and reading catId throws.
+            // These keys run in order, so each may replace the id set by the one before; if no
+            // common cat matches, the id becomes null, and for HERO reading catId throws.
             if (targetCatId == "LAST_COMMON")
             {
                 tempCat = PlayerKitties.Instance.CatCollection.
                     LastOrDefault(x => x.rarity == KittyController.Rarity.Common);
-                targetCatId = tempCat.catId;
+                targetCatId = tempCat != null ? tempCat.catId : null;
             }
             if (targetCatId == "ADOPTED")
             {
@@ -135,7 +135,7 @@ public class StoryMomentFTUDragToFurniture : StoryMoment
                 if (tempCat == null)
                     tempCat = GetLastCommonKitty();
 
-                targetCatId = tempCat.catId;
+                targetCatId = tempCat != null ? tempCat.catId : null;
             }
 
             // An id with no matching cat in this room leaves targetedKitty null, and the fallback
