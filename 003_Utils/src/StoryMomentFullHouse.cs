@@ -41,7 +41,8 @@ public class StoryMomentFullHouse : StoryMoment
 
     protected override void TriggerComplete()
     {
-        // The HUD and My Stuff locks are undone here. The paw is not cleaned up in this method.
+        // The HUD and My Stuff locks are undone here. The paw is cleaned up in this method.
+        KillHand();
         HUDPanel hud = PanelManager.Instance.GetPanel<HUDPanel>();
         hud.UnlockButtons(hud.AllButtons());
         hud.HighlightMyStuff(false);
