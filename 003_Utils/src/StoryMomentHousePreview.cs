@@ -80,6 +80,10 @@ public class StoryMomentHousePreview: StoryMoment
         //clear out rooms
         foreach (RoomManager room in HouseController.Instance.AllRooms())
         {
+            if(room == null)
+            {
+                continue;
+            }
             foreach (KittyController kc in room.RoomKitties.KittiesInRoom)
             {
                 if(kc != null)
