@@ -46,7 +46,7 @@ public class StoryMomentJudeUseFurniture : StoryMoment
                 // LAST_COMMON picks the Common cat added to the collection most recently.
                 var targetCat = PlayerKitties.Instance.CatCollection.LastOrDefault(x => x.rarity == KittyController.Rarity.Common);
 
-                targetCatId = targetCat.catId;
+                targetCatId = targetCat != null ? targetCat.catId : null;
             }
             
             
