@@ -391,6 +391,8 @@ public class StoryMomentKittyInteraction : StoryMoment
         tutorialRoom.Taco.droppedOnFurnitureDelegate = null;
         tutorialRoom.Taco.droppedOnGroundDelegate = null;
 
+        Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>().onShowDelegate = null;
+
         tutorialRoom.CancelDelayedHand();
         LockAllGestures();
         
