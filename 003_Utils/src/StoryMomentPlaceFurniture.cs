@@ -49,7 +49,7 @@ public class StoryMomentPlaceFurniture : StoryMoment
             hud.HighLightShop(true);
 
             //Remove the item they are going to buy from the room
-            var fi = room.GetFurnitureWithId(forceSelectedShopItem.ItemId);
+            var fi = room != null ? room.GetFurnitureWithId(forceSelectedShopItem.ItemId) : null;
             // An owned copy already in the room is unplaced and destroyed so the forced purchase
             // starts from a clean room.
             if (fi != null)
