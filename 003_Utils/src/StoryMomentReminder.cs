@@ -14,6 +14,8 @@ public class StoryMomentReminder : MonoBehaviour
     private bool showing = false;
 
     private string currentText = string.Empty;
+
+    private Coroutine swapRoutine;
     public bool Showing 
     { 
         get
@@ -32,6 +34,11 @@ public class StoryMomentReminder : MonoBehaviour
         // Stops any running text swap and clears pending triggers, so an older call cannot play
         // over this one.
         StopAllCoroutines();
+        if (swapRoutine != null)
+        {
+            HouseController.Instance.StopCoroutine(swapRoutine);
+            swapRoutine = null;
+        }
         ResetAllTriggers();
 
         if (string.IsNullOrEmpty(text))
@@ -56,9 +63,9 @@ public class StoryMomentReminder : MonoBehaviour
         }
         else if (Showing && text != currentText)
         {
-            // Runs on HouseController, so StopAllCoroutines here cannot stop a swap already
-            // started.
-            HouseController.Instance.StartCoroutine(SwapText(text));
+            // Runs on HouseController, so a swap already started is stopped through its handle
+            // rather than StopAllCoroutines here.
+            swapRoutine = HouseController.Instance.StartCoroutine(SwapText(text));
         }
         else
         {
