@@ -59,8 +59,8 @@ public class StoryMomentRushExploration : StoryMoment
 
             if (forceRoomSelectionRoom != string.Empty)
             {
-                // targetRoom is still unset here, as it is assigned only below, so CurrentRoom
-                // receives the previous moment's value or null.
+                // targetRoom is resolved here so CurrentRoom receives this moment's room.
+                targetRoom = HouseController.Instance.GetRoom(targetRoomNumber);
                 HouseController.Instance.CurrentRoom = targetRoom;   //let it know where we are displaying!
                 RoomSelectionManager.Instance.ForceSingleRoomNextShow(forceRoomSelectionRoom);
             }
@@ -109,6 +109,7 @@ public class StoryMomentRushExploration : StoryMoment
                 {
                     herbertReward,
                 };
+                ExplorationManager.Instance.ForceNextRewards(rewards);
             }
         }
 
