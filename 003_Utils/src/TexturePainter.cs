@@ -149,7 +149,7 @@ public class TexturePainter
         // Converts the rotation to radians and folds it into 0 to 90 degrees. The fill square is
         // then grown so its rotated copy still covers the texture. Example: 512x512 at 45 degrees
         // gives 512 * (0.707 + 0.707), about 724.
-        float num1 = 0.017453292f * rotation % 1.5707964f;
+        float num1 = Mathf.Repeat(0.017453292f * rotation, 1.5707964f);
         float num2 = a * (Mathf.Cos(num1) + Mathf.Sin(num1));
         this.ApplyPaintTexture(texture, (Vector2)this.TextureResolution * 0.5f, num2, rotation, colour, sourceRect);
     }
