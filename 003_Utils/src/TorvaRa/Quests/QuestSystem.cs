@@ -53,9 +53,13 @@ namespace TorvaRa.Quests
                 return -1;
             }
             // The generated ID is the current time as a Windows file time, counted in 100ns ticks,
-            // so IDs created in the same tick collide and replace each other.
+            // stepped forward past any ID already in use.
             if (id == -1)
+            {
                 id = System.DateTime.Now.ToFileTimeUtc();
+                while (activeQuests.ContainsKey(id))
+                    id++;
+            }
             if (activeQuests.ContainsKey(id))
                 RemoveQuest(id, false); // Could potentially throw the quest started later, so don't complete it.
             // A max of -1 means there is no limit.
