@@ -407,8 +407,7 @@ public class TreatsManager: MonoBehaviour
             {
                 // Runs on the camera so the room switch survives; it waits a frame so the selector
                 // panel closes first.
-                MasterCamera.Instance.StartCoroutine (SetCamNode (room));
-                SelectCat(treat);
+                MasterCamera.Instance.StartCoroutine (SetCamNodeThenSelectCat (room, treat));
             }, 
             delegate()
             {
@@ -416,6 +415,12 @@ public class TreatsManager: MonoBehaviour
                 this.givingTreat = false;
             });
         }
+    }
+
+    private IEnumerator SetCamNodeThenSelectCat(RoomManager room, TreatItem treat)
+    {
+        yield return SetCamNode (room);
+        SelectCat (treat);
     }
 
     IEnumerator SetCamNode(RoomManager room)
