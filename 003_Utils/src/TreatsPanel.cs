@@ -82,12 +82,14 @@ public class TreatsPanel : Panel
             PlayerTreats.Instance.SaveTreats();
         }
 
-        // The storm looks up treat.name after the null check above, so a missing player treat
-        // still reaches this line.
-        ParticleStorms.Instance.SpawnTreatsStorm(
-            watchAdButton.GetScreenSpace(),
-            32,
-            TreatsManager.Instance.GetTreatWithName(treat.name));
+        // The storm looks up treat.name, so it runs only when the player treat was found.
+        if (treat != null)
+        {
+            ParticleStorms.Instance.SpawnTreatsStorm(
+                watchAdButton.GetScreenSpace(),
+                32,
+                TreatsManager.Instance.GetTreatWithName(treat.name));
+        }
 
         // Refresh every cell so the new amount shows without rebuilding the list.
         foreach (TreatsCell cell in cells)
