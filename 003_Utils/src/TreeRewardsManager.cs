@@ -57,8 +57,11 @@ public class TreeRewardsManager : MonoBehaviour
                 int treeIndex;
                 Transform rewardTree;
 
-                // Retries until it finds an unused tree. If there are more rewards than accepted
-                // trees, or no accepted trees at all, this loop never ends.
+                // Stops placing rewards once every accepted tree holds one.
+                if (rewardsPositions.Count >= acceptedTrees.Count)
+                    break;
+
+                // Retries until it finds an unused tree.
                 do
                 {
                     treeIndex = UnityEngine.Random.Range(0, acceptedTrees.Count);
