@@ -724,6 +724,10 @@ public class UnlockSpecialPanel : Panel {
     private void UseHat(ShopHatItem hatItem) {
         HatManager.Instance.GiveHat(hatItem);
 
+        if(hatFoundDelegate != null) {
+            hatFoundDelegate();
+        }
+
         PanelManager.Instance.HidePanel(typeof(MapPanel));
         Hide();
     }
