@@ -32,12 +32,12 @@ public class StoryMomentGiveCatTreat : StoryMoment
         targetCatId = catId;
 
         // "LAST_COMMON" and "ADOPTED" are placeholders resolved against the player's collection.
-        // If no cat matches, the FirstOrDefault/LastOrDefault result is null and reading catId
-        // throws.
+        // With no common cat the id becomes null; with no adopted cat the FirstOrDefault result is
+        // null and reading catId throws.
         if(targetCatId == "LAST_COMMON")
         {
             var commonCat = PlayerKitties.Instance.CatCollection.LastOrDefault(x => x.rarity == KittyController.Rarity.Common);
-            targetCatId = commonCat.catId;
+            targetCatId = commonCat != null ? commonCat.catId : null;
             // Points the forced start quest at the resolved cat so that quest and tutorial target
             // the same kitty.
             if(OnStateInitialise.forceKittyQuestOnStart != null)
