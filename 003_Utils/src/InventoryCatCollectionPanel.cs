@@ -707,7 +707,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 					MessagePanel.OnMessageDelegate messageDelegate;
 					
 					messageDelegate = delegate() {
-						PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost(), PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);
+						if (kitty.rarity != KittyController.Rarity.Special)
+							PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost(), PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);
 					};
 					messagePanel.SetMessageDelegate(messageDelegate);
 				}
@@ -788,7 +789,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel {
 					MessagePanel.OnMessageDelegate messageDelegate;
 					
 					messageDelegate = delegate() {
-						PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);
+						if (kitty.rarity != KittyController.Rarity.Special)
+							PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund", string.Empty);
 					};
 					messagePanel.SetMessageDelegate(messageDelegate);
 				}
