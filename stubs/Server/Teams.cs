@@ -82,7 +82,7 @@ namespace MinoLioServer
 					try
 					{
 						if ( value.type == ValueTypes.Int ) team.teamData.SetInt( key, int.Parse( value.value, CultureInfo.CurrentCulture ) );
-						else if ( value.type == ValueTypes.Float ) team.teamData.SetFloat( key, float.Parse( value.value, CultureInfo.CurrentCulture ) );
+						else if ( value.type == ValueTypes.Float ) team.teamData.SetFloat( key, float.Parse( value.value, CultureInfo.InvariantCulture ) );
 						else team.teamData.SetString( key, value.value );
 					}
 					catch ( Exception e ) when ( e is FormatException || e is ArgumentNullException || e is OverflowException )
