@@ -120,14 +120,14 @@ public class StoryChain : ScriptableObject
 
             // Story quests always use quest ID 1, so an existing one is cancelled first or the new
             // start would clash.
-            var existingQuest = Singleton<KittyQuestManager>.Instance.Quests.GetQuest( 1L );
+            var existingQuest = Singleton<KittyQuestManager>.Instance.Quests.GetQuest( StoryChainController.QUEST_ID );
             if( existingQuest != null )
             {
                 MKLog.Log( "Cancelling without skip to push through pending story chain quest.", "yellow" );
-                Singleton<KittyQuestManager>.Instance.CancelWithoutSkipping( 1L );
+                Singleton<KittyQuestManager>.Instance.CancelWithoutSkipping( StoryChainController.QUEST_ID );
             }
 
-            long newQuestID = Singleton<KittyQuestManager>.Instance.Quests.StartQuest( storyLinks[stage].quest.GenerateQuest(), 1L );
+            long newQuestID = Singleton<KittyQuestManager>.Instance.Quests.StartQuest( storyLinks[stage].quest.GenerateQuest(), StoryChainController.QUEST_ID );
             
             if( newQuestID == -1 )
             {
@@ -223,7 +223,7 @@ public class StoryChain : ScriptableObject
             }
             // Rewards fly from screen centre unless the story quest cell is on screen.
             Vector3 at = new Vector3(Screen.width, Screen.height, 0.0f) * 0.5f;
-            var cell = Singleton<PanelManager>.Instance.GetPanel<QuestPopupPanel>().GetQuestCell(1L);
+            var cell = Singleton<PanelManager>.Instance.GetPanel<QuestPopupPanel>().GetQuestCell(StoryChainController.QUEST_ID);
             if (cell != null)
             {
                 // Screen-space overlay canvases have no worldCamera, so Camera.main is used
