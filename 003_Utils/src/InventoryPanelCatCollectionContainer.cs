@@ -669,7 +669,7 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
         // Maps the tab index to the rarity at that position in declaration order, which assumes
         // the tabs were built in that same order with none skipped. Skipping KittyAdventures would
         // shift later tabs.
-        selectedRarity = ((KittyController.Rarity[])(Enum.GetValues(typeof(KittyController.Rarity)))).Cast<KittyController.Rarity>().ToArray()[tabIndex];
+        selectedRarity = ((KittyController.Rarity[])Enum.GetValues(typeof(KittyController.Rarity)))[tabIndex];
 
         InventoryCatCollectionPanel.GetCounts(selectedRarity);
 
