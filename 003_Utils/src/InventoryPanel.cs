@@ -93,10 +93,10 @@ public class InventoryPanel : InventoryShopBasePanel
         {
             treat.amount += amount;
             PlayerTreats.Instance.SaveTreats();
-        }
 
-        // Spawns 32 treat particles from the ad button.
-        if (treat != null) ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(treat.name), null);
+            // Spawns 32 treat particles from the ad button.
+            ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(treat.name), null);
+        }
         Refresh();
     }
 }

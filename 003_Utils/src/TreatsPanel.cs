@@ -80,11 +80,8 @@ public class TreatsPanel : Panel
         {
             treat.amount += amount;
             PlayerTreats.Instance.SaveTreats();
-        }
 
-        // The storm looks up treat.name, so it runs only when the player treat was found.
-        if (treat != null)
-        {
+            // The storm looks up treat.name, so it runs only when the player treat was found.
             ParticleStorms.Instance.SpawnTreatsStorm(
                 watchAdButton.GetScreenSpace(),
                 32,
