@@ -109,7 +109,7 @@ public class CatJobsTests : CatTest
 				Launcher.Command("PassiveRewards.OnDismiss");
 			return Seen.Contains("house state: GameState") && PanelManager.Instance.GetActivePanel() == null;
 		}, 30f));
-		int xp = PlayerLevel.Instance.XP.Value, coins = PlayerCurrency.Instance.Coins.Value;
+		int xp = PlayerLevel.Instance.XP.Value, coins = -1;
 		Type("tap R01");
 		Frames(20);
 		// Jude dragged onto the armchair, again if the drop missed, as a player would. Should the other cat keep it (a cat the
@@ -118,6 +118,9 @@ public class CatJobsTests : CatTest
 		var jude = GameObject.Find("Jude(Clone)").GetComponent<KittyController>();
 		var armchair = GameObject.Find("Furniture(Clone)").GetComponent<FurnitureItem>();
 		Func<bool> played = () => jude.InteractionCausedByPlayerDrop && jude.CurrentProp == armchair;
+		// The coins as the dropped Jude's play ends; its reward is paid right after.
+		KittyController.InteractionDelegate judePlayed = (kitty, furniture) => { if (kitty == jude && played()) coins = PlayerCurrency.Instance.Coins.Value; };
+		KittyController.onFurnitureInteractionComplete += judePlayed;
 		for (int drag = 0; drag < 3 && !played(); drag++)
 		{
 			if (!Until(() => armchair.IsAvailableForDrop || jude.CurrentProp == armchair, 10f))
@@ -127,7 +130,8 @@ public class CatJobsTests : CatTest
 			Until(played, 5f);
 		}
 		Assert.True(played(), string.Join("\n", Seen.Where(line => !line.StartsWith("randomK")).TakeLast(15)));
-		Assert.True(Until(() => PlayerLevel.Instance.XP.Value > xp));
+		Assert.True(Until(() => coins >= 0 && PlayerLevel.Instance.XP.Value > xp));
+		KittyController.onFurnitureInteractionComplete -= judePlayed;
 		Assert.Equal(PlayerLevel.Instance.XP.Value, MKPlayerPrefs.GetInt("PlayerManager_XP", 0));
 		// The armchair pays the base 5 coins, raised by Jude's level bonus (5 % at level 1, rounded), once.
 		Assert.Equal(coins + 5, MKPlayerPrefs.GetInt("PlayerCurrency_Coins", 0));
