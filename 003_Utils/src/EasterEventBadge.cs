@@ -25,8 +25,8 @@ public class EasterEventBadge : MonoBehaviour
             specialEvent = SpecialEventManager.CurrentSpecialEvent;
         }
 
-        // Does nothing while there is still no current event. The nose wiggles at most every 10 seconds and
-        // only during Easter.
+        // Does nothing while there is still no current event. The nose wiggles at most every 10
+        // seconds and only during Easter.
         if (canAnimate && timer >= 10f && specialEvent != null && specialEvent.EventCategory == SpecialEventManager.EventCategory.Easter)
         {
             AnimateNose();

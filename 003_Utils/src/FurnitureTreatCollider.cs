@@ -73,7 +73,8 @@ public class FurnitureTreatCollider : MonoBehaviour
 
         if (GetSuitcaseCollider(otherObject) != null)
         {
-            // Exit goes through the suitcase that is leaving; the stored reference is cleared only when it matches.
+            // Exit goes through the suitcase that is leaving; the stored reference is cleared only
+            // when it matches.
             var leaving = otherObject.GetComponent<Suitcase>();
             leaving.SetTransparent(false);
             if (suitcase == leaving)

@@ -14,18 +14,6 @@ public class KittyHat : MonoBehaviour
     private Vector3 expectedScale = Vector3.one;
     private readonly List<GameObject> activeParticles = new List<GameObject>();
 
-    private void OnDisable()
-    {
-        foreach (GameObject p in activeParticles)
-        {
-            if (p != null)
-            {
-                Destroy(p);
-            }
-        }
-        activeParticles.Clear();
-    }
-
     public string HatId
     {
         get
@@ -74,6 +62,18 @@ public class KittyHat : MonoBehaviour
         gameObject.SetActive(false);
         // The scale is restored on hide so a later show without the effect appears at full size.
         gameObject.transform.localScale = expectedScale;
+    }
+
+    private void OnDisable()
+    {
+        foreach (GameObject p in activeParticles)
+        {
+            if (p != null)
+            {
+                Destroy(p);
+            }
+        }
+        activeParticles.Clear();
     }
 
     System.Collections.IEnumerator RunParticle()

@@ -1,4 +1,5 @@
 using TorvaRa;
+
 public class ObservablePrefFloat : ObservablePref<float>
 {
     public ObservablePrefFloat() { }

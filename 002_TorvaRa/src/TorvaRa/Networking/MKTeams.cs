@@ -265,8 +265,8 @@ namespace TorvaRa.Networking
         }
 
         /// <summary>
-        /// The float is sent as the text from float.ToString(CultureInfo.InvariantCulture), tagged Float, and goes through the
-        /// same single-value path as the int overload.
+        /// The float is sent as the text from float.ToString(CultureInfo.InvariantCulture), tagged
+        /// Float, and goes through the same single-value path as the int overload.
         /// </summary>
         public static void SetTeamValue(string key, float value)
         {
