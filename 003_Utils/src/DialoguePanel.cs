@@ -86,6 +86,7 @@ public class DialoguePanel : Panel
     private int currentTextShown = 0;
     private DialogueCharacters currentCharacter;
     private DialogueComponent[] dialogueComponents;
+    private DialogueData currentDialogue;
     private bool reshowOnHide = false;
 
     public void ShowDialogueWithKitty(CustomKittyAttributes customKittyAttributes, DialogueComponent[] dialogue,
@@ -267,6 +268,7 @@ public class DialoguePanel : Panel
     private void ShowDialogueInternal(DialogueData data)
     {
         currentTextShown = 0;
+        currentDialogue = data;
         dialogueComponents = data.dialogue;
         dialogueComplete = data.onComplete;
         currentCharacter = data.character;
@@ -377,7 +379,12 @@ public class DialoguePanel : Panel
             currentTextShown++;
             
             dialogueText.text = dialogueComponents[currentTextShown].Text();
-            LoadCharacterImage(currentCharacter, dialogueComponents[currentTextShown].expression);
+            // As on the first line, the enum character's art and name only stand in for an entry
+            // without a portrait of its own.
+            if (currentDialogue.showCharacter && TryLoadDialogueCharacter(currentDialogue.spriteParameterWrapper))
+            {
+                LoadCharacterImage(currentCharacter, dialogueComponents[currentTextShown].expression);
+            }
             return;
         }
 

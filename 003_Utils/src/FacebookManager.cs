@@ -91,11 +91,12 @@ public class FacebookManager : MonoBehaviour {
     bool facebookConnectedToMinoLio = false;
 
     /// <summary>
-    /// A second instance leaves Instance alone and keeps its own fields null, so only the first
+    /// A second instance leaves Instance alone and destroys its own object, so only the first
     /// object is live across scene loads.
     /// </summary>
     void Awake() {
         if (Instance != null) {
+            Destroy(gameObject);
             return;
         }
 
@@ -470,7 +471,7 @@ public class FacebookManager : MonoBehaviour {
     bool tryConnectFacebookToMinoLio = true;
     /// <summary>
     /// Runs every frame from Update but does work only while tryConnectFacebookToMinoLio is true. The
-    /// flag is cleared once a backend answer arrives, success or not, so a failed link is not
+    /// flag is cleared as the link is sent, so one request is in flight, and a failed link is not
     /// retried until the next login.
     /// </summary>
     void ConnectFacebookToMinoLio(bool reset = false, bool ignoreFacebookLogin = false) {
@@ -488,6 +489,7 @@ public class FacebookManager : MonoBehaviour {
 
         if (FB.IsLoggedIn || ignoreFacebookLogin) {
             if (!string.IsNullOrEmpty (FacebookId) && !string.IsNullOrEmpty (FacebookAccessToken)) {
+                tryConnectFacebookToMinoLio = false;
                 MKUserID.ConnectFacebook (FacebookId, FacebookAccessToken, delegate(bool success) {
                     if (success) {
                         MKLog.Log ("[MinoLio] MinoLio FB connection succeeded.");

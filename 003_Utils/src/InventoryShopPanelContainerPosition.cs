@@ -21,9 +21,9 @@ public class InventoryShopPanelContainerPosition : MonoBehaviour
     #region Public Methods
 
     public void AnchorToCenter() {
-        // Unlike the configurator, this uses the full offset rather than half of it.
-        rectTransform.offsetMin = new Vector2(rectTransform.offsetMin.x, heightOffset);
-        rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x, heightOffset);
+        // As in the configurator, half the offset centres the panel in its container.
+        rectTransform.offsetMin = new Vector2(rectTransform.offsetMin.x, heightOffset / 2);
+        rectTransform.offsetMax = new Vector2(rectTransform.offsetMax.x, heightOffset / 2);
     }
 
     public void AnchorToBottom() {

@@ -1799,12 +1799,12 @@ public class KittyAdventuresManager : BetterSingleton<KittyAdventuresManager>
     /// <summary>
     /// Lower rank numbers are better. Promotion is checked first, so when the two ranges overlap,
     /// promotion wins. Ranks between the promotion maximum and the demotion minimum keep the player
-    /// in the same league.
+    /// in the same league, and a rank off the board, such as 0, is never promoted.
     /// </summary>
     private AdventureLeagues SetLeague(int rank)
     {
         int validRank = ValidateRank(rank);
-        if (validRank <= LeaguePromotionRange.max)
+        if (rank == validRank && validRank <= LeaguePromotionRange.max)
         {
             Promote();
         }
@@ -1984,7 +1984,7 @@ public class KittyAdventuresManager : BetterSingleton<KittyAdventuresManager>
         }
 
         // Uses whatever is cached and does not wait for the server. A rank of 0 for a player
-        // missing from the board passes this check and is clamped to 1 later.
+        // missing from the board passes this check and earns the default tier and no promotion.
         int rank = GetCurrentLeaderboardRank();
         if (rank < 0)
         {

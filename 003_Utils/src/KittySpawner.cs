@@ -148,10 +148,10 @@ public class KittySpawner : MonoBehaviour
 
     public void ForceCatVisit()
     {
-        // Showing the visiting panel pauses the timer, and the new time chosen next is then frozen
-        // along with it.
-        PanelManager.Instance.ShowPanel(typeof(VisitingPanel), false);
+        // The new time is chosen first, so showing the visiting panel freezes it and not the old
+        // one.
         ChooseRandomVisitTime();
+        PanelManager.Instance.ShowPanel(typeof(VisitingPanel), false);
     }
 
     void ChooseRandomVisitTime()

@@ -23,8 +23,16 @@ public class ObjectMomentCamera : MonoBehaviour
         successTextSequence.Append(rotateTween).SetLoops(-1);
     }
 
+    /// <summary>
+    /// A hide still under way is cut short, so its object goes now and the new one stays shown.
+    /// </summary>
     public void ShowObject(GameObject objectPrefab)
 	{
+        StopAllCoroutines();
+        if (currentObject != null)
+        {
+            Destroy(currentObject);
+        }
         this.gameObject.SetActive(true);
 
         currentObject = Instantiate<GameObject>(objectPrefab, objectPosition.position, objectPosition.rotation, this.objectPosition);

@@ -36,15 +36,14 @@ public class ObjectPopupPanel : Panel
 
     public void CloseDialogue()
     {
-        // The panel is hidden before the callback runs, so a callback that opens another panel is
-        // not covered by this one.
+        // The panel and its object are hidden before the callback runs, so a callback that opens
+        // another panel or object is not covered or hidden by this one.
         Hide();
+        StoryMomentManager.Instance.ObjectMomentCamera.HideObject();
 
         if (objectPopupComplete != null) {
             objectPopupComplete();
         }
-
-        StoryMomentManager.Instance.ObjectMomentCamera.HideObject();
     }
 
     protected override void OnHide()

@@ -299,9 +299,9 @@ public class PhotoQuestFactory : KittyQuestFactory
         {
             bool isValid = false;
             
-            // With no cat, furniture or sleep filter, every photo counts; only a personality trait
-            // or assigned cat can still apply, and those are not checked on this path.
-            if(string.IsNullOrEmpty(catID) && string.IsNullOrEmpty(furnitureID) && !requiresSleeping)
+            // With no cat, trait, furniture or sleep filter, every photo counts. A cat condition is
+            // held in assignedCat, which a loaded quest also fills from catID.
+            if(string.IsNullOrEmpty(assignedCat) && string.IsNullOrEmpty(personalityTrait) && string.IsNullOrEmpty(furnitureID) && !requiresSleeping)
             {
                 isValid = true;
             }

@@ -53,18 +53,19 @@ public class ProcessPendingRewardsState : State
 
         itemsToProcess = this.house.PendingManager.PendingItems.Count;
 
-        // A null head item is skipped, but its count is already recorded, so it is not retried
-        // until the count changes.
+        // A head item that is null or yields no reward is dropped, so the count changes and the
+        // next item is processed.
         PendingItem pendingItem = this.house.PendingManager.PendingItems[0];
-        if (pendingItem == null)
-            return;
-
-        ProcessReward(pendingItem);
+        if (pendingItem == null || !ProcessReward(pendingItem))
+        {
+            this.house.PendingManager.PendingItems.RemoveAt(0);
+            this.house.PendingManager.SavePendingItems();
+        }
     }
 
     /// <summary>
-    /// Coins, Gems and XP share one handler. Unknown types return false, and Execute ignores the
-    /// result.
+    /// Coins, Gems and XP share one handler. Unknown types return false, and Execute drops the
+    /// item.
     /// </summary>
     private bool ProcessReward(PendingItem pendingItem)
     {

@@ -29,11 +29,8 @@ public class ShopClothesItem : ShopItem
         }
     }
 
-    /// <summary>
-    /// Clothes are filed under the Furniture category.
-    /// </summary>
     protected override void SetCategory()
     {
-        itemCategory = ItemManager.ItemCategories.Furniture;
+        itemCategory = ItemManager.ItemCategories.Clothes;
     }
 }

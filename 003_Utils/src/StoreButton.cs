@@ -84,9 +84,8 @@ public class StoreButton : KittyButton
 		if (item != null)
 		{
 			itemImage.SetSprite(ManagedSprite.GetParameterWrapper(item, true, null));
+			CalculateSoldStatus();
 		}
-
-        CalculateSoldStatus();
 	}
 	
 	public void ConfigureButton(ShopItem item)

@@ -106,14 +106,14 @@ public abstract class StoryMoment : ScriptableObject
 
 	Coroutine tapRoutine;
 	/// <summary>
-	/// Order matters: the tick is shown and the group is advanced before the locks are released, so
-	/// the next moment's setup runs while this moment's locks are still in place.
+	/// Order matters: the locks are released before the group is advanced, so a next moment that
+	/// starts at once keeps the locks and flags its own setup sets.
 	/// </summary>
 	protected virtual void TriggerComplete()
 	{
 		SetTick ();
-		StoryMomentManager.Instance.CompleteMomentOnCurrentGroup (this);
 		ReleaseLockDown ();
+		StoryMomentManager.Instance.CompleteMomentOnCurrentGroup (this);
 		KillUITap ();
 	}
 

@@ -14,7 +14,7 @@ public class StoryMomentAdditionalSlots : StoryMoment
 
     public override void PrepareMoment(bool prepared = false)
     {
-        if (prepared)
+        if (this.prepared)
             return;
 
         base.PrepareMoment(false);

@@ -74,6 +74,11 @@ public class StoryMomentForcePhoto : StoryMoment
             }
 
         }
+        else
+        {
+            // An empty catId points the hand at the first cat in the room on view.
+            worldTapTarget = HouseController.Instance.CurrentRoom.RoomKitties.Instance.KittiesInRoom[0].transform;
+        }
 
         // The next time the photo panel opens it is locked, so the player can only finish through
         // the shutter this moment points at.

@@ -60,9 +60,8 @@ public class StoryMomentViewCatBio : StoryMoment
 
         if (!string.IsNullOrEmpty(forceRoomSelectionRoom))
         {
-            // Assigned before targetRoom is set later in this method, so it uses whatever value
-            // the field already holds.
-            HouseController.Instance.CurrentRoom = targetRoom;
+            // The target room is looked up here, as targetRoom is set only later in this method.
+            HouseController.Instance.CurrentRoom = HouseController.Instance.GetRoom(roomId);
             RoomSelectionManager.Instance.ForceSingleRoomNextShow(forceRoomSelectionRoom);
         }
 
@@ -154,10 +153,11 @@ public class StoryMomentViewCatBio : StoryMoment
         {
             TorvaRa.MKLog.Log("Name panel hidden, starting delay.", "magenta");
             PanelManager.Instance.onPanelHidden -= OnPanelHidden;
-            StoryMomentManager.Instance.StartCoroutine(DelayCompleteIE());
             HUDPanel hud = PanelManager.Instance.GetPanel<HUDPanel>();
-            // HUD buttons stay locked during the delay and unlock just before completion.
+            // HUD buttons stay locked during the delay and unlock just before completion, which
+            // comes at once with no delay.
             hud.LockButtons(hud.AllButtons());
+            StoryMomentManager.Instance.StartCoroutine(DelayCompleteIE());
         }
     }
 

@@ -35,6 +35,11 @@ public class FriendsTests : HomeTest
 		{
 			Type("FacebookConnectPanel.LoginPressed");
 			Assert.True(Until(() => FacebookManager.Instance.FacebookConnectedToMinoLio));
+			// One link request while the first is in flight, and a second manager, as a reloaded scene brings, stays out.
+			var second = new GameObject("FacebookManager").AddComponent<FacebookManager>();
+			Frames(30);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(Log, "MinoLio FB connection succeeded"));
+			Assert.True(second == null && FacebookManager.Instance.FacebookConnectedToMinoLio);
 			Assert.Equal(MKUserID.CurrentUser.userId, Server.State.identifiers[MinoLioStandInServer.Key(IdType.Facebook, "900")]);
 			Assert.Equal(("Sam", coins + 7500), (FacebookManager.Instance.FirstName, Coins));
 			// A second login gives no second bonus and lists the same two friends, not four.

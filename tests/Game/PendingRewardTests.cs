@@ -21,12 +21,15 @@ namespace Game
 			gems.SetPendingRewardInfo("Gems", 5);
 			foreach (BaseReward reward in new BaseReward[] { coins, cookies, gems })
 				pending.AddPendingItem(reward.UniqueIdentifier, reward.RewardIdentifier, reward.RewardAmount, PendingManager.PendingType.LuckySpin, reward.GetReward().type);
+			// One of a kind this state does not apply is dropped, and the rest still follow.
+			pending.PendingItems.Insert(1, new PendingItem("Keepsake_1", "Keepsake", PendingManager.PendingType.LuckySpin, PlayerReward.Reward.Keepsake, 1));
+			pending.SavePendingItems();
 
 			// The game closes before they are applied.
 			MKPlayerPrefs.Save();
 			EngineHost.Reset();
 			(currency, treats, pending) = AddHouse();
-			Assert.Equal(3, pending.PendingItems.Count);
+			Assert.Equal(4, pending.PendingItems.Count);
 
 			HouseController.Instance.StateMachine.ChangeState(new ProcessPendingRewardsState());
 			var left = new List<int>();
@@ -36,7 +39,7 @@ namespace Game
 				left.Add(pending.PendingItems.Count);
 			}
 
-			Assert.Equal(new[] { 2, 1, 0 }, left);
+			Assert.Equal(new[] { 3, 2, 1, 0 }, left);
 			Assert.Equal(250, currency.Coins.Value);
 			Assert.Equal(3, treats.GetTreat("Cookie").amount);
 			Assert.Equal(5, currency.Gems.Value);

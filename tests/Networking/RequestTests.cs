@@ -31,12 +31,12 @@ public class RequestTests : NetworkingTest
 	}
 
 	[Fact]
-	public void KilledRequestsEndWithAnErrorAndLeaveNoProgress()
+	public void KilledRequestsCallNothingBackAndLeaveNoProgress()
 	{
+		var responses = new MinoLio.Response[3];
 		using (var hanging = new BrokenServer(hang: true))
 		{
 			PointAt(hanging.Url);
-			var responses = new MinoLio.Response[3];
 			var ids = new int[3];
 			for (int i = 0; i < 3; i++)
 			{
@@ -51,9 +51,11 @@ public class RequestTests : NetworkingTest
 			Assert.Equal(-1f, MinoLio.GetUploadProgress(ids[0]));
 			MinoLio.KillAllRequests();
 			Assert.Equal(-1f, MinoLio.GetDownloadProgress(ids[2]));
-			Assert.True(Run(() => System.Array.TrueForAll(responses, r => r != null)));
-			Assert.All(responses, r => Assert.True(r.IsError && r.json == null));
 		}
+		// A request sent after them ends after their aborts have.
+		PointAt(Server.Url);
+		Assert.False(Post("connect", new MKRequestBody()).IsError);
+		Assert.All(responses, Assert.Null);
 	}
 
 	[Fact]

@@ -67,11 +67,22 @@ public class QuestRulesTests : HomeTest
 	}
 
 	[Fact]
-	public void APhotoQuestKeepsItsPersonalityThroughAReload()
+	public void APhotoQuestKeepsItsPersonalityThroughAReloadAndCountsOnlyPhotosOfThatTrait()
 	{
-		QuestJobsTests.BootWithQuest("Photo", 0);
+		KittyQuest quest = QuestJobsTests.BootWithQuest("Photo", 0);
 		var saved = (PhotoQuestFactory.PhotoQuest)new JsonQuestStorage("KittyQuestManager_Quests").LoadQuests()[0];
 		Assert.Equal("Smart", saved.PersonalityTrait);
+
+		Type("tap R01");
+		Type("HUDPanel.ShowPhotoPanel");
+		Type("TakePhotoPanel.OnTakePhoto");
+		Assert.Equal(0f, quest.Progress);
+		foreach (KittyController kitty in HouseController.Instance.CurrentRoom.RoomKitties.KittiesInRoom)
+			kitty.Attributes.personalities = "Smart";
+		Type("back");
+		Type("HUDPanel.ShowPhotoPanel");
+		Type("TakePhotoPanel.OnTakePhoto");
+		Assert.Equal(1f, quest.Progress);
 	}
 
 	[Fact]

@@ -62,10 +62,13 @@ public class RewardedAdTests : HomeTest
 		Assert.InRange(((DateTime)jude.explorationReturn - DateTime.Now).TotalMinutes, 14, 15);
 		Assert.True(JustNow(DataController.Instance.lastWatchAdMapDate.Value));
 
-		// The next visit now.
+		// The next visit now, and the one after it a new wait away, not what was left of the old one.
+		KittySpawner.Instance.SetSpawnTimeExplicitly(DateTime.Now.AddSeconds(5));
 		Type("SlidingDrawer.OnWatch");
 		Assert.Contains("panel shown: VisitingPanel", Seen);
 		Assert.True(JustNow(DataController.Instance.lastWatchAdHudDate.Value));
+		Type("VisitingPanel.Hide");
+		Assert.InRange(KittySpawner.Instance.SpawnTimeSpan().TotalSeconds, 30, 61);
 
 		// A free second spin of the day on the wheel.
 		LuckySpinManager.Instance.SpinCount.Value = 1;

@@ -277,11 +277,12 @@ namespace TorvaRa.Networking
 
             /// <summary>
             /// Setting attempts to zero first stops the abort, which shows up as a network error,
-            /// from starting a retry. The completion handler still runs and still calls onComplete.
+            /// from starting a retry. onComplete is cleared, so the completion handler calls no one.
             /// </summary>
             public void Kill()
             {
                 attempts = 0;
+                onComplete = null;
                 webRequest.Abort();
             }
 
