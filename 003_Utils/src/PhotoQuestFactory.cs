@@ -191,10 +191,10 @@ public class PhotoQuestFactory : KittyQuestFactory
             requirementString = pluralStringTerm.GetTerm(NumberRequired);
             ReplaceCountAndCharacterTags();
 
-            if (!string.IsNullOrEmpty(catID))
+            if (!string.IsNullOrEmpty(assignedCat))
             {
-                // catID must name a kitty that GetKitty finds, or reading its Name fails.
-                ReplaceRequirementStringTag("{cat}", PlayerKitties.Instance.GetKitty(catID).Name);
+                // assignedCat must name a kitty that GetKitty finds, or reading its Name fails.
+                ReplaceRequirementStringTag("{cat}", PlayerKitties.Instance.GetKitty(assignedCat).Name);
             }
 
             if (!string.IsNullOrEmpty(furnitureID))
@@ -242,7 +242,7 @@ public class PhotoQuestFactory : KittyQuestFactory
                 photoPanel.onPhotoTaken -= OnPhotoTaken;
             }
 
-            KittyQuestManager.Instance.QuestBlackboard.WriteToBlackboard(BLACKBOARD_LAST_CAT_KEY, catID);
+            KittyQuestManager.Instance.QuestBlackboard.WriteToBlackboard(BLACKBOARD_LAST_CAT_KEY, assignedCat);
 
             base.OnEndQuest(wasCompleted);
         }
