@@ -9,8 +9,8 @@ namespace Tests;
 /// <summary>
 /// The rules the quest, story chain and level jobs rest on: an emptied quest slot waits in the quest bar without
 /// closing the open details; a quest to reach the next level waits for it; a giveaway of several pieces takes them all;
-/// a quest keeps its conditions through a reload; a story chain pays only for a completed final link, and its overview
-/// opens with its slot empty.
+/// a quest keeps its conditions through a reload and a photo quest counts only photos that meet them; a story chain
+/// pays only for a completed final link, and its overview opens with its slot empty.
 /// </summary>
 public class QuestRulesTests : HomeTest
 {
