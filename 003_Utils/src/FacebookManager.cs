@@ -208,6 +208,7 @@ public class FacebookManager : MonoBehaviour {
             MKLog.Log ("Refreshed Facebook Login");
 
             isLoggedIn = true;
+            facebookAccessToken = AccessToken.CurrentAccessToken.TokenString;
             APICalls ();
         } else {
             isLoggedIn = false;

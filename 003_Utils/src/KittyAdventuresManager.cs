@@ -422,14 +422,14 @@ public class KittyAdventuresManager : BetterSingleton<KittyAdventuresManager>
 
     /// <summary>
     /// Starts true and becomes false only once both the game and the current event are marked
-    /// introduced. It never goes back to true. It reads CurrentAdventureEvent without a null check.
+    /// introduced. It never goes back to true.
     /// </summary>
     private bool introducingChallenge = true;
     public bool IntroducingChallenge
     {
         get
         {
-            if (KittyAdventuresIntroduced && CurrentAdventureEvent.EventIntroduced)
+            if (KittyAdventuresIntroduced && ChallengeHasBeenIntroduced)
             {
                 introducingChallenge = false;
             }

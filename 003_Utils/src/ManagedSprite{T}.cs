@@ -67,6 +67,7 @@ public abstract class ManagedSprite<T> where T : UnityEngine.Object
 
     ~ManagedSprite()
     {
+        ManagedSprite.CleanUp(this.managedSprite);
         this.managedSprite = null;
     }
     protected abstract Sprite GetComponentSprite();

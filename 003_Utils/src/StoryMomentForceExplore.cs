@@ -98,6 +98,12 @@ public class StoryMomentForceExplore : StoryMoment
 
     private void OnPanelShown(Panel panel)
     {
+        // The hand points at the map button, so it goes once the map is shown.
+        if (panel is MapPanel && tutorialHand != null)
+        {
+            PawManager.Instance.CleanupHand(tutorialHand, true);
+            tutorialHand = null;
+        }
     }
 
     private void PrepareRewards()

@@ -46,6 +46,9 @@ public class StoryMomentRenovation : StoryMomentDialogue
         if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan)
             MasterCamera.Instance.ReturnToPan();
 
+        // Attached before a completion below can remove it; removed in TriggerComplete.
+        Singleton<PanelManager>.Instance.GetPanel<RenovatePanel>().RenoStartedDelegate += RenovationStarted;
+
         if (firstMomentAfterRestart)
         {
             // Room already renovated: the renovation quest is finished by hand and the step
@@ -86,9 +89,6 @@ public class StoryMomentRenovation : StoryMomentDialogue
 
         //Show buy hand
         Singleton<PanelManager>.Instance.GetPanel<RenovatePanel>().ShowBuyHand();
-
-        // Removed in TriggerComplete; if that never runs, the handler stays attached.
-        Singleton<PanelManager>.Instance.GetPanel<RenovatePanel>().RenoStartedDelegate += RenovationStarted;
     }
 
     //Wait for renovation to start

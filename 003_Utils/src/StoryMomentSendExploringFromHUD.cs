@@ -67,6 +67,7 @@ public class StoryMomentSendExploringFromHUD : StoryMoment
         if (skipIfCatOwned != null && PlayerKitties.Instance.GetKitty(skipIfCatOwned.Attributes.catId) != null)
         {
             TriggerMoment();
+            return;
         }
         else
         {
@@ -91,7 +92,8 @@ public class StoryMomentSendExploringFromHUD : StoryMoment
         }
 
         // Only when no story chain is configured and the game has just restarted does the hand
-        // point at the Map button here; otherwise it appears after the dialogue panel closes.
+        // point at the Map button here; otherwise it appears after the dialogue panel closes. A
+        // skipped moment shows none.
         if (storyChain == null && firstMomentAfterRestart)
         {
             HUDPanel hudPanel = (HUDPanel)PanelManager.Instance.GetPanel(typeof(HUDPanel));

@@ -23,6 +23,11 @@ public class ToyCell : MonoBehaviour
     {
         this.toy = toy;
         this.selectionDelegate = selectionDelegate;
+
+        // Only owned toys are listed, so none is locked.
+        itemImage.sprite = toy.Image;
+        lockIcon.gameObject.SetActive(false);
+        lockLevel.gameObject.SetActive(false);
     }
 
     /// <summary>

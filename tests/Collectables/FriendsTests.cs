@@ -55,6 +55,11 @@ public class FriendsTests : HomeTest
 			Type("FriendsHousePanel.ReturnHomePressed");
 			Assert.True(Until(() => SceneManager.GetActiveScene().name == Utils.Scenes.Home && HouseController.Instance != null, 30f));
 			Frames(10);
+
+			// The next run restores the session with a token refresh, and links it again.
+			EngineHost.Reset();
+			Start.Launcher.Boot();
+			Assert.True(Until(() => FacebookManager.Instance != null && FacebookManager.Instance.FacebookConnectedToMinoLio));
 			Assert.DoesNotContain("Exception:", Log);
 		}
 		finally
